@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so it only marks an object.
+/// </summary>
+public class AmazonIAPEventListener : MonoBehaviour {
+}

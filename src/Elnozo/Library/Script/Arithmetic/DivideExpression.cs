@@ -1,0 +1,11 @@
+using Elnozo.Library.Script.Common;
+
+namespace Elnozo.Library.Script.Arithmetic
+{
+    /// <summary>
+    /// Declared with no members.
+    /// </summary>
+    internal class DivideExpression
+    {
+    }
+}

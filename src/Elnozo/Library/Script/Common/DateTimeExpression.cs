@@ -1,0 +1,6 @@
+namespace Elnozo.Library.Script.Common
+{
+    internal class DateTimeExpression
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Elnozo.Library.Script.Common
+{
+    /// <summary>
+    /// Declared with no members.
+    /// </summary>
+    internal class SetValueExpression
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using Elnozo.Library.Script.Common;
+
+namespace Elnozo.Library.Script.Control
+{
+    /// <summary>
+    /// Reservered 
+    /// </summary>
+    class ForLoopExpression
+    {
+    }
+}

@@ -1,0 +1,11 @@
+namespace Elnozo.Library.Script
+{
+    /// <summary>
+    /// Named entry point the script runtime can reach.
+    /// </summary>
+    public interface IRuntimePortal
+    {
+        string Name { get; }
+
+    }
+}

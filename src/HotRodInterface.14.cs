@@ -1,0 +1,525 @@
+using System.Collections.Generic;
+using pumpkin.display;
+using pumpkin.events;
+using pumpkin.geom;
+using pumpkin.swf;
+using pumpkin.text;
+using DALTETEC.Core;
+using DALTETEC.UI;
+using DALTETEC.uniSWF;
+using UnityEngine;
+
+public partial class HotRodInterface : UIController
+{
+	public const int CreditsPage = 13;
+
+	protected DisplayObject lastMouseDownTarget;
+
+	protected Stage stage;
+
+	public float ScreenWidth;
+
+	public float ScreenHeight;
+
+	protected MovieClip mcFade;
+
+	protected MovieClip btBack;
+
+	protected MovieClip btLeft;
+
+	protected MovieClip btRight;
+
+	protected MovieClip mcPopupNegativePubPage;
+
+	protected MovieClip mcPopupNegativePubPageOk;
+
+	protected MovieClip mcMap;
+
+	protected MovieClip mcTopStatusBar;
+
+	protected MovieClip mcOptionsPage;
+
+	protected MovieClip mcPanelOptions;
+
+	protected MovieClip mcCreditsPage;
+
+	protected MovieClip mcCreditsPanel;
+
+	protected TextField tfCreditsVersion;
+
+	protected MovieClip mcStatsPage;
+
+	protected MovieClip btStatsRight;
+
+	protected MovieClip btStatsLeft;
+
+	protected MovieClip mcStatsPlaceholder;
+
+	protected TextField tfStatsHint;
+
+	protected ScrollersBehaviour statsScrollerBehaviour;
+
+	protected ScrollingController statsScrollingController;
+
+	protected float statsPanelY;
+
+	protected int previousStatsSnapX;
+
+	protected MovieClip mcDaltetecLogo;
+
+	protected MovieClip mcPopupRepair;
+
+	protected TextField tfTitle;
+
+	protected int androidScreenWidth;
+
+	protected int androidScreenHeight;
+
+	protected List<MovieClip> statsPanels;
+
+	protected static HotRodInterface instance;
+
+	public static string hotRodSwfPath;
+
+	public static HotRodInterface Instance => instance;
+
+	private void OnBtHelpOptionsRelease(CEvent evt)
+	{
+		if (lastMouseDownTarget != evt.currentTarget)
+		{
+			return;
+		}
+		// Like every release handler here, this one acts only when the press started on the same
+		// control.
+		ReleaseCommonControls(evt.currentTarget as DisplayObject);
+		GameSounds.Instance.PlayClickSound();
+		((DisplayObject)mcOptionsPage.getChildByName<MovieClip>("mcPanelOptions")).visible = false;
+		ShowHelpPopup();
+	}
+
+	private void OnBtInfoRelease(CEvent evt)
+	{
+		if (lastMouseDownTarget != evt.currentTarget)
+		{
+			return;
+		}
+		ReleaseCommonControls(evt.currentTarget as DisplayObject);
+		GameSounds.Instance.PlayClickSound();
+	}
+
+	private void OnOptionsBtCreditsRelease(CEvent evt)
+	{
+		if (lastMouseDownTarget != evt.currentTarget)
+		{
+			return;
+		}
+		ReleaseCommonControls(evt.currentTarget as DisplayObject);
+		GameSounds.Instance.PlayClickSound();
+		// Switching state makes the controller run OnCreditsPageEnter.
+		base.State = CreditsPage;
+	}
+
+	private void OnBtRestorePurchaseRelease(CEvent evt)
+	{
+		if (lastMouseDownTarget != evt.currentTarget)
+		{
+			return;
+		}
+		ReleaseCommonControls(evt.currentTarget as DisplayObject);
+		GameSounds.Instance.PlayClickSound();
+	}
+
+	private void OnCreditsPageEnter(UIController self, float time)
+	{
+		bool flag = true;
+		// Garage camera orbiting is switched off while credits are shown and switched back on in
+		// OnCreditsPageExit.
+		GameObject.FindGameObjectWithTag("MainCamera").GetComponent<GarageCam>().camOrbit.enabled = false;
+		MovieClipOverlayCameraBehaviour.overlayCameraName = "UICamera";
+		stage = MovieClipOverlayCameraBehaviour.instance.stage;
+		if (mcCreditsPage == null)
+		{
+			// The credits page reuses the stats page clip as its frame. Stats-only parts such as
+			// the map and the arrows are hidden further down.
+			mcCreditsPage = new MovieClip(hotRodSwfPath + "mcPageStatsClass");
+		}
+		// The layout size is given in stage units. Dividing the device pixels by the stage scale
+		// keeps the page filling the screen at any stage scale.
+		mcCreditsPage.getMovieClipLayout().localScreenSize = new Vector2((float)androidScreenWidth / stage.scaleX, (float)androidScreenHeight / stage.scaleY);
+		stage.addChild(mcCreditsPage);
+		if (flag)
+		{
+			DisableCamera();
+		}
+		if (mcCreditsPanel == null)
+		{
+			mcCreditsPanel = new MovieClip(hotRodSwfPath + "mcPanelCreditsClass");
+		}
+		((DisplayObject)mcCreditsPanel).x = ScreenWidth * 0.5f;
+		((DisplayObject)mcCreditsPanel).y = ScreenHeight * 0.5f;
+		stage.addChild(mcCreditsPanel);
+		((DisplayObject)((DisplayObject)mcCreditsPanel.getChildByName<MovieClip>("mcPopupBigSprite")).getChildByName<MovieClip>("mcDoubleBg")).visible = false;
+		InitStatusBar(((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("mcTopStatusBar"));
+		FillStatusBar();
+		// The back button is disabled before SetupButton attaches the handler for this page.
+		DisableButton(btBack);
+		SetupButton(btBack, OnBtBackToOptionPage);
+		((DisplayObject)mcCreditsPanel).getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("credits_text_1");
+		((DisplayObject)mcCreditsPanel).getChildByName<TextField>("tfCredits1").text = Localizations.Instance.getString("credits_text_2");
+		((DisplayObject)mcCreditsPanel).getChildByName<TextField>("tfCredits2").text = Localizations.Instance.getString("credits_text_3");
+		((DisplayObject)mcCreditsPanel).getChildByName<TextField>("tfCreditsVersion").text = "VER 1.0.3";
+		((DisplayObject)((DisplayObject)mcCreditsPanel).getChildByName<TextField>("tfCreditsVersion")).visible = false;
+		((DisplayObject)((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("mcMap")).visible = false;
+		((DisplayObject)((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("btLeft")).visible = false;
+		((DisplayObject)((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("btRight")).visible = false;
+		((DisplayObject)((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("mcHint")).getChildByName<TextField>("tfHint").text = Localizations.Instance.getString("credits_text_4");
+		((DisplayObject)((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("mcHint")).x = ScreenWidth * 0.5f;
+		((DisplayObject)((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("mcHint")).y = ScreenHeight * 0.85f;
+		// The popup clip is built only once and reused. It is added to the stage hidden on every
+		// enter and removed on exit.
+		if (mcPopupNegativePubPage == null)
+		{
+			mcPopupNegativePubPage = new MovieClip(hotRodSwfPath + "mcPopupCenterClass");
+		}
+		((DisplayObject)mcPopupNegativePubPage).x = ScreenWidth * 0.5f;
+		((DisplayObject)mcPopupNegativePubPage).y = ScreenHeight * 0.5f;
+		stage.addChild(mcPopupNegativePubPage);
+		((DisplayObject)mcPopupNegativePubPage).visible = false;
+		MovieClip movieClip = ((DisplayObject)mcPopupNegativePubPage).getChildByName<MovieClip>("mcPopupNegativePubPageOk");
+		MovieClip movieClip2 = ((DisplayObject)mcPopupNegativePubPage).getChildByName<MovieClip>("mcPopupNegativePubPageOkWeb");
+		((DisplayObject)movieClip).visible = flag;
+		((DisplayObject)movieClip2).visible = !flag;
+		// flag is always true here, so the plain OK button is the one shown and kept as
+		// mcPopupNegativePubPageOk, and the web variant stays hidden.
+		mcPopupNegativePubPageOk = ((!flag) ? movieClip2 : movieClip);
+		InitializeFade();
+		// The page fades in. OnCreditsPageExec advances the fade each frame.
+		StartFadeOutFadeIn(0.25f, 0.5f);
+		mcDaltetecLogo = ((DisplayObject)mcCreditsPanel).getChildByName<MovieClip>("mcDaltetecLogo");
+	}
+
+	private void OnCreditsPageExec(UIController self, float time)
+	{
+		UpdateFade();
+		UpdateFadeOutFadeIn(time);
+		UpdatePopupRepairRiseAnim();
+		UpdatePopupRepairTimeLeft();
+	}
+
+	private void OnCreditsPageExit(UIController self, float time)
+	{
+		// Every clip added in OnCreditsPageEnter is taken off the stage here, so re-entering does
+		// not stack duplicates.
+		stage.removeChild(mcCreditsPage);
+		stage.removeChild(mcCreditsPanel);
+		stage.removeChild(mcPopupRepair);
+		stage.removeChild(mcPopupNegativePubPage);
+		ResetFade();
+		bool flag = true;
+		if (flag)
+		{
+			EnableCamera();
+		}
+		GameObject.FindGameObjectWithTag("MainCamera").GetComponent<GarageCam>().camOrbit.enabled = true;
+	}
+
+	private void OnStatsPageEnter(UIController self, float time)
+	{
+		bool flag = true;
+		GameObject.FindGameObjectWithTag("MainCamera").GetComponent<GarageCam>().camOrbit.enabled = true;
+		if (mcStatsPage == null)
+		{
+			mcStatsPage = new MovieClip(hotRodSwfPath + "mcPageStatsClass");
+		}
+		mcStatsPage.getMovieClipLayout().localScreenSize = new Vector2((float)androidScreenWidth / stage.scaleX, (float)androidScreenHeight / stage.scaleY);
+		stage.addChild(mcStatsPage);
+		if (flag)
+		{
+			DisableCamera();
+		}
+		InitStatusBar(((DisplayObject)mcStatsPage).getChildByName<MovieClip>("mcTopStatusBar"));
+		FillStatusBar();
+		// The back button is disabled before SetupButton attaches the handler for this page.
+		DisableButton(btBack);
+		SetupButton(btBack, OnBtBackToOptionPage);
+		btStatsRight = ((DisplayObject)mcStatsPage).getChildByName<MovieClip>("btRight");
+		btStatsLeft = ((DisplayObject)mcStatsPage).getChildByName<MovieClip>("btLeft");
+		SetupButton(btStatsLeft, OnStatsBtLeftRightRelease);
+		SetupButton(btStatsRight, OnStatsBtLeftRightRelease);
+		((DisplayObject)((DisplayObject)mcStatsPage).getChildByName<MovieClip>("mcMap")).visible = false;
+		((DisplayObject)((DisplayObject)mcStatsPage).getChildByName<MovieClip>("mcHint")).x = ScreenWidth * 0.5f;
+		tfStatsHint = ((DisplayObject)((DisplayObject)mcStatsPage).getChildByName<MovieClip>("mcHint")).getChildByName<TextField>("tfHint");
+		tfStatsHint.text = Localizations.Instance.getString("stats_hint");
+		// Order matters here. Panels must exist before they are filled, and before the scroller
+		// reads their width and adds them.
+		CreatePanels(3);
+		FillPanels();
+		InitStatsScroller(3);
+		// The popup clip is built only once and reused. It is added to the stage hidden on every
+		// enter and removed on exit.
+		if (mcPopupNegativePubPage == null)
+		{
+			mcPopupNegativePubPage = new MovieClip(hotRodSwfPath + "mcPopupCenterClass");
+		}
+		((DisplayObject)mcPopupNegativePubPage).x = ScreenWidth * 0.5f;
+		((DisplayObject)mcPopupNegativePubPage).y = ScreenHeight * 0.5f;
+		stage.addChild(mcPopupNegativePubPage);
+		((DisplayObject)mcPopupNegativePubPage).visible = false;
+		MovieClip movieClip = ((DisplayObject)mcPopupNegativePubPage).getChildByName<MovieClip>("mcPopupNegativePubPageOk");
+		MovieClip movieClip2 = ((DisplayObject)mcPopupNegativePubPage).getChildByName<MovieClip>("mcPopupNegativePubPageOkWeb");
+		((DisplayObject)movieClip).visible = flag;
+		((DisplayObject)movieClip2).visible = !flag;
+		// flag is always true here, so the plain OK button is the one shown and kept as
+		// mcPopupNegativePubPageOk, and the web variant stays hidden.
+		mcPopupNegativePubPageOk = ((!flag) ? movieClip2 : movieClip);
+		InitializeFade();
+		// The page fades in. OnStatsPageExec advances the fade each frame.
+		StartFadeOutFadeIn(0.25f, 0.5f);
+		GameCore.Instance.userProfile.SaveGameTime();
+	}
+
+	private void OnStatsPageExec(UIController self, float time)
+	{
+		// Swipes can change snapX without going through the arrow handlers. Comparing with the
+		// last seen value refreshes the arrows only when the position really changes.
+		if (statsScrollingController.snapX != previousStatsSnapX)
+		{
+			UpdateStatsPage();
+		}
+		UpdateFade();
+		UpdateFadeOutFadeIn(time);
+		UpdatePopupRepairRiseAnim();
+		UpdatePopupRepairTimeLeft();
+	}
+
+	private void OnStatsPageExit(UIController self, float time)
+	{
+		// Every clip added in OnStatsPageEnter is taken off the stage here, so re-entering does
+		// not stack duplicates.
+		stage.removeChild(mcStatsPage);
+		stage.removeChild(mcPopupRepair);
+		stage.removeChild(mcPopupNegativePubPage);
+		// The list is emptied so that the next enter makes three fresh panels. Otherwise
+		// CreatePanels would append after the old ones and the indexes 0 to 2 would point at stale
+		// clips.
+		statsPanels.Clear();
+		mcStatsPlaceholder.removeChild(statsScrollingController);
+		// The controller is detached from the placeholder before it is destroyed. It is then set
+		// to null because a new one is built on every enter.
+		statsScrollerBehaviour.DestroyController(statsScrollingController);
+		statsScrollingController = null;
+		ResetFade();
+		bool flag = true;
+		if (flag)
+		{
+			EnableCamera();
+		}
+		GameObject.FindGameObjectWithTag("MainCamera").GetComponent<GarageCam>().camOrbit.enabled = true;
+	}
+
+	private void InitStatsScroller(int numPanel)
+	{
+		mcStatsPlaceholder = ((DisplayObject)mcStatsPage).getChildByName<MovieClip>("mcStatsPlaceholder");
+		statsPanelY = ((DisplayObject)mcStatsPlaceholder).y;
+		statsScrollerBehaviour = MovieClipOverlayCameraBehaviour.instance.gameObject.GetComponent<ScrollersBehaviour>();
+		// Reads statsPanels[0], so CreatePanels must already have filled the list before this
+		// runs.
+		statsScrollingController = statsScrollerBehaviour.CreateController(new Rect(((DisplayObject)mcStatsPlaceholder).x - ScreenWidth * 0.5f, ((DisplayObject)mcStatsPlaceholder).y - ScreenHeight * 0.5f, ScreenWidth, ScreenHeight), (ScrollingController.Settings)CreditsPage);
+		statsScrollingController.setSpringParameters(0.5f, 100f, 0f, 25f);
+		// Panels sit 90% of a panel width apart (see CreatePanels), so one snap step moves exactly
+		// one panel. For a 400-wide panel a step is 360.
+		statsScrollingController.snapSpace = new Vector2(((DisplayObject)statsPanels[0]).width * 0.9f, 0f);
+		statsScrollingController.circularOnX = false;
+		mcStatsPlaceholder.addChild(statsScrollingController);
+		for (int i = 0; i < numPanel; i++)
+		{
+			AddPanelToScroll(statsPanels[i]);
+		}
+		// The snap range covers one position per panel. With three panels it runs from -2 to 0.
+		statsScrollingController.snapXInterval = Interval<int>.Create(-(statsPanels.Count - 1), 0);
+		statsScrollingController.offsetVelocity = Vector2.zero;
+		statsScrollingController.snapX = 2;
+		previousStatsSnapX = statsScrollingController.snapX;
+		// Brings the arrow visibility in line with the starting snap position and records it, so
+		// OnStatsPageExec does not refresh again on the first frame.
+		UpdateStatsPage();
+	}
+
+	private void AddPanelToScroll(MovieClip mcPanel)
+	{
+		((DisplayObject)mcPanel).y = 30f;
+		statsScrollingController.addChild(mcPanel);
+	}
+
+	private void CreatePanels(int num)
+	{
+		for (int i = 0; i < num; i++)
+		{
+			MovieClip movieClip = new MovieClip(hotRodSwfPath + "mcPanelStatsClass");
+			((DisplayObject)((DisplayObject)movieClip.getChildByName<MovieClip>("mcPopupBigSprite")).getChildByName<MovieClip>("mcDoubleBg")).visible = false;
+			((DisplayObject)movieClip).name = "StatsPanel" + (i + 1);
+			((DisplayObject)movieClip).x = (float)i * ((DisplayObject)movieClip).width * 0.9f;
+			statsPanels.Add(movieClip);
+		}
+	}
+
+	private void FillPanels()
+	{
+		UserProfile userProfile = GameCore.Instance.userProfile;
+		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("stats_panel_title");
+		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow1Label").text = Localizations.Instance.getString("stats_panel_text_1");
+		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow1Value").text = StringUtils.MillisecondsToTime(userProfile.totalGameTime, false);
+		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow2Label").text = Localizations.Instance.getString("stats_panel_text_2");
+		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow2Value").text = userProfile.moneyTot.ToString();
+		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow3Label").text = Localizations.Instance.getString("stats_panel_text_3");
+		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow3Value").text = userProfile.moneySpent.ToString();
+		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow4Label").text = Localizations.Instance.getString("stats_panel_text_4");
+		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow4Value").text = userProfile.crownsTot.ToString();
+		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow5Label").text = Localizations.Instance.getString("stats_panel_text_5");
+		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow5Value").text = userProfile.crownsSpent.ToString();
+		((DisplayObject)((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow6Label")).visible = false;
+		((DisplayObject)((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow6Value")).visible = false;
+		((DisplayObject)((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow7Label")).visible = false;
+		((DisplayObject)((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow7Value")).visible = false;
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("stats_panel_title");
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow1Label").text = Localizations.Instance.getString("stats_panel_text_6");
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow1Value").text = userProfile.challengeDone.ToString();
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow2Label").text = Localizations.Instance.getString("stats_panel_text_7");
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow2Value").text = userProfile.timeAttackDone.ToString();
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow3Label").text = Localizations.Instance.getString("stats_panel_text_8");
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow3Value").text = userProfile.driftDone.ToString();
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow4Label").text = Localizations.Instance.getString("stats_panel_text_9");
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow4Value").text = userProfile.slalomDone.ToString();
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow5Label").text = Localizations.Instance.getString("stats_panel_text_10");
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow5Value").text = userProfile.crashDone.ToString();
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow6Label").text = Localizations.Instance.getString("stats_panel_text_11");
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow6Value").text = userProfile.twoWheelsDone.ToString();
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow7Label").text = Localizations.Instance.getString("stats_panel_text_12");
+		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow7Value").text = userProfile.rampDone.ToString();
+		// Both percentages stay 0 when there are no attempts, which avoids dividing by zero. For
+		// example, 3 perfect starts out of 4 show as "75%" after rounding.
+		float num = 0f;
+		if (userProfile.totalStart > 0f)
+		{
+			num = 100f * userProfile.totalPerfectStart / userProfile.totalStart;
+		}
+		float num2 = 0f;
+		if (userProfile.totalChangeGear > 0f)
+		{
+			num2 = 100f * userProfile.totalPerfectChangeGear / userProfile.totalChangeGear;
+		}
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("stats_panel_title");
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow1Label").text = Localizations.Instance.getString("stats_panel_text_13");
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow1Value").text = userProfile.totalWon.ToString();
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow2Label").text = Localizations.Instance.getString("stats_panel_text_14");
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow2Value").text = userProfile.totalLost.ToString();
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow3Label").text = Localizations.Instance.getString("stats_panel_text_15");
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow3Value").text = Mathf.RoundToInt(num) + "%";
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow4Label").text = Localizations.Instance.getString("stats_panel_text_16");
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow4Value").text = Mathf.RoundToInt(num2) + "%";
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow5Label").text = Localizations.Instance.getString("stats_panel_text_17");
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow5Value").text = StringUtils.MillisecondsToTime(userProfile.bestHalfTime, true);
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow6Label").text = Localizations.Instance.getString("stats_panel_text_18");
+		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow6Value").text = (userProfile.speedMax * 0.621371f).ToString();
+		((DisplayObject)((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow7Label")).visible = false;
+		((DisplayObject)((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow7Value")).visible = false;
+	}
+
+	private void UpdateStatsPage()
+	{
+		previousStatsSnapX = statsScrollingController.snapX;
+		((DisplayObject)btStatsLeft).visible = statsScrollingController.snapX < 2;
+		((DisplayObject)btStatsRight).visible = statsScrollingController.snapX > 0;
+	}
+
+	private void OnStatsBtLeftRightRelease(CEvent evt)
+	{
+		MovieClip movieClip = evt.currentTarget as MovieClip;
+		// Taps are ignored while the user is dragging or the list still moves faster than about
+		// 56.6 units (3200 squared). This keeps a flick from also counting as an arrow press.
+		if (statsScrollerBehaviour.IsDragging || statsScrollingController.offsetVelocity.sqrMagnitude > 3200f)
+		{
+			return;
+		}
+		// A release only counts when the press began on this same control. This stops a drag that
+		// ends over a button from triggering it.
+		if (lastMouseDownTarget != evt.currentTarget)
+		{
+			return;
+		}
+		ReleaseCommonControls(movieClip);
+		switch (((DisplayObject)movieClip).name)
+		{
+		case "btLeft":
+			// The bounds check stops easing past the last panel. Left moves snapX up and right
+			// moves it down.
+			if (statsScrollingController.snapX < 2)
+			{
+				statsScrollingController.easeToSnapX(statsScrollingController.snapX + 1);
+			}
+			break;
+		case "btRight":
+			if (statsScrollingController.snapX > 0)
+			{
+				statsScrollingController.easeToSnapX(statsScrollingController.snapX - 1);
+			}
+			break;
+		}
+		// Called at once rather than waiting for Exec, so the arrows update in the same frame as
+		// the tap.
+		UpdateStatsPage();
+	}
+
+	private void OnBtBackToOptionPage(CEvent evt)
+	{
+		if (lastMouseDownTarget != evt.currentTarget)
+		{
+			return;
+		}
+		GameSounds.Instance.PlayClickSound();
+		ReleaseCommonControls(evt.currentTarget as MovieClip);
+		base.State = 8;
+	}
+
+	private void OnEmptyPageEnter(UIController self, float time)
+	{
+		MovieClipOverlayCameraBehaviour.overlayCameraName = "UICamera";
+		stage = MovieClipOverlayCameraBehaviour.instance.stage;
+		// The fade clip is created only when missing and is added to the stage on every enter.
+		if (mcFade == null)
+		{
+			mcFade = new MovieClip(hotRodSwfPath + "mcFadeClass");
+		}
+		((DisplayObject)mcFade).scaleX = ScreenWidth / 0.5f;
+		((DisplayObject)mcFade).scaleY = ScreenHeight / 0.5f;
+		((DisplayObject)mcFade).x = (0f - ScreenWidth) / 0.5f;
+		((DisplayObject)mcFade).y = (0f - ScreenHeight) / 0.5f;
+		((DisplayObject)mcFade).alpha = 100f;
+		stage.addChild(mcFade);
+	}
+
+	private void OnEmptyPageExec(UIController self, float time)
+	{
+	}
+
+	private void OnEmptyPageExit(UIController self, float time)
+	{
+		stage.removeChild(mcFade);
+		// The fade clip is cleared so that the next empty page builds a new one.
+		mcFade = null;
+	}
+
+	private void OnNoInterfacePageEnter(UIController self, float time)
+	{
+		MovieClipOverlayCameraBehaviour.overlayCameraName = "UICamera";
+		stage = MovieClipOverlayCameraBehaviour.instance.stage;
+	}
+
+	private void OnNoInterfacePageExec(UIController self, float time)
+	{
+	}
+
+	private void OnNoInterfacePageExit(UIController self, float time)
+	{
+	}
+}
