@@ -1,5 +1,4 @@
 using UnityEngine;
-using DALTETEC.Interop;
 using DALTETEC.Racing;
 using DALTETEC.Math;
 

@@ -36,7 +36,7 @@ public class FinishCam : MonoBehaviour
 		DALTETEC.Math.DALTETECVector3 cameraFinishPos = new DALTETEC.Math.DALTETECVector3(), tan = new DALTETEC.Math.DALTETECVector3();
         // The camera is placed on the track at finishTrackPos, moved sideways by finishTrasversal,
         // on the vehicle's branch.
-        RacingManager.Instance.track.EvaluateAt(vehicleData.TrackBranch, this.finishTrackPos, this.finishTrasversal, vehicleData.branchesMask, ref cameraFinishPos, ref tan);
+        RacingManager.Instance.track.EvaluateAt(vehicleData.TrackBranch, this.finishTrackPos, this.finishTrasversal, vehicleData.branchesMask, out cameraFinishPos, out tan);
 		DALTETEC.Math.DALTETECVector3 vehiclePos = vehicle.transform.position;
 		this.transform.position = cameraFinishPos+new DALTETEC.Math.DALTETECVector3( 0, this.offsetY, 0 );
 		this.transform.LookAt(vehiclePos);

@@ -687,12 +687,12 @@ public class GameCore : MonoBehaviour
 			
 			// Before quitting, a pending reward or cash-in is settled so that its results are
 			// saved by SavePlayerPrefs below.
-			if (hri.State==(int)HotRodInterface.State.Reward)
+			if (hri.State==(int)HotRodInterface.RewardPage)
 			{
 				hri.UnlockInput();
 				hri.SkipRewardAnimation(HotRodInterface.SkipRewardAnimSituation.leave);
 				hri.LoadNextProposals();
-			}else if (hri.State==(int)HotRodInterface.State.Map)
+			}else if (hri.State==(int)HotRodInterface.PubPage)
 			{
 				hri.SkipCashIn();
 			}
@@ -1144,8 +1144,8 @@ public class GameCore : MonoBehaviour
 		}
 	
 		// Setup Interface to be shown
-		int offgameState = (int)HotRodInterface.State.Reward;
-		HotRodInterface.Instance.State = (int)HotRodInterface.State.Loading;
+		int offgameState = (int)HotRodInterface.RewardPage;
+		HotRodInterface.Instance.State = (int)HotRodInterface.LoadingPage;
 		
 		// Every Gameplay and player value is read into locals before this load. The level scene,
 		// and whatever it holds, may be gone once the load finishes.
@@ -1254,7 +1254,7 @@ public class GameCore : MonoBehaviour
 		proposal.alreadyPlayed = true;
 
 		// End-of-race damage is only applied if the race actually left the Init and Void states.
-		if (Gameplay.Instance.State != (int)Gameplay.State.Init && Gameplay.Instance.State != (int)Gameplay.State.Void)
+		if (Gameplay.Instance.State != (int)Gameplay.States.INIT && Gameplay.Instance.State != (int)Gameplay.States.VOID)
 		{
 			SaveVehicleEndRaceStatus();
 		}
@@ -1287,16 +1287,16 @@ public class GameCore : MonoBehaviour
 	private IEnumerator ReturningToStartPage()
 	{
 		energyManager.ActivateEnergyManager();
-		int offgameState=(int)HotRodInterface.State.Init;
+		int offgameState=(int)HotRodInterface.StartPage;
 		if (returnToStartPageFrom3D)
 		{
 			if (Gameplay.Instance.status==Gameplay.GameplayStatus.ENDGOOD || Gameplay.Instance.status==Gameplay.GameplayStatus.ENDBAD)
 			{
-				offgameState = (int)HotRodInterface.State.Map;
+				offgameState = (int)HotRodInterface.PubPage;
 			}
 		}
 		
-		HotRodInterface.Instance.State = (int)HotRodInterface.State.Loading;
+		HotRodInterface.Instance.State = (int)HotRodInterface.LoadingPage;
 		
 		// If the start page is already loaded, only the interface state is reset, and nothing is
 		// reloaded.
@@ -1315,7 +1315,7 @@ public class GameCore : MonoBehaviour
 		{
 			yield return new WaitForEndOfFrame();
 			
-			HotRodInterface.Instance.State = (int)HotRodInterface.State.Init; 
+			HotRodInterface.Instance.State = (int)HotRodInterface.StartPage; 
 		}		
 	}
 	
@@ -1358,7 +1358,7 @@ public class GameCore : MonoBehaviour
 		energyManager.DeactivateEnergyManager();
 		
 		GameSounds.Instance.StopMusicSource();
-		HotRodInterface.Instance.State = (int)HotRodInterface.State.Loading;
+		HotRodInterface.Instance.State = (int)HotRodInterface.LoadingPage;
 		sceneName= GetScene(Instance.GameplayType);
 		
 		StartCoroutine(LoadingLevel());
@@ -1385,7 +1385,7 @@ public class GameCore : MonoBehaviour
 		
 		// Launch the gameplay
 		Gameplay.Instance.OnStart();
-		Gameplay.Instance.State = (int)Gameplay.State.Init; 
+		Gameplay.Instance.State = (int)Gameplay.States.INIT; 
 	}
 	
 	public void LoadStatsScene()
@@ -1393,12 +1393,12 @@ public class GameCore : MonoBehaviour
 		if (Application.loadedLevelName.Equals("empty_scene"))
 		{
 			if (HotRodInterface.Instance != null) {
-				HotRodInterface.Instance.State = (int)HotRodInterface.State.Stats;				
+				HotRodInterface.Instance.State = (int)HotRodInterface.StatsPage;				
 			}
 		}
 		else
 		{
-			HotRodInterface.Instance.State = (int)HotRodInterface.State.WidgetSwitch;
+			HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
 			SceneName = "empty_scene";
 			StartCoroutine(LoadingStatsScene());	
 		}
@@ -1409,7 +1409,7 @@ public class GameCore : MonoBehaviour
 		AsyncOperation loading= Application.LoadLevelAsync(sceneName);		
 		yield return loading;
 		yield return new WaitForEndOfFrame();		
-		HotRodInterface.Instance.State = (int)HotRodInterface.State.Stats;		
+		HotRodInterface.Instance.State = (int)HotRodInterface.StatsPage;		
 	}
 	
 	public void LoadCreditsScene()
@@ -1417,12 +1417,12 @@ public class GameCore : MonoBehaviour
 		if (Application.loadedLevelName.Equals("empty_scene"))
 		{
 			if (HotRodInterface.Instance != null) {
-				HotRodInterface.Instance.State = (int)HotRodInterface.State.Credits;				
+				HotRodInterface.Instance.State = (int)HotRodInterface.CreditsPage;				
 			}
 		}
 		else
 		{
-			HotRodInterface.Instance.State = (int)HotRodInterface.State.WidgetSwitch;
+			HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
 			SceneName = "empty_scene";
 			StartCoroutine(LoadingCreditsScene());	
 		}
@@ -1433,7 +1433,7 @@ public class GameCore : MonoBehaviour
 		AsyncOperation loading= Application.LoadLevelAsync(sceneName);
 		yield return loading;
 		yield return new WaitForEndOfFrame();
-		HotRodInterface.Instance.State = (int)HotRodInterface.State.Credits;
+		HotRodInterface.Instance.State = (int)HotRodInterface.CreditsPage;
 	}
 	
 	public void LoadMapScene()
@@ -1442,14 +1442,14 @@ public class GameCore : MonoBehaviour
 		// interface state changes.
 		if (Application.loadedLevelName.Contains("level"))
 		{
-			HotRodInterface.Instance.State = (int)HotRodInterface.State.WidgetSwitch;
+			HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
 			SceneName = "empty_scene";
 			StartCoroutine(LoadingMapScene());						
 		}
 		else
 		{
 			if (HotRodInterface.Instance != null) {
-				HotRodInterface.Instance.State = (int)HotRodInterface.State.Map;			
+				HotRodInterface.Instance.State = (int)HotRodInterface.PubPage;			
 			}
 		}
 	}
@@ -1459,14 +1459,14 @@ public class GameCore : MonoBehaviour
 		AsyncOperation loading= Application.LoadLevelAsync(sceneName);		
 		yield return loading;
 		yield return new WaitForEndOfFrame();		
-		HotRodInterface.Instance.State = (int)HotRodInterface.State.Map;		
+		HotRodInterface.Instance.State = (int)HotRodInterface.PubPage;		
 	}	
 	
 	public void LoadFinalReward()
 	{
 		SceneName = "garage";
 		
-		HotRodInterface.Instance.State = (int)HotRodInterface.State.WidgetSwitch;
+		HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
 		
 		StartCoroutine(LoadingGarageForFinalReward());
 	}
@@ -1492,7 +1492,7 @@ public class GameCore : MonoBehaviour
 		
 		SceneName = "garage";
 		
-		HotRodInterface.Instance.State = (int)HotRodInterface.State.WidgetSwitch;
+		HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
 		
 		StartCoroutine(LoadingGarage());
 	}
@@ -1501,7 +1501,7 @@ public class GameCore : MonoBehaviour
 	{
 		SceneName = "garage";
 		
-		HotRodInterface.Instance.State = (int)HotRodInterface.State.WidgetSwitch;
+		HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
 		
 		StartCoroutine(LoadingGarage());
 	}
@@ -1519,7 +1519,7 @@ public class GameCore : MonoBehaviour
 	{
 		SceneName = "showroom";
 		
-		HotRodInterface.Instance.State = (int)HotRodInterface.State.WidgetSwitch;
+		HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
 		
 		StartCoroutine(LoadingShowRoom());
 	}
@@ -1651,6 +1651,6 @@ public class GameCore : MonoBehaviour
 		GameCore.Instance.Enemy = pilotCharacter;
 		
 		Gameplay.Instance.OnStart();					
-		HotRodInterface.Instance.State = (int)HotRodInterface.State.DemoStart; 		
+		HotRodInterface.Instance.State = (int)HotRodInterface.IngamePage; 		
 	}
 }

@@ -211,7 +211,7 @@ public class GameSounds : MonoBehaviour
 	public void ExplosiveObjectHitted(GameObject gameObject)
 	{
         // The hay bale sound plays only during the explosive objects tutorial state.
-        if (Gameplay.Instance.State == GameState.ExplosiveObjectsTut)
+        if (Gameplay.Instance.State == (int)Gameplay.States.HAYBALE)
 			this.PlayHayBaleSound();
 	}
 }

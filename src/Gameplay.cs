@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using DALTETEC.Core;
 using DALTETEC.Core.FSM;
-using DALTETEC.Display;
 using DALTETEC.Math;
 using System;
 

@@ -182,7 +182,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 		if ( mcPopupRepair != null && mcPopupRepair.visible )
 		{
 			GameCore gameInstance = GameCore.Instance;
-			Vehicle v = gameInstance.showRoom.selectedVehicle;
+			Classes.VehicleInfo v = gameInstance.showRoom.selectedVehicle;
 			// The countdown to the next energy gain only shows while energy is below 100.
 			tfPopupRepairTimeLeft.visible = v._energy < 100;
 			if ( tfPopupRepairTimeLeft.visible )
@@ -295,7 +295,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 			HidePopupRepair();
 			// Input is left locked in SHOWQUIT, because that state's own flow decides when to
 			// unlock.
-			if ( State != (int)GarageState.SHOWQUIT )	UnlockInput();
+			if ( State != RewardPage )	UnlockInput();
 		}
 	
 		if ( repairing )
@@ -400,7 +400,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 	{	
 		// The reward repair popup is filled from the energy at race start, and only once per
 		// SHOWQUIT visit. The flag stops it being rebuilt when shown again.
-		if ( State == (int)GarageState.SHOWQUIT && ! rewardRepairPopupShowed )
+		if ( State == RewardPage && ! rewardRepairPopupShowed )
 		{
 			showingRepairPopup 					= true;
 			rewardRepairPopupShowed 			= true;
@@ -413,7 +413,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 		btContinuePopupRepair.visible 					= true;
 		// Using numChildren as the index moves the popup to the top of the stage.
 		stage.setChildIndex(mcPopupRepair, stage.numChildren);
-		if (State != (int)GarageState.SHOWQUIT)
+		if (State != RewardPage)
 		{
 		 	GameCore gameInstance = GameCore.Instance;
 		 	// The first-time destroyed-car page is only offered outside SHOWQUIT and only when
@@ -424,7 +424,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 		
 		// The garage camera stops orbiting while the popup is open, and HidePopupRepair turns it
 		// back on.
-		if ( State == (int)GarageState.INGARAGE )
+		if ( State == GaragePage )
 			GameObject.FindGameObjectWithTag("MainCamera").GetComponent<GarageCam>().camOrbit.enabled = false;
 	}
 	
@@ -442,7 +442,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 		repairCompletedTime 							= -1;
 		GameCore.Instance.energyManager.ActivateEnergyManager();
 		FillStatusBar();
-		if ( State == (int)GarageState.INGARAGE )
+		if ( State == GaragePage )
 			GameObject.FindGameObjectWithTag("MainCamera").GetComponent<GarageCam>().camOrbit.enabled = true;
 	}
 	
@@ -455,7 +455,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 		GameSounds.Instance.PlayClickSound();
 		ReleaseCommonControls(evt.currentTarget as MovieClip);		
 		HidePopupRepair();
-		if ( State == (int)GarageState.SHOWQUIT && GameCore.Instance._tutorialMaintenance )
+		if ( State == RewardPage && GameCore.Instance._tutorialMaintenance )
 		{
 			tutorialMaintenanceTime = TimeManager.Instance.MasterSource.TotalTime;
 		} 
@@ -493,7 +493,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 			// popups never overlap.
 			HidePopupRepair();
 			ShowShopPopup(CurrencyType.Crowns, Localizations.Instance.getString("popup_no_crowns"));
-			if ( State == (int)GarageState.SHOWQUIT && GameCore.Instance._tutorialMaintenance )
+			if ( State == RewardPage && GameCore.Instance._tutorialMaintenance )
 			{
 				tutorialMaintenanceTime = TimeManager.Instance.MasterSource.TotalTime;
 			} 

@@ -1,9 +1,6 @@
 using UnityEngine;
 using Classes;
 using System.Collections.Generic;
-using DALTETEC.StormLauncherClient;
-using DALTETEC.MetaServer.Services.JAMClient;
-using Core.Survey;
 
 using pumpkin;
 using pumpkin.display;
@@ -13,15 +10,9 @@ using DALTETEC.UI;
 using pumpkin.events;
 using pumpkin.swf;
 using pumpkin.text;
-using LitJson;
 using DALTETEC.Core;
 using DALTETEC;
-using DALTETEC.Images;
-using DALTETEC.UI.Pagination;
-using Connection;
-using TMPro;
 using UnityEngine;
-using DALTETEC.Net;
 
 
 
@@ -408,14 +399,14 @@ public partial class HotRodInterface
     TextField tfSpeedValue = mcRewData.getChildByName<TextField>("tfSpeedValue");
     // rewSpeedAtFinish is converted with VehicleUtils.ToMph, but the unit label comes from
     // "rew_kmh".
-    float v1 = (float)Math.DALTETECMath.Floor(rewSpeedAtFinish * VehicleUtils.ToMph);
+    float v1 = (float)DALTETEC.Math.DALTETECMath.Floor(rewSpeedAtFinish * VehicleUtils.ToMph);
     tfSpeedValue.text = v1.ToString() + " " + Localizations.Instance.getString("rew_kmh");
     mcRewData.getChildByName<TextField>("tfSpeedLabel").visible = false;
     mcRewData.getChildByName<TextField>("tfSpeedValue").visible = false;
     mcRewData.getChildByName<TextField>("tfAvgSpeedLabel").text = Localizations.Instance.getString("rew_avg_speed");
     TextField tfAvgSpeedValue = mcRewData.getChildByName<TextField>("tfAvgSpeedValue");
     // 0.621371 converts kilometres to miles. For example, an average of 100 floors to 62.
-    float v2 = (float)Math.DALTETECMath.Floor(rewAvg * 0.621371f);
+    float v2 = (float)DALTETEC.Math.DALTETECMath.Floor(rewAvg * 0.621371f);
     tfAvgSpeedValue.text = v2.ToString() + " " + Localizations.Instance.getString("rew_kmh");
     mcRewData.getChildByName<TextField>("tfAvgSpeedLabel").visible = false;
     mcRewData.getChildByName<TextField>("tfAvgSpeedValue").visible = false;

@@ -6,7 +6,6 @@ using pumpkin.text;
 using pumpkin.display;
 using DALTETEC.Core;
 using Classes;
-using DALTETEC.UI.UI3D;
 using DALTETEC.UI;
 
 public partial class HotRodInterface : UIController
@@ -311,7 +310,7 @@ public partial class HotRodInterface : UIController
         // The back button is disabled and hidden during the first presentation and during a game
         // run.
         DisableButton(btBack);
-        btBack.visible = (base.State != State.FIRST_PRESENTATION && base.State != State.GAMERUN);
+        btBack.visible = (base.State != EmptyPage && base.State != IngamePage);
         
 
 		UpdateEpisodeTitle (rootPage);

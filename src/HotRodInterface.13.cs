@@ -1,7 +1,6 @@
 using System;
 using Classes;
 using CodeTitans.JSon;
-using CompassNavigation;
 using pumpkin.display;
 using pumpkin.events;
 using pumpkin.geom;

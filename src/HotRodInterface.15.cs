@@ -7,13 +7,11 @@ using pumpkin.text;
 using pumpkin.events;
 using pumpkin.swf;
 
-using Classes.ShowRoom;
+using static Classes.ShowRoom;
 
 
 using CodeTitans.JSon;
 
-using DALTETEC.Audio;
-using DALTETEC.Utils;
 using DALTETEC.UI;
 
 public partial class HotRodInterface : UIController
@@ -316,7 +314,7 @@ public partial class HotRodInterface : UIController
             {
                 // Every delivery that is not a car is counted as an add-on, so any other delivery
                 // type lands in the add-on totals.
-                if (deliveries[i].deliveryType == DeliveryType.Car)
+                if (deliveries[i].deliveryType == DeliveryInfo.DeliveryType.VEHICLE)
                 {
                     if (deliveries[i].isReady == true)
                     {

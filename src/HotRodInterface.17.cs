@@ -68,7 +68,7 @@ public partial class HotRodInterface : UIController {
 		if (TimeManager.Instance.MasterSource.IsPaused) {
 			TimeManager.Instance.MasterSource.Resume();
 		}
-		State = STATE.START;
+		State = StartPage;
 	}
 	
 	//hints in HUD
@@ -268,7 +268,7 @@ public partial class HotRodInterface : UIController {
 		mcFade.mouseEnabled = false;
 		// The overlay is placed just below the pause popup, so the pause popup still draws above
 		// the fade.
-		if (State == STATE.PAUSE) { 
+		if (State == PausePage) { 
 			//this works because we don't have mcFade in pause (save memory)
 			stage.setChildIndex(mcFade, stage.getChildIndex(mcPopupPause)-1);
 		}

@@ -9,11 +9,7 @@ using pumpkin.swf;
 using pumpkin.text;
 using pumpkin.tweener;
 using DALTETEC.Core;
-using DALTETEC.Game;
-using DALTETEC.Tracker;
 using DALTETEC.UI;
-using DALTETEC.PersistentCurrency;
-using DALTETECResources;
 
 public partial class HotRodInterface : UIController
 {
@@ -46,7 +42,7 @@ public partial class HotRodInterface : UIController
 			// Restart is enabled only when the map is not B1, B2 or B3, the race is past both
 			// start states, and the car's energy is above the race damage value. With energy 30
 			// and damage 30 it stays ghosted.
-			if (!canRestartThisMap && Gameplay.Instance.State != GameplayState.START && Gameplay.Instance.State != GameplayState.FIRSTTIME_START && vehiclePhysics.gameObject.GetComponent<VehicleController>().energy > GameCore.Instance.raceDamageValue) {
+			if (!canRestartThisMap && Gameplay.Instance.State != (int)Gameplay.States.INIT && Gameplay.Instance.State != (int)Gameplay.States.WAITFORSTART && vehiclePhysics.gameObject.GetComponent<VehicleController>().energy > GameCore.Instance.raceDamageValue) {
 				enableRestartButton = true;
 			}
 			if (enableRestartButton) {

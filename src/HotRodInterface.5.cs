@@ -9,7 +9,6 @@ using DALTETEC.Core;
 using DALTETEC.UI;
 using CodeTitans.JSon;
 
-using UnityEngine.SocialPlatforms;
 using System.Collections.Generic;
 using Classes;
 
@@ -41,7 +40,7 @@ public partial class HotRodInterface : UIController {
 		// While the repair bar animation plays, and before the reward popup has shown, the bar
 		// keeps the energy value from when the animation started. This way it can animate up from
 		// that value rather than jump straight to the repaired value.
-		if ( base.State == (int)States.RepairBarAnim && !rewardRepairPopupShowed ) {
+		if ( base.State == RewardPage && !rewardRepairPopupShowed ) {
 			energy = energyOnStart;
 		}
 		

@@ -8,7 +8,6 @@ using pumpkin.text;
 using pumpkin.geom;
 using DALTETEC.UI;
 using Classes;
-using PumpkinRuntime.Data;
 
 public partial class HotRodInterface : UIController
 {

@@ -62,7 +62,7 @@ public partial class HotRodInterface
                     for (int i = 0; i < deliveries.Count; i++)
                     {
                         ShowRoom.DeliveryInfo deliveryInfo = deliveries[i];
-                        if (deliveryInfo.deliveryType == DeliveryType.VEHICLE)
+                        if (deliveryInfo.deliveryType == ShowRoom.DeliveryInfo.DeliveryType.VEHICLE)
                         {
                             // Vehicle delivery
                             if (deliveryInfo.isReady && deliveryInfo.adviseShowed == false)

@@ -284,7 +284,7 @@ public partial class HotRodInterface : UIController
 			GameSounds.Instance.PlayClickSound();
 			ShowPopupNegativePubPage(NegativePopupType.not_completed_mission,string.Empty);
 		}
-		else if (gameCore.proposalManager.GetAcceptProposalResult(currentProposal) == Classes.ProposalManager.AcceptProposalResult.GO && gameCore.showRoom.selectedVehicle._energy < 1)
+		else if (gameCore.proposalManager.GetAcceptProposalResult(currentProposal) == Classes.ProposalManager.AcceptProposalResult.GOTO_3D && gameCore.showRoom.selectedVehicle._energy < 1)
 		{			
 			GameSounds.Instance.PlayClickSound();
 			FillPopupRepairTexts(0);
@@ -297,7 +297,7 @@ public partial class HotRodInterface : UIController
 			float money = gameCore.Money;
 			
 			Classes.ProposalManager.AcceptProposalResult acceptResult = gameCore.proposalManager.OnProposalAccepted(false);
-			if (acceptResult == Classes.ProposalManager.AcceptProposalResult.GO)
+			if (acceptResult == Classes.ProposalManager.AcceptProposalResult.GOTO_3D)
 			{
 				GameSounds.Instance.PlayGoClickSound();
 				

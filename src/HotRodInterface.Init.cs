@@ -9,7 +9,6 @@ using pumpkin.events;
 using pumpkin.geom;
 using pumpkin.text;
 
-using Data;
 using Classes;
 
 using DALTETEC.Core;
@@ -319,7 +318,7 @@ public partial class HotRodInterface : UIController
 		
 		TextField tfText;
 		
-		if(type == NegativePopupType.msg_no_money)
+		if(type == NegativePopupType.not_enough_money)
 		{
 			tfText = mcPopupNegativePubPage.getChildByName<MovieClip>("mcText").getChildByName<TextField>("tfText");
 			tfText.text = Localizations.Instance.getString("popup_no_money");

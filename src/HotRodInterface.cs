@@ -8,12 +8,11 @@ using pumpkin.text;
 using pumpkin.utils;
 
 using Prefs = Supporting.Prefs;
-using Gameplay;
+using static Gameplay;
 
 #if UNITY_IOS
 #elif UNITY_ANDROID
 #else
-using GoogleMobileAds.Api;
 #endif
 
 using DALTETEC;
@@ -21,10 +20,8 @@ using DALTETEC.Core;
 using DALTETEC.UI;
 
 using Classes;
-using Classes.ShowRoom;
-using AppAdvisory.Social;
+using static Classes.ShowRoom;
 
-using DALTETEC.HotRodCommon;
 
 public partial class HotRodInterface : DALTETEC.UI.UIController {
 
@@ -92,9 +89,6 @@ public partial class HotRodInterface : DALTETEC.UI.UIController {
 	
 	#region FSM
 	
-	static DALTETEC.Core.FSM.Object<UIController, int>.Function fsmEnterFunction = delegate(DALTETEC.Core.FSM.Object<UIController, int> sender, DALTETEC.Core.FSM.Object<UIController, int>.Event e) {
-		(sender as HotRodInterface).OnACCEnter();
-	};
 	static Dictionary<string, int> fsmStateMap1 = null;
 	static Dictionary<string, int> fsmStateMap2 = null;
 	static Dictionary<string, int> fsmStateMap3 = null;
@@ -598,8 +592,8 @@ public partial class HotRodInterface : DALTETEC.UI.UIController {
 
 	protected VanityItem[] selectedVanity;
 	
-	protected ItemsCategories previousCategory = ItemsCategories.None;
-	protected ItemsCategories selectedCategory = ItemsCategories.None;
+	protected ItemsCategories previousCategory = ItemsCategories.Count;
+	protected ItemsCategories selectedCategory = ItemsCategories.Count;
 	
 	protected ScrollersBehaviour scrollersBehaviour = null;
 	protected DALTETEC.uniSWF.ScrollingController lastScrollingCtrl = null;
@@ -845,7 +839,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController {
 	protected MovieClip btShareClose;
 	protected TextField tfShareTitle;
 
-	protected SharePopupType sharePopupType = SharePopupType.Score;
+	protected SharePopupType sharePopupType = SharePopupType.None;
 
 	#region Popup shop
 	

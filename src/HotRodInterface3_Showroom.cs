@@ -11,7 +11,6 @@ using UnityEngine;
 using DALTETEC.UI;
 using DALTETEC.Core;
 
-using ViralKit;
 using Json = CodeTitans.JSon;
 using Io = System.IO;
 

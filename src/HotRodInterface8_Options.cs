@@ -14,7 +14,6 @@ using pumpkin.swf;
 
 using DALTETEC.UI;
 using DALTETEC.Core;
-using ViralKit;
 
 using Os = System.Collections.Hashtable;
 

@@ -398,7 +398,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 			{
 				// Any page other than the start page is recorded as the showroom origin, including
 				// the pub page.
-				garageFromPage = base.State == StartPage ? PageFromSituation.StartPage : PageFromSituation.ShowroomPage;
+				garageFromPage = base.State == StartPage ? PageFromSituation.startpage : PageFromSituation.dropdownMenu;
 				GameCore.Instance.LoadGarage();
 			}
 		};
@@ -444,7 +444,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 		System.Action callback = delegate() {
 			if(base.State != ShowroomPage)
 			{
-				showroomFromPage = base.State == StartPage ? PageFromSituation.StartPage : PageFromSituation.ShowroomPage;
+				showroomFromPage = base.State == StartPage ? PageFromSituation.startpage : PageFromSituation.dropdownMenu;
 				GameCore.Instance.LoadShowRoom();
 			}
 		};

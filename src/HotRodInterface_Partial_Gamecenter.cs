@@ -6,7 +6,6 @@ using pumpkin.text;
 using pumpkin.geom;
 using DALTETEC.UI;
 using DALTETEC.Core;
-using DALTETEC.DataBinding;
 using DALTETEC.Norronor;
 using UnityEngine;
 
@@ -62,7 +61,7 @@ public partial class HotRodInterface
 		// The parent depends on the state: during a race it is the top control panel, otherwise
 		// index 5 on the stage. StopFlyier and ClearFlyiers use the same state test to remove it,
 		// so a state change while a flyer is alive would send the removal to the wrong parent.
-		if(State == (int)States.Racing )
+		if(State == IngamePage )
 			mcControlTopPanel.addChild( nFly.flyerMc );
 		else
 			stage.addChildAt( nFly.flyerMc, 5);
@@ -77,7 +76,7 @@ public partial class HotRodInterface
 	{
 		Flyier flyer = (evt.currentTarget as MovieClip).userData as Flyier;
    		flyer.flyerMc.gotoAndStop("end");
-		if(State == (int)States.Racing)
+		if(State == IngamePage)
 			mcControlTopPanel.removeChild( flyer.flyerMc );
 		else 
 			stage.removeChild(flyer.flyerMc);
@@ -111,7 +110,7 @@ public partial class HotRodInterface
 	{
 		foreach( Flyier f in flyersList )
 		{
-			if(State == (int)States.Racing)
+			if(State == IngamePage)
 				mcControlTopPanel.removeChild( f.flyerMc );
 			else 
 				stage.removeChild( f.flyerMc );

@@ -3,13 +3,11 @@ using pumpkin.events;
 using pumpkin.text;
 using pumpkin.geom;
 
-using Uniject.Impl;
 
 using UnityEngine;
 
 using DALTETEC.UI;
 using DALTETEC.Core;
-using DALTETEC.DataBinding;
 using DALTETEC.Norronor;
 
 

@@ -3,12 +3,10 @@ using pumpkin.events;
 using pumpkin.text;
 using DALTETEC.UI;
 using DALTETEC.Core;
-using DALTETEC.DataBinding;
 using pumpkin.geom;
 using DALTETEC.Norronor;
 using UnityEngine;
 using System.Collections.Generic;
-using Uniject.Impl;
 using pumpkin.swf;
 
 public partial class HotRodInterface

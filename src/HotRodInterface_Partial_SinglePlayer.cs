@@ -6,13 +6,11 @@ using pumpkin.events;
 using pumpkin.text;
 using pumpkin.geom;
 
-using Uniject.Impl;
 
 using UnityEngine;
 
 using DALTETEC.UI;
 using DALTETEC.Core;
-using DALTETEC.DataBinding;
 using DALTETEC.Norronor;
 
 public partial class HotRodInterface
@@ -154,7 +152,7 @@ public partial class HotRodInterface
 	{
 		// Closing help goes back to where it came from: during a race the popup layer is removed,
 		// and in state 8 the options panel is shown again.
-		if( State == (int)States.Racing )
+		if( State == IngamePage )
 			RemovePopup();
 		else if( State == 8 )
 			mcOptionsPage.getChildByName<MovieClip>( "mcPanelOptions" ).visible = true;

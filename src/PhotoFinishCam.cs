@@ -42,9 +42,9 @@ public class PhotoFinishCam : MonoBehaviour {
 		DALTETECVector3 startPoint= default(DALTETECVector3), trackDir= default(DALTETECVector3);
 		// The camera stands 1.25 along the track past the finish, 2 units up, looking at the
 		// finish point.
-		RacingManager.Instance.track.EvaluateAt(trackDataClosest.TrackBranch, Gameplay.Instance.FinishTrackPos, 1.25f, trackDataClosest.branchesMask, ref startPoint, ref trackDir);
+		RacingManager.Instance.track.EvaluateAt(trackDataClosest.TrackBranch, Gameplay.Instance.FinishTrackPos, 1.25f, trackDataClosest.branchesMask, out startPoint, out trackDir);
 		DALTETECVector3 lookAtPoint= (DALTETECVector3)vehicleClosest.transform.position;
-		RacingManager.Instance.track.EvaluateAt(trackDataClosest.TrackBranch, Gameplay.Instance.FinishTrackPos, 0.0f, trackDataClosest.branchesMask, ref lookAtPoint, ref trackDir);
+		RacingManager.Instance.track.EvaluateAt(trackDataClosest.TrackBranch, Gameplay.Instance.FinishTrackPos, 0.0f, trackDataClosest.branchesMask, out lookAtPoint, out trackDir);
 
 		transform.position = (Vector3)(startPoint + new DALTETECVector3(0f, 2f, 0f));
 		transform.LookAt((Vector3)lookAtPoint);

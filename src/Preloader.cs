@@ -8,7 +8,6 @@ using UnityEngine;
 using pumpkin.display;
 using pumpkin.events;
 
-using DALTETEC.Utils;
 
 
 [AddComponentMenu("HotRod/Preloader")]
@@ -145,6 +144,10 @@ public class Preloader : MonoBehaviour
         yield return asyncLoad;
 		
 		asyncLoad = null;
+		
+		// Creates the interface and opens the start page once hot_rod is loaded.
+		((UICameraBehaviour)FindObjectOfType(typeof(UICameraBehaviour))).OnStart();
+		HotRodInterface.Instance.OnStart();
 		
 		yield return new WaitForEndOfFrame();
 		

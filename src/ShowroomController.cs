@@ -246,7 +246,7 @@ public class ShowroomController : FiniteStateMachine
 	void OnInitExec( FSMObject self, float time )
 	{
 		initializated = true;
-		HotRodInterface.Instance.State = (int)HotRodInterface.States.SHOWROOM_IDLE;
+		HotRodInterface.Instance.State = (int)HotRodInterface.ShowroomPage;
 		playerRef.GetComponent<VehiclePhysics>().AutoShiftEnabled = false;
 		State = (int)States.SHOWROOM;
 	}

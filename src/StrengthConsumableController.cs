@@ -1,5 +1,5 @@
 using UnityEngine;
-using GameCore;
+using static GameCore;
 
 /// <summary>
 /// Side add-ons are split by child name: "left" versus anything else, each with a "broken" twin.

@@ -27,7 +27,7 @@ public class UICameraBehaviour : MonoBehaviour
 		if (HotRodInterface.Instance != null)
 		{
 			ready = true;
-			HotRodInterface.Instance.State = (int)HotRodInterface.EState.LOADING;
+			HotRodInterface.Instance.State = (int)HotRodInterface.LoadingPage;
 		}
 	}
 	

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using DALTETEC.Core;
-using DALTETEC.Core.Util;
 using DALTETEC.Math;
 
-using HotRod;
 
 public class VehicleController : MonoBehaviour
 {

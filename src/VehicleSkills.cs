@@ -46,7 +46,7 @@ public class VehicleSkills : MonoBehaviour {
 			return;
 		
 		Gameplay gp = Gameplay.Instance;
-		if( gp!=null && gp.State==Gameplay.StateEnum.RUNNING ){
+		if( gp!=null && gp.State==(int)Gameplay.States.RACE ){
 			
 			float dist = vehicleTrackData.TrackPosition - gp.StartTrackPos;
 			

@@ -24,6 +24,15 @@ namespace Classes
 			DASHBOARD	= 15
 		}
 
+		/// <summary>
+		/// Levels passed for the consumables: NONE unequips, NEXT is the bought level.
+		/// </summary>
+		public static class Level
+		{
+			public const int NONE = 0;
+			public const int NEXT = 1;
+		}
+
 		public string	name;
 		public string	id;
 		public int		deliveryTime				= -1;

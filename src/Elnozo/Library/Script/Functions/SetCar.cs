@@ -34,7 +34,7 @@ namespace Elnozo.Library.Script.Functions
 		public object Execute (params object[] paras)
 		{
 			GameCore core = GameCore.Instance;
-			string PID = core.proposalManager.GetProposalId ();
+			int PID = core.proposalManager.GetProposalId ();
 			Classes.Proposal p = core.proposalManager.GetProposalById (PID);
 			// The argument list is indexed by the current proposal's n_current; when it runs past
 			// the list the car stays unchanged.

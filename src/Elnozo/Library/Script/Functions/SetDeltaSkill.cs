@@ -34,7 +34,7 @@ namespace Elnozo.Library.Script.Functions
 		public object Execute (params object[] paras)
 		{
 			GameCore core = GameCore.Instance;
-			string PID = core.proposalManager.GetProposalId ();
+			int PID = core.proposalManager.GetProposalId ();
 			Classes.Proposal p = core.proposalManager.GetProposalById (PID);
 			// Adds percent × n_current of the current skill, e.g. skill 10, argument 5 and
 			// n_current 2 gives 10 + 10 × 0.1 = 11.
