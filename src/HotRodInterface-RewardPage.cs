@@ -8,7 +8,6 @@ using pumpkin.display;
 
 using DALTETEC.UI;
 using pumpkin.events;
-using pumpkin.swf;
 using pumpkin.text;
 using DALTETEC.Core;
 using DALTETEC;

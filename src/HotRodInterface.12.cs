@@ -2,8 +2,6 @@ using UnityEngine;
 using pumpkin.display;
 using pumpkin.events;
 using pumpkin.text;
-using pumpkin.text.utils;
-using pumpkin.swf;
 using CodeTitans.JSon;
 using Classes;
 

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using pumpkin.display;
 using pumpkin.events;
-using pumpkin.geom;
-using pumpkin.swf;
 using pumpkin.text;
 using DALTETEC.Core;
 using DALTETEC.UI;

@@ -2,10 +2,8 @@ using System;
 using UnityEngine;
 
 using pumpkin.display;
-using pumpkin.geom;
 using pumpkin.text;
 using pumpkin.events;
-using pumpkin.swf;
 
 using static Classes.ShowRoom;
 

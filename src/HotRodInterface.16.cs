@@ -4,7 +4,6 @@ using DALTETEC.Core;
 using pumpkin.display;
 using pumpkin.events;
 using pumpkin.text;
-using pumpkin.swf;
 using CodeTitans.JSon;
 
 public partial class HotRodInterface : UIController

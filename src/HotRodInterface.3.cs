@@ -3,11 +3,7 @@ using System;
 using System.Collections.Generic;
 using pumpkin.display;
 using pumpkin.events;
-using pumpkin.geom;
-using pumpkin.globalization;
-using pumpkin.swf;
 using pumpkin.text;
-using pumpkin.tweener;
 using DALTETEC.Core;
 using DALTETEC.UI;
 

@@ -1,9 +1,6 @@
 using System;
 using pumpkin.display;
 using pumpkin.events;
-using pumpkin.external;
-using pumpkin.geom;
-using pumpkin.swf;
 using pumpkin.text;
 using DALTETEC.Math;
 using DALTETEC.Norronor;

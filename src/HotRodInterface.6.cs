@@ -5,7 +5,6 @@ using UnityEngine;
 using pumpkin.display;
 using pumpkin.events;
 using pumpkin.text;
-using pumpkin.geom;
 using DALTETEC.UI;
 using Classes;
 

@@ -1,8 +1,6 @@
 using Classes;
 using pumpkin.display;
 using pumpkin.events;
-using pumpkin.geom;
-using pumpkin.swf;
 using pumpkin.text;
 using DALTETEC.UI;
 using System.Collections.Generic;

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
-using pumpkin.swf;
 using pumpkin.display;
 using pumpkin.events;
 using pumpkin.text;
-using pumpkin.utils;
 using DALTETEC.UI;
 using Classes;
 

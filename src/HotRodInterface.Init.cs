@@ -3,10 +3,8 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using pumpkin.swf;
 using pumpkin.display;
 using pumpkin.events;
-using pumpkin.geom;
 using pumpkin.text;
 
 using Classes;

@@ -4,7 +4,6 @@ using DALTETEC.UI;
 using pumpkin.display;
 using pumpkin.text;
 using pumpkin.events;
-using pumpkin.swf;
 
 public partial class HotRodInterface {
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using pumpkin.display;
 using pumpkin.events;
 using pumpkin.text;
-using pumpkin.utils;
 
 using Prefs = Supporting.Prefs;
 using static Gameplay;

@@ -1,7 +1,6 @@
 using pumpkin.display;
 using pumpkin.events;
 using pumpkin.text;
-using pumpkin.swf;
 
 using System;
 using System.Collections.Generic;

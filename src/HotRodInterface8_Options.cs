@@ -10,7 +10,6 @@ using Json = CodeTitans.JSon;
 using pumpkin.display;
 using pumpkin.events;
 using pumpkin.text;
-using pumpkin.swf;
 
 using DALTETEC.UI;
 using DALTETEC.Core;

@@ -2,8 +2,6 @@ using UnityEngine;
 using pumpkin.events;
 using pumpkin.display;
 using pumpkin.text;
-using pumpkin.swf;
-using pumpkin.geom;
 using Classes;
 using DALTETEC.Norronor;
 

@@ -3,7 +3,6 @@ using System;
 using pumpkin.display;
 using pumpkin.events;
 using pumpkin.text;
-using pumpkin.geom;
 using DALTETEC.UI;
 using DALTETEC.Core;
 using DALTETEC.Norronor;

@@ -1,7 +1,6 @@
 using pumpkin.display;
 using pumpkin.events;
 using pumpkin.text;
-using pumpkin.geom;
 
 
 using UnityEngine;

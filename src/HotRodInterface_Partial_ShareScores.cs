@@ -3,11 +3,9 @@ using pumpkin.events;
 using pumpkin.text;
 using DALTETEC.UI;
 using DALTETEC.Core;
-using pumpkin.geom;
 using DALTETEC.Norronor;
 using UnityEngine;
 using System.Collections.Generic;
-using pumpkin.swf;
 
 public partial class HotRodInterface
 {

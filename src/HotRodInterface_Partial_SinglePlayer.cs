@@ -4,7 +4,6 @@ using System;
 using pumpkin.display;
 using pumpkin.events;
 using pumpkin.text;
-using pumpkin.geom;
 
 
 using UnityEngine;

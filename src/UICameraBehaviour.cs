@@ -1,7 +1,4 @@
 using UnityEngine;
-using pumpkin.graphics;
-using pumpkin.tasking;
-using pumpkin.tween;
 using pumpkin.ui;
 
 using DALTETEC.Norronor;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using pumpkin.display;
 using pumpkin.events;
-using pumpkin.swf;
 using DALTETEC.Math;
 
 namespace pumpkin.ui

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using pumpkin.display;
-using pumpkin.geom;
 using pumpkin.events;
 using pumpkin.ui;
 

@@ -1,0 +1,6 @@
+/// <summary>
+/// A control of the old in-game pause interface.
+/// </summary>
+public class Button
+{
+}
