@@ -47,7 +47,7 @@ public partial class HotRodInterface
         if (test_mode)
         {
             // Delivery ready handling
-            if ((time - deliveryStatusUpdateTimer) > 1.0f)
+            if ((time - deliveryStatusUpdateTimer) > 1.0f && mcPubPageShowroomBtIco != null)
             {
                 deliveryStatusUpdateTimer = time;
                 bool deliveryStatusChanged = UpdateBtnsDeliveryStatus(mcPubPageShowroomBtIco, mcPubPageGarageBtIco);

@@ -199,7 +199,7 @@ public class Preloader : MonoBehaviour
     
     public void OnMainLevelLoaded()
 	{
-		InitPreloader(100);
+		if (mcLoadingBar != null) mcLoadingBar.gotoAndStop(100); else InitPreloader(100);
 	}
 	
 	private void Update()
