@@ -86,9 +86,12 @@ namespace Game.Tests
 			string stats = GameRun.Do("tap btOptions", "tap btStats", "screen");
 			Assert.StartsWith("page: 12 StatsPage", stats);
 			Assert.Contains("tfLabel: 1350", stats);
-			foreach (string row in new[] { "Coins earned\n        tfRow2Value: 500", "Coins spent\n        tfRow3Value: 150", "Crowns earned\n        tfRow4Value: 2", "Crowns spent\n        tfRow5Value: 1", "Ramp jumps\n        tfRow7Value: 4", "Perfect starts\n        tfRow3Value: 25%", "Perfect shifts\n        tfRow4Value: 67%", "Top speed (mph)\n        tfRow6Value: 62.13" })
+			string[] panels = stats.Split("StatsPanel");
+			Assert.Equal(4, panels.Length);
+			// Coins and crowns earned and spent; ramp jumps; perfect starts 2/8, perfect shifts 2/3; 100 km/h in mph.
+			foreach ((int panel, string row) in new[] { (1, "tfRow2Value: 500"), (1, "tfRow3Value: 150"), (1, "tfRow4Value: 2"), (1, "tfRow5Value: 1"), (2, "tfRow7Value: 4"), (3, "tfRow3Value: 25%"), (3, "tfRow4Value: 67%"), (3, "tfRow6Value: 62.13") })
 			{
-				Assert.True(stats.Replace("\r", "").Contains(row), stats);
+				Assert.Contains(row, panels[panel]);
 			}
 		}
 
