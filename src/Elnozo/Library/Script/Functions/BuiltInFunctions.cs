@@ -148,6 +148,9 @@ namespace Elnozo.Library.Script.Functions {
             fn = new BoughtCar();
             _functions.Add(fn.Name, fn);
 
+            fn = new IF();
+            _functions.Add(fn.Name, fn);
+
         
         }
 
