@@ -76,21 +76,24 @@ namespace Game.Tests
 		[Fact]
 		public void ActionsChangeChannelAndEpisode()
 		{
-			GameRun.Start("currentEpisode", "EPISODE1");
+			// H1's changechannel runs when it is done: G2 takes the garage channel's place.
+			GameRun.Start("currentEpisode", "EPISODE1", "proposals", "H1;G1");
 			ProposalManager pm = GameCore.Instance.proposalManager;
-			Assert.Contains("G1", Proposals());
-			Assert.True(Run("ChangeChannel(\"garage\",\"G2\")"));
-			Assert.DoesNotContain("G1", Proposals().Split(';'));
+			Assert.Equal("H1", pm.GetProposalById(pm.GetProposalId()).id);
+			Assert.True(pm.OnProposalDone());
+			Assert.Equal("H1;G2", Proposals());
 			Assert.Equal("garage", pm.GetProposalFromDictionaryById("G2").channel);
-			Assert.Contains("G2", Proposals().Split(';'));
 
-			// An unknown episode changes nothing.
+			// B4's next entry #ChangeEpisode("EPISODE1") marks the tutorial done and brings in the
+			// episode's list; an unknown episode changes nothing.
+			GameRun.Start("proposals", "B4");
+			pm = GameCore.Instance.proposalManager;
 			Assert.True(Run("#ChangeEpisode(\"NOWHERE\")"));
+			Assert.Equal("B4", Proposals());
+			pm.LoadNextProposals();
 			Assert.Equal("EPISODE1", pm.CurrentEpisodeStr);
-			Assert.True(Run("#ChangeEpisode(\"EPISODE13\")"));
-			Assert.Equal("EPISODE13", pm.CurrentEpisodeStr);
-			Assert.Equal(new[] { "M6", "R3" }, Proposals().Split(';').OrderBy(s => s));
-			Assert.True(Run("#EpisodeDone(\"EPISODE1\")"));
+			Assert.True(Run("#EpisodeDone(\"EPISODE0\")"));
+			Assert.Equal(12, pm.ProposalsCount());
 		}
 
 		[Theory]
