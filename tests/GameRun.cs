@@ -18,6 +18,7 @@ namespace Game.Tests
 		{
 			PlayerLoop.Reset();
 			typeof(HotRodInterface).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(TimeManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Environment.ProcessId + ".prefs");
 			PlayerPrefs.DeleteAll();
 			for (int i = 0; i + 1 < prefs.Length; i += 2)
