@@ -12,10 +12,16 @@ namespace pumpkin.display
 
 		static Stage stage { get { return MovieClipOverlayCameraBehaviour.instance.stage; } }
 
-		/// <summary>The top-most visible clip of that name whose ancestors are all visible, or null.</summary>
+		/// <summary>The top-most visible clip of that name whose ancestors are all visible, or null; "a/b" is a b inside an a.</summary>
 		public static MovieClip FindVisible(string name)
 		{
-			return Find(stage, name);
+			DisplayObject d = stage;
+			foreach (string part in name.Split('/'))
+			{
+				if (d == null) return null;
+				d = Find(d, part);
+			}
+			return (MovieClip)d;
 		}
 
 		static MovieClip Find(DisplayObject d, string name)
