@@ -38,7 +38,7 @@ public class EnergyManager : MonoBehaviour
 		if (energyValue - timePassed < 0)
 		{
             hpGain += 10f;
-            energyValue = secondsForEnergyUnit + (energyValue - timePassed);
+            energyValue = secondsForEnergyUnitWhenClosed + (energyValue - timePassed);
 		}
 		else
 		{
