@@ -204,7 +204,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 		}
 		// Runs on every page, even those with no branch above; the repair clip scale comes from
 		// energy as a percentage, e.g. energy 75 gives 0.75, and it is clamped to 0..1.
-		repairing = true;
+		repairing = mcPopupRepair.visible;
 		repairMaxTemp = GameCore.Instance.showRoom.selectedVehicle._energy * 0.01f;
 		UpdateRepairClipScale(Mathf.Clamp01(repairMaxTemp));
 	}
