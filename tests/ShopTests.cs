@@ -86,6 +86,7 @@ namespace Game.Tests
 			for (int i = 0; i < 6; i++)
 			{
 				infos.Add(new GoogleSkuInfo { productId = "purchase_crowns_" + i, price = "$" + i + ".99", title = "crowns " + i, type = "inapp" });
+				infos.Add(new GoogleSkuInfo { productId = "purchase_money_" + i, price = "$" + i + ".49", title = "coins " + i, type = "inapp" });
 			}
 			Raise("queryInventorySucceededEvent", new List<GooglePurchase>(), infos);
 
@@ -115,6 +116,13 @@ namespace Game.Tests
 			Assert.Contains("tfLabel: 20", done);
 			Assert.False(TimeManager.Instance.MasterSource.IsPaused);
 			Assert.Equal(20, GameCore.Instance.Crowns);
+
+			// Coin lots start at button 1 with purchase_money_0: the third lot sells purchase_money_1 for 5,000.
+			Assert.Contains("tfValue: $1.49", GameRun.Do("tap mcMoneyBar/btPlus", "tap mcItem3/btItemBuy", "screen"));
+			Dispatch("getJarBuyWithGoogle");
+			Raise("consumePurchaseSucceededEvent", new GooglePurchase { productId = "purchase_money_1" });
+			Assert.Equal(5000, GameCore.Instance.Money);
+			GameRun.Do("tap mcPopupNegativePubPageOk");
 		}
 	}
 }
