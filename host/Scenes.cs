@@ -277,6 +277,7 @@ namespace Host
 			root.AddComponent<LevelRoot>();
 			Gameplay gameplay = Make("Gameplay", root.transform).AddComponent<Gameplay>();
 			gameplay.carEnv = new Cubemap();
+			gameplay.gameObject.AddComponent<CheatsManager>();
 			Transform markers = Make("Markers", root.transform).transform;
 			gameplay.start = Marker("start", markers, 0f, 50f);
 			gameplay.finishQuarterMile = Marker("finishQuarterMile", markers, 0f, 50f + 402f);

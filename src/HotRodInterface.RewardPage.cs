@@ -377,6 +377,10 @@ public partial class HotRodInterface {
                 game_core.energyManager.ActivateEnergyManager();
 
                 rewardBtnsShowDone = true;
+                btLeave.visible = true;
+                if(btTryAgain != null) {
+                    btTryAgain.visible = !proposalFinishedWithSuccess;
+                }
 
                 game_core.SavePlayerPrefsStatus();
                 game_core.proposalManager.SaveProposals();
