@@ -1479,6 +1479,11 @@ public class GameCore : MonoBehaviour
 		
 		yield return new WaitForEndOfFrame();
 		LevelRoot.Instance.BroadcastMessage("OnGarageStarted");
+		
+		// The garage scene is the backdrop; once its page is up the final reward page replaces it.
+		while(HotRodInterface.Instance.State != HotRodInterface.GaragePage)
+			yield return null;
+		HotRodInterface.Instance.State = (int)HotRodInterface.FinalRewardPage;
 	}
 	
 	public void LoadGarageFromLevel()

@@ -323,7 +323,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 		
 		if (proposalToLook != null)
 		{
-			proposalToLook = null;
+			proposalToLookAccomplishedPopupTimer = time;
 		}
 		
 		// An override position replaces the restored scroll index only for the category about to

@@ -749,6 +749,7 @@ public partial class HotRodInterface {
         if (haveToSubmitScore && time - stateEnterTime > 1f) {
             if ((mcFade != null && mcFade.alpha == 0) || mcFade == null) {
                 haveToSubmitScore = false;
+                ShowContinueButtons();
             }
         }
 
