@@ -265,7 +265,7 @@ public partial class HotRodInterface : UIController
 		else if (noMoreRespect)
 		{
 			GameSounds.Instance.PlayClickSound();
-			ShowShopPopup(HotRodInterface.CurrencyType.Crowns,Localizations.Instance.getString("popup_no_crowns"));
+			ShowPopupNegativePubPage(NegativePopupType.not_enough_respect,string.Empty);
 		}		
 		else if (noAddon && currentProposal.type != ProposalType.BUY)
 		{

@@ -20,13 +20,13 @@ public partial class HotRodInterface : UIController
 		
 		OnPubPageAnimEnter(null, false);
 
-		if(!GameCore.Instance._garageLocked)
+		if(!GameCore.Instance._showroomLocked)
 		{
 			SetupButton(btShowroom, OnBtShowRoomRelease);
 			btShowroom.parent.visible = true;
 		}
 
-		if(!GameCore.Instance._showroomLocked)
+		if(!GameCore.Instance._garageLocked)
 		{
 			SetupButton(btGarage, OnBtGarageRelease);
 			btGarage.parent.visible = true;
