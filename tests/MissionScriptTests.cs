@@ -27,7 +27,7 @@ namespace Game.Tests
 		{
 			// M4 needs #MissionDone("O1","H1") and only O1 is done: refused with the mission popup.
 			// The map's welcome tutorial is marked seen, so its popup doesn't hold the input.
-			GameRun.Start("currentEpisode", "EPISODE1", "tutorialWelcomeToMap", "0", "proposals", "M4", "proposalsCompleted", "O1");
+			GameRun.Start("currentEpisode", "EPISODE1", "tutorialWelcomeToMap", "0", "tutorialStarsWon", "0", "proposals", "M4", "proposalsCompleted", "O1");
 			string screen = GameRun.Do("tap btStartPagePlay", "wait 2", "tap btNext", "wait 1", "screen");
 			Assert.Equal(HotRodInterface.PubPage, GameRun.Page);
 			Assert.Contains("tfText: Finish the other missions first.", screen);
