@@ -4,8 +4,9 @@ using DALTETEC.Math;
 /// <summary>
 /// Drives a car toward targetPosition at targetSpeed by writing its VehicleInputs each physics step:
 /// steering toward the target, full throttle below the target speed (times skill), braking above it or
-/// while forceBrake is set. With a target speed of 0 it brakes to a stop and then leaves the throttle to
-/// others, so a standing car can be revved. IsStuck is raised when the car stays still under throttle.
+/// while forceBrake is set. A negative target speed sets no limit: full throttle times skill. With a
+/// target speed of 0 it brakes to a stop and then leaves the throttle to others, so a standing car can be
+/// revved. IsStuck is raised when the car stays still under throttle.
 /// </summary>
 public class GameVehicleAI : MonoBehaviour
 {
@@ -54,6 +55,8 @@ public class GameVehicleAI : MonoBehaviour
 		float speed = physics.CurrentSpeed;
 		if (forceBrake)
 			inputs.Throttle = -1.0f;
+		else if (targetSpeed < 0.0f)
+			inputs.Throttle = Mathf.Clamp01(skill);
 		else if (targetSpeed > 0.0f)
 			inputs.Throttle = speed < targetSpeed ? Mathf.Clamp01((targetSpeed - speed) * 0.5f) * Mathf.Clamp01(skill) : -Mathf.Clamp01((speed - targetSpeed) * 0.2f);
 		else if (Mathf.Abs(speed) > 0.5f)

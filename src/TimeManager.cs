@@ -2,8 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// The game clock. MasterSource advances once a frame by the engine's frame time, scaled by
-/// its TimeMultiplier (slow motion) and stopped while paused. A hidden object that survives
-/// level loads ticks it in the normal update loop; it is made on first use.
+/// its TimeMultiplier (slow motion) and stopped while paused; the engine's time scale follows it, so
+/// physics slows and stops with it. A hidden object that survives level loads ticks it in the normal
+/// update loop; it is made on first use, and again when the engine was reset.
 /// </summary>
 public class TimeManager
 {
@@ -22,7 +23,12 @@ public class TimeManager
 		public float TimeMultiplier
 		{
 			get { return multiplier; }
-			set { multiplier = value < 0f ? 0f : value; }
+			set
+			{
+				multiplier = value < 0f ? 0f : value;
+				if (!IsPaused)
+					Time.timeScale = multiplier;
+			}
 		}
 
 		/// <summary>
@@ -34,6 +40,7 @@ public class TimeManager
 				return;
 			IsPaused = true;
 			DeltaTime = 0f;
+			Time.timeScale = 0f;
 			Notify("OnPause");
 		}
 
@@ -45,6 +52,7 @@ public class TimeManager
 			if (!IsPaused)
 				return;
 			IsPaused = false;
+			Time.timeScale = multiplier;
 			Notify("OnResume");
 		}
 
@@ -78,7 +86,7 @@ public class TimeManager
 	{
 		get
 		{
-			if (instance == null)
+			if (instance == null || instance.ticker == null)
 				instance = new TimeManager();
 			if (instance.ticker == null)
 			{

@@ -87,6 +87,8 @@ namespace UnityEngine
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
+		/// <summary>Scales the physics steps only (0 stops them); frame time and Update are not scaled.</summary>
+		public static float timeScale { get; set; } = 1f;
 		public static float realtimeSinceStartup { get { return time; } }
 		public static int frameCount { get; internal set; }
 	}

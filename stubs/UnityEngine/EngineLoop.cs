@@ -116,7 +116,7 @@ namespace UnityEngine
 				foreach (KeyValuePair<string, AsyncOperation> l in loads) { LoadScene(l.Key); l.Value.progress = 1f; l.Value.isDone = true; }
 			}
 			StartPass();
-			fixedAcc += dt;
+			fixedAcc += dt * Time.timeScale;
 			while (fixedAcc >= Time.fixedDeltaTime - 1e-5f)
 			{
 				float f = Time.fixedDeltaTime;

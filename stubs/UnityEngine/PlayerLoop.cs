@@ -56,6 +56,7 @@ namespace UnityEngine
 			Time.time = Time.deltaTime = 0f;
 			Time.frameCount = 0;
 			Time.fixedDeltaTime = 0.02f;
+			Time.timeScale = 1f;
 			Input.Clear();
 			Screen.width = 1024;
 			Screen.height = 768;
