@@ -11,8 +11,8 @@ namespace Host
 	/// <summary>
 	/// The player's hands: one command a line, run against the live game.
 	/// tap NAME, hold NAME SECONDS, key KEY, tilt X, wait SECONDS, screen, quit.
-	/// A touch holds the pointer down and enters the clip, presses it, releases it and leaves it, as a
-	/// finger does.
+	/// A touch holds the pointer down and enters the clip, presses it, releases it and, a frame later,
+	/// leaves it, as a finger does.
 	/// </summary>
 	public static class Commands
 	{
@@ -56,8 +56,9 @@ namespace Host
 					}
 					Input.SetMouseButton(0, false);
 					StageDriver.Release(p[1]);
+					PlayerLoop.Step(Frame);
 					mc.fireEvent(new MouseEvent(MouseEvent.MOUSE_LEAVE, true, false));
-					PlayerLoop.Run(p.Length == 3 ? 0.1f : 0.5f, Frame);
+					PlayerLoop.Run((p.Length == 3 ? 0.1f : 0.5f) - Frame, Frame);
 					break;
 				case "key/2":
 					KeyCode key;
