@@ -2,6 +2,10 @@ using UnityEngine;
 
 public class CheatsManager : MonoBehaviour {
 	
+	void Update() {
+		HandleCheats();
+	}
+	
 	/// <summary>
 	/// Debug keys K and H end the race well or badly; nothing happens without a Gameplay instance.
 	/// </summary>

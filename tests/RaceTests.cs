@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Races and special events, played from the map through the level scene to the reward page.
+	/// </summary>
+	public class RaceTests
+	{
+		static readonly string[] Tutorials = { "WelcomeToMap", "TapToStart", "Maintenance", "LockedEvents", "SpecialDriftAtStart", "SpecialRampAtStart", "SpecialTwoWheelsAtStart", "ClickOnMap", "Start", "ChangeGear", "Nitro", "Tilt", "Reward", "Damage", "StarsWon", "CrownsWon", "Unlock", "SpecialTimeattack", "SpecialSlalom", "SpecialCrash", "SpecialDrift", "SpecialRamp", "SpecialTwoWheels", "Showroom", "Garage", "CarDamaged", "Consumable" };
+
+		/// <summary>Episode 1 with every tutorial seen, plus the given prefs.</summary>
+		static void StartEpisode1(params string[] prefs)
+		{
+			List<string> p = new List<string> { "currentEpisode", "EPISODE1" };
+			foreach (string t in Tutorials)
+			{
+				p.Add("tutorial" + t);
+				p.Add("0");
+			}
+			p.AddRange(prefs);
+			GameRun.Start(p.ToArray());
+		}
+
+		/// <summary>Opens the map and accepts the proposal that many right-steps from the first.</summary>
+		static void Accept(int rights)
+		{
+			GameRun.Do("tap btStartPagePlay");
+			for (int i = 0; i < rights; i++)
+			{
+				GameRun.Do("tap btRight");
+			}
+			GameRun.Do("tap btNext", "wait 1");
+		}
+
+		static Classes.Proposal Current
+		{
+			get { return GameCore.Instance.proposalManager.GetProposalById(GameCore.Instance.proposalManager.GetProposalId()); }
+		}
+
+		[Fact]
+		public void ATimeAttackRunFromAcceptToRewardSavesTheRaceDamage()
+		{
+			StartEpisode1();
+			Accept(1);
+			Assert.Equal("O1", Current.id);
+			Assert.Equal(Gameplay.GameplayType.TIMEATTACK, Gameplay.Instance.gameplayType);
+			GameRun.Do("hold mcGas 3.5", "wait 3", "tap mcShiftUp", "wait 2", "tap mcShiftUp", "wait 3", "tap mcShiftUp", "wait 4", "tap mcShiftUp");
+			for (int i = 0; i < 20 && Gameplay.Instance != null && Gameplay.Instance.State != (int)Gameplay.States.ENDRACE; i++)
+			{
+				GameRun.Do("wait 1");
+			}
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+			GameRun.Do("wait 6");
+			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
+			Assert.Equal(90, GameCore.Instance.showRoom.selectedVehicle._energy);
+			Assert.Equal(1, Current.n_done);
+		}
+
+		[Fact]
+		public void TheTutorialRaceAgainstTheAiIsLostByTheCheatKeyAndRestartsThenWonToTheReward()
+		{
+			GameRun.Start();
+			GameRun.Do("tap btStartPagePlay", "wait 3", "tap mcPopupNegativePubPageOk", "tap btNext", "wait 1");
+			Assert.Equal("B1", Current.id);
+			Assert.NotNull(Gameplay.Instance.aiRef);
+			GameRun.Do("hold mcGas 0.5", "wait 1", "tap mcText", "key H");
+			Assert.Equal(Gameplay.GameOverType.RACELOST, Gameplay.Instance.gameOverType);
+			GameRun.Do("wait 2");
+			Assert.Equal((int)Gameplay.States.WAITFORSTART, Gameplay.Instance.State);
+			GameRun.Do("wait 3", "hold mcGas 0.5", "wait 1", "tap mcText", "key K");
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+			GameRun.Do("wait 6");
+			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
+		}
+
+		[Fact]
+		public void TheAiCarDrivesAndThePauseStopsBothCarsUntilResumeThenExitReturnsToTheMap()
+		{
+			StartEpisode1();
+			Accept(1);
+			GameRun.Do("hold mcGas 3.5", "wait 2", "tap btPause");
+			Rigidbody car = Gameplay.Instance.playerRef.rigidbody;
+			float z = car.position.z;
+			Assert.True(car.velocity.z > 5f);
+			GameRun.Do("wait 2");
+			Assert.Equal(z, car.position.z);
+			GameRun.Do("tap btResume", "wait 1");
+			Assert.True(car.position.z > z + 5f);
+			GameRun.Do("tap btPause", "tap btRestart", "wait 1");
+			Assert.Equal((int)Gameplay.States.WAITFORSTART, Gameplay.Instance.State);
+			GameRun.Do("wait 3", "hold mcGas 3.5", "wait 1", "tap btPause", "tap btExit", "wait 5");
+			Assert.Equal(HotRodInterface.PubPage, GameRun.Page);
+		}
+
+		[Fact]
+		public void ATimeLimitPassedEndsTheRunAsLost()
+		{
+			StartEpisode1();
+			GameRun.Do("tap btStartPagePlay", "tap btRight");
+			Current.proposalObjective.timeLimit[0] = 3f;
+			GameRun.Do("tap btNext", "wait 1", "hold mcGas 3.5", "wait 5");
+			Assert.Equal(Gameplay.GameplayStatus.ENDBAD, Gameplay.Instance.status);
+			Assert.Equal(Gameplay.GameOverType.TIMESUP, Gameplay.Instance.gameOverType);
+		}
+
+		[Fact]
+		public void ABoostBoughtInRaceCostsItsPriceAndIsEquipped()
+		{
+			StartEpisode1("garageLocked", "0", "money", "1000", "first_boosts", "0");
+			Accept(1);
+			GameRun.Do("tap btItemBuy");
+			Assert.Equal(960, GameCore.Instance.Money);
+			Assert.Equal(1, GameCore.Instance.showRoom.selectedVehicle._tyresRaces);
+		}
+	}
+}
