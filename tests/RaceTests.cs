@@ -77,7 +77,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheAiCarDrivesAndThePauseStopsBothCarsUntilResumeThenExitReturnsToTheMap()
+		public void TheAiCarCrossingTheFinishFirstLosesTheRaceForAPlayerWhoNeverShifts()
+		{
+			GameRun.Start();
+			GameRun.Do("tap btStartPagePlay", "wait 3", "tap mcPopupNegativePubPageOk", "tap btNext", "wait 1", "hold mcGas 0.5", "wait 1", "tap mcText", "hold mcGas 3.4", "wait 0.6");
+			for (int i = 0; i < 60 && Gameplay.Instance.status == Gameplay.GameplayStatus.PLAY; i++)
+			{
+				GameRun.Do(TimeManager.Instance.MasterSource.IsPaused ? "tap mcText" : "wait 1");
+			}
+			Assert.Equal(Gameplay.GameOverType.RACELOST, Gameplay.Instance.gameOverType);
+			Assert.True(Gameplay.Instance.aiRef.GetComponent<VehicleTrackData>().TrackPosition > Gameplay.Instance.FinishTrackPos);
+			Assert.True(Gameplay.Instance.playerRef.GetComponent<VehicleTrackData>().TrackPosition < Gameplay.Instance.FinishTrackPos);
+			Assert.Equal(1, Gameplay.Instance.playerRef.GetComponent<VehiclePhysics>().GearBox.CurrentGear);
+		}
+
+		[Fact]
+		public void ThePauseStopsTheCarUntilResumeThenRestartAndExitReturnToTheMap()
 		{
 			StartEpisode1();
 			Accept(1);
