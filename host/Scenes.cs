@@ -255,9 +255,12 @@ namespace Host
 
 		/// <summary>
 		/// A level: the race camera with its behaviours, and the level root holding the race logic with its
-		/// markers and the props of every special mode, which the gameplay thins out for the event played.
+		/// markers, the ground the loose props rest on (just below the cars, which ride on the vehicle model's
+	/// own ground plane) and the props of every special mode, which the gameplay thins out for the event
+	/// played.
 		/// The track runs from the origin along +Z; the start is at 50 m. The drift run starts 375 m further
-	/// on, so its wall stands near the half-mile finish, leaving room to reach the braking speed.
+	/// on, so its wall stands past the half-mile finish, which a car too slow to brake crosses first. The
+	/// fire ring slides to 118 m from its root when the run starts, past the fire ramp.
 		/// </summary>
 		static void BuildLevel()
 		{
@@ -283,8 +286,9 @@ namespace Host
 			gameplay.finishQuarterMile = Marker("finishQuarterMile", markers, 0f, 50f + 402f);
 			gameplay.finishHalfMile = Marker("finishHalfMile", markers, 0f, 50f + 804f);
 			gameplay.finishMile = Marker("finishMile", markers, 0f, 50f + 1609f);
-			gameplay.driftTrackEnd = Marker("driftTrackEnd", markers, 0f, 50f + 800f);
+			gameplay.driftTrackEnd = Marker("driftTrackEnd", markers, 0f, 50f + 860f);
 
+			Make("Ground", root.transform, new Vector3(0f, -0.55f, 1000f)).AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 2200f);
 			Transform slalom = Make("SLALOM", root.transform).transform;
 			for (int n = 2; n <= 8; n++)
 			{
@@ -311,7 +315,7 @@ namespace Host
 			}
 			Trigger<RampTrigger>("Ramp", Make("RAMPS", root.transform).transform, 250f, new Vector3(6f, 2f, 8f));
 			Trigger<RampTrigger>("Ramp", Make("TWOWHEELSRAMP", root.transform).transform, 250f, new Vector3(6f, 2f, 8f));
-			GameObject wall = Marker("Wall", Make("DRIFT", root.transform).transform, 0f, 50f + 790f).gameObject;
+			GameObject wall = Marker("Wall", Make("DRIFT", root.transform).transform, 0f, 50f + 850f).gameObject;
 			wall.AddComponent<BoxCollider>().size = new Vector3(20f, 4f, 1f);
 			wall.AddComponent<WallCollision>();
 			Transform bonuses = Make("BONUSES", root.transform).transform;
@@ -327,7 +331,7 @@ namespace Host
 			Transform ring = Make("Ring", Marker("FireRingStructure", fire, 0f, 300f).transform, new Vector3(0f, 4f, 300f)).transform;
 			Mesh(Make("RingGfx", ring, new Vector3(0f, 4f, 300f)), "fire_ring");
 			Trigger<FireRingTrigger>("FireRing", ring, 300f, new Vector3(6f, 6f, 1f)).transform.position = new Vector3(0f, 4f, 300f);
-			Trigger<RampTrigger>("Ramp", fire, 270f, new Vector3(6f, 2f, 8f));
+			Trigger<RampTrigger>("Ramp", fire, 90f, new Vector3(6f, 2f, 8f));
 			Make("connectedRb", root.transform, new Vector3(0f, 0f, 150f));
 			root.AddComponent<CheatsManager>();
 			Transform slides = Make("SlideShow", root.transform).transform;
