@@ -41,22 +41,40 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ATimeAttackRunFromAcceptToRewardSavesTheRaceDamage()
+		public void ATimeAttackRunFromAcceptToRewardScoresAPerfectStartShiftsAndSpeedAndSavesTheRaceDamage()
 		{
 			StartEpisode1();
 			Accept(1);
 			Assert.Equal("O1", Current.id);
 			Assert.Equal(Gameplay.GameplayType.TIMEATTACK, Gameplay.Instance.gameplayType);
-			GameRun.Do("hold mcGas 3.5", "wait 3", "tap mcShiftUp", "wait 2", "tap mcShiftUp", "wait 3", "tap mcShiftUp", "wait 4", "tap mcShiftUp");
-			for (int i = 0; i < 20 && Gameplay.Instance != null && Gameplay.Instance.State != (int)Gameplay.States.ENDRACE; i++)
-			{
-				GameRun.Do("wait 1");
-			}
+			GameRun.Do("hold mcGas 3.5", "wait 3.5", "tap mcShiftUp", "wait 1.7", "tap mcShiftUp", "wait 2.7", "tap mcShiftUp", "wait 4.3", "tap mcShiftUp", "wait 8");
+			Assert.Equal((int)Gameplay.States.ENDRACE, Gameplay.Instance.State);
 			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
-			GameRun.Do("wait 6");
+			GameRun.Do("wait 4");
+			HotRodInterface ui = HotRodInterface.Instance;
 			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
+			Assert.Equal(new float[] { 1f, 1f, 1f, 1f, 1f }, new float[] { ui.startEvaluation, ui.shiftEvaluation, ui.speedEvaluation, ui.safetyEvaluation, ui.controlEvaluation });
 			Assert.Equal(90, GameCore.Instance.showRoom.selectedVehicle._energy);
 			Assert.Equal(1, Current.n_done);
+		}
+
+		[Fact]
+		public void ASlalomPinHitLosesAndCostsEnergyAndARunWithoutShiftsScoresLowShiftAndSpeed()
+		{
+			StartEpisode1();
+			Accept(2);
+			Assert.Equal(Gameplay.GameplayType.SLALOM, Gameplay.Instance.gameplayType);
+			GameRun.Do("hold mcGas 3.5", "wait 8");
+			Assert.Equal(Gameplay.GameplayStatus.ENDBAD, Gameplay.Instance.status);
+			Assert.True(Gameplay.Instance.playerRef.GetComponent<VehicleController>().energy < 100f);
+			GameRun.Do("wait 35");
+			HotRodInterface ui = HotRodInterface.Instance;
+			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
+			Assert.Equal(0f, ui.speedEvaluation);
+			Assert.InRange(ui.shiftEvaluation, 0.6f, 0.7f);
+			Assert.InRange(ui.safetyEvaluation, 0.6f, 0.8f);
+			Assert.InRange(ui.controlEvaluation, 0.5f, 0.9f);
+			Assert.Equal(88, GameCore.Instance.showRoom.selectedVehicle._energy);
 		}
 
 		[Fact]
