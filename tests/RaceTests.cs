@@ -110,10 +110,13 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ThePauseStopsTheCarUntilResumeThenRestartAndExitReturnToTheMap()
+		public void ABoostBoughtAtTheStartCostsItsPriceAndThePauseStopsTheCarUntilResumeThenRestartAndExitReturnToTheMap()
 		{
-			StartEpisode1();
+			StartEpisode1("garageLocked", "0", "money", "1000", "first_boosts", "0");
 			Accept(1);
+			GameRun.Do("tap btItemBuy");
+			Assert.Equal(960, GameCore.Instance.Money);
+			Assert.Equal(1, GameCore.Instance.showRoom.selectedVehicle._tyresRaces);
 			GameRun.Do("hold mcGas 3.5", "wait 2", "tap btPause");
 			Rigidbody car = Gameplay.Instance.playerRef.rigidbody;
 			float z = car.position.z;
@@ -129,6 +132,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void BurnoutStartedAsTheCheatPageDoesEndsWellWhenTheBurnoutEnds()
+		{
+			StartEpisode1();
+			GameRun.Do("tap btStartPagePlay", "tap btRight");
+			GameCore.Instance.GameplayType = Gameplay.GameplayType.BURNOUT;
+			GameCore.Instance.LoadLevel();
+			GameRun.Do("wait 1", "hold mcGas 3.5", "wait 7", "hold mcGas 1", "wait 1", "hold mcGas 1", "wait 3");
+			Assert.Equal((int)Gameplay.States.ENDRACE, Gameplay.Instance.State);
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+			GameRun.Do("wait 5");
+			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
+		}
+
+		[Fact]
 		public void ATimeLimitPassedEndsTheRunAsLost()
 		{
 			StartEpisode1();
@@ -137,16 +154,6 @@ namespace Game.Tests
 			GameRun.Do("tap btNext", "wait 1", "hold mcGas 3.5", "wait 5");
 			Assert.Equal(Gameplay.GameplayStatus.ENDBAD, Gameplay.Instance.status);
 			Assert.Equal(Gameplay.GameOverType.TIMESUP, Gameplay.Instance.gameOverType);
-		}
-
-		[Fact]
-		public void ABoostBoughtInRaceCostsItsPriceAndIsEquipped()
-		{
-			StartEpisode1("garageLocked", "0", "money", "1000", "first_boosts", "0");
-			Accept(1);
-			GameRun.Do("tap btItemBuy");
-			Assert.Equal(960, GameCore.Instance.Money);
-			Assert.Equal(1, GameCore.Instance.showRoom.selectedVehicle._tyresRaces);
 		}
 	}
 }
