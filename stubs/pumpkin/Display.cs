@@ -18,15 +18,35 @@ namespace pumpkin.display
 		public DisplayObjectContainer parent { get; internal set; }
 		internal readonly List<DisplayObject> kids = new List<DisplayObject>();
 
-		/// <summary>The direct child of that name; made on first use (a TextField for "tf*" names, else a MovieClip).</summary>
+		/// <summary>
+		/// The direct child of that name; made on first use (a TextField for "tf*" names, else a MovieClip).
+		/// A look-up while the parent stands on a frame it was sent to by number puts the child on that frame.
+		/// </summary>
 		public DisplayObject getChildByName(string name)
 		{
-			foreach (var c in kids)
-				if (c.name == name) return c;
-			DisplayObject n = name.StartsWith("tf") ? new TextField() : new MovieClip();
-			n.name = name;
-			Add(n, kids.Count);
+			DisplayObject n = kids.Find(c => c.name == name);
+			if (n == null)
+			{
+				n = name.StartsWith("tf") ? new TextField() : new MovieClip();
+				n.name = name;
+				Add(n, kids.Count);
+			}
+			if (this is MovieClipPlayer p && p.numbered && !(n.frames ??= new List<int>()).Contains(p.currentFrame))
+				n.frames.Add(p.currentFrame);
 			return n;
+		}
+
+		/// <summary>The parent's frames (gone to by number) this child was looked up on.</summary>
+		internal List<int> frames;
+
+		/// <summary>False when the parent stands on a frame where other children were looked up, but not this one.</summary>
+		internal bool onFrame
+		{
+			get
+			{
+				if (frames == null || !(parent is MovieClipPlayer p) || frames.Contains(p.currentFrame)) return true;
+				return !p.kids.Exists(k => k.frames != null && k.frames.Contains(p.currentFrame));
+			}
 		}
 
 		public T getChildByName<T>(string name) where T : DisplayObject

@@ -17,7 +17,7 @@ namespace pumpkin.display
 		readonly Dictionary<string, int> labels = new Dictionary<string, int>();
 		readonly SortedDictionary<int, EventDispatcher.EventCallback> scripts = new SortedDictionary<int, EventDispatcher.EventCallback>();
 		int frame = 1, last, dir = 1;
-		internal bool playing;
+		internal bool playing, numbered;
 		public bool looping;
 
 		public int currentFrame
@@ -58,11 +58,11 @@ namespace pumpkin.display
 			return labels.TryGetValue(label, out int f) ? f : 0;
 		}
 
-		public void gotoAndStop(int f) { frame = Known(f); playing = false; }
-		public void gotoAndStop(string label) { frame = Frame(label); playing = false; }
+		public void gotoAndStop(int f) { frame = Known(f); playing = false; numbered = true; }
+		public void gotoAndStop(string label) { frame = Frame(label); playing = numbered = false; }
 		public void gotoAndPlay(int f) { frame = Known(f); play(); }
 		public void gotoAndPlay(string label) { frame = Frame(label); play(); }
-		public void play() { playing = true; dir = 1; }
+		public void play() { playing = true; numbered = false; dir = 1; }
 		public void playBackwards() { playing = true; dir = -1; }
 		public void stop() { playing = false; }
 

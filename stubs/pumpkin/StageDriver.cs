@@ -29,7 +29,7 @@ namespace pumpkin.display
 			for (int i = d.kids.Count - 1; i >= 0; i--)
 			{
 				var c = d.kids[i];
-				if (!c.visible) continue;
+				if (!c.visible || !c.onFrame) continue;
 				var r = Find(c, name);
 				if (r != null) return r;
 				if (c.name == name && c is MovieClip mc) return mc;
@@ -74,7 +74,7 @@ namespace pumpkin.display
 		{
 			foreach (var c in d.kids)
 			{
-				if (!c.visible) continue;
+				if (!c.visible || !c.onFrame) continue;
 				lines.Add(indent + (c is TextField tf ? c.name + ": " + tf.text : c.name));
 				List(c, indent + "  ", lines);
 			}
