@@ -296,7 +296,7 @@ namespace Host
 				Transform layout = Make("Slalom" + n, slalom).transform;
 				for (int i = 0; i < n; i++)
 				{
-					GameObject pin = Obstacle("Pin" + i, layout, 0f, 150f + 40f * i, 5f);
+					GameObject pin = Obstacle("Pin" + i, layout, 0f, 150f + 240f / (n - 1) * i, 5f);
 					pin.AddComponent<ObstacleCollisionHandler>();
 					Sounds<PinSound>(pin);
 					Make("Light", pin.transform);

@@ -72,9 +72,24 @@ namespace Game.Tests
 			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
 			Assert.Equal(0f, ui.speedEvaluation);
 			Assert.InRange(ui.shiftEvaluation, 0.6f, 0.7f);
-			Assert.InRange(ui.safetyEvaluation, 0.6f, 0.8f);
-			Assert.InRange(ui.controlEvaluation, 0.5f, 0.9f);
-			Assert.Equal(88, GameCore.Instance.showRoom.selectedVehicle._energy);
+			Assert.InRange(ui.safetyEvaluation, 0.4f, 0.8f);
+			Assert.InRange(ui.controlEvaluation, 0.4f, 0.9f);
+			Assert.Equal(86, GameCore.Instance.showRoom.selectedVehicle._energy);
+		}
+
+		[Fact]
+		public void ASlalomWovenByTiltingToTheOtherSideAtEachPinIsWonWithEveryPinClean()
+		{
+			StartEpisode1();
+			Accept(2);
+			GameRun.Do("tilt 0.3", "hold mcGas 3.5", "wait 3.5", "tap mcShiftUp", "wait 1.7", "tap mcShiftUp", "wait 0.1", "tilt -0.3", "wait 2.25", "tilt 0", "tilt 0.3", "wait 1.85", "tilt -0.3", "wait 1.7", "tilt 0");
+			Assert.Equal(Gameplay.GameplayStatus.PLAY, Gameplay.Instance.status);
+			Assert.Equal(4, Gameplay.Instance.PinOkCount);
+			GameRun.Do("tap mcShiftUp", "wait 4.3", "tap mcShiftUp", "wait 5");
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+			GameRun.Do("wait 5");
+			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
+			Assert.True(GameCore.Instance.proposalManager.MissionDone("N1"));
 		}
 
 		[Fact]
