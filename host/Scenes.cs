@@ -260,7 +260,10 @@ namespace Host
 	/// played.
 		/// The track runs from the origin along +Z; the start is at 50 m. The drift run starts 375 m further
 	/// on, so its wall stands past the half-mile finish, which a car too slow to brake crosses first. The
-	/// fire ring slides to 118 m from its root when the run starts, past the fire ramp.
+	/// wall's origin, from which the drift code times the braking (40 m before it) and the handbrake turn
+	/// (30 to 10 m before), stands 20 m short of its face, the room the drift takes to shed the speed; the
+	/// wall closes the lot from side to side. The fire ring slides to 118 m from its root when the run
+	/// starts, past the fire ramp.
 		/// </summary>
 		static void BuildLevel()
 		{
@@ -287,7 +290,7 @@ namespace Host
 			gameplay.finishQuarterMile = Marker("finishQuarterMile", markers, 0f, 50f + 402f);
 			gameplay.finishHalfMile = Marker("finishHalfMile", markers, 0f, 50f + 804f);
 			gameplay.finishMile = Marker("finishMile", markers, 0f, 50f + 1609f);
-			gameplay.driftTrackEnd = Marker("driftTrackEnd", markers, 0f, 50f + 860f);
+			gameplay.driftTrackEnd = Marker("driftTrackEnd", markers, 0f, 50f + 880f);
 
 			Make("Ground", root.transform, new Vector3(0f, -0.55f, 1000f)).AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 2200f);
 			Transform slalom = Make("SLALOM", root.transform).transform;
@@ -317,7 +320,9 @@ namespace Host
 			Trigger<RampTrigger>("Ramp", Make("RAMPS", root.transform).transform, 250f, new Vector3(6f, 2f, 8f));
 			Trigger<RampTrigger>("Ramp", Make("TWOWHEELSRAMP", root.transform).transform, 250f, new Vector3(6f, 2f, 8f));
 			GameObject wall = Marker("Wall", Make("DRIFT", root.transform).transform, 0f, 50f + 850f).gameObject;
-			wall.AddComponent<BoxCollider>().size = new Vector3(20f, 4f, 1f);
+			BoxCollider wallBox = wall.AddComponent<BoxCollider>();
+			wallBox.size = new Vector3(80f, 4f, 1f);
+			wallBox.center = new Vector3(0f, 0f, 20f);
 			wall.AddComponent<WallCollision>();
 			Transform bonuses = Make("BONUSES", root.transform).transform;
 			for (int i = 0; i < 5; i++)

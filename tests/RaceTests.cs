@@ -93,6 +93,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ADriftHeldOnTheGasThroughTheTurnStopsJustShortOfTheWallAndIsWon()
+		{
+			StartEpisode1();
+			Accept(6);
+			Assert.Equal(Gameplay.GameplayType.DRIFT, Gameplay.Instance.gameplayType);
+			GameRun.Do("hold mcGas 3.5", "wait 3.5", "tap mcShiftUp", "wait 1.7", "tap mcShiftUp", "wait 2.7", "tap mcShiftUp", "wait 5.3", "hold mcGas 3", "wait 1");
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+			Assert.InRange(Gameplay.Instance.DriftMeters, 0f, 5f);
+			GameRun.Do("wait 5");
+			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
+			Assert.True(GameCore.Instance.proposalManager.MissionDone("V1"));
+		}
+
+		[Fact]
 		public void TheTutorialRaceAgainstTheAiIsLostByTheCheatKeyAndRestartsThenWonToTheReward()
 		{
 			GameRun.Start();
