@@ -262,8 +262,10 @@ namespace Host
 	/// on, so its wall stands past the half-mile finish, which a car too slow to brake crosses first. The
 	/// wall's origin, from which the drift code times the braking (40 m before it) and the handbrake turn
 	/// (30 to 10 m before), stands 20 m short of its face, the room the drift takes to shed the speed; the
-	/// wall closes the lot from side to side. The fire ring slides to 118 m from its root when the run
-	/// starts, past the fire ramp.
+	/// wall closes the lot from side to side. The jump ramps carry a solid top the cars run up and leave
+	/// in the air. Nothing clears the fire ramp for the other modes, so it stands out of their way past
+	/// the half-mile finish, after the run-up to the 160 km/h its code wants; its ring slides to 118 m
+	/// from its root (28 m past the ramp) when the run starts.
 		/// </summary>
 		static void BuildLevel()
 		{
@@ -317,7 +319,7 @@ namespace Host
 					Mesh(Make("gfx", bale.transform), "hay_bale");
 				}
 			}
-			Trigger<RampTrigger>("Ramp", Make("RAMPS", root.transform).transform, 250f, new Vector3(6f, 2f, 8f));
+			Trigger<RampTrigger>("Ramp", Make("RAMPS", root.transform).transform, 250f, new Vector3(6f, 6f, 8f)).AddComponent<RampSurface>().height = 1f;
 			Trigger<RampTrigger>("Ramp", Make("TWOWHEELSRAMP", root.transform).transform, 250f, new Vector3(6f, 2f, 8f));
 			GameObject wall = Marker("Wall", Make("DRIFT", root.transform).transform, 0f, 50f + 850f).gameObject;
 			BoxCollider wallBox = wall.AddComponent<BoxCollider>();
@@ -333,11 +335,11 @@ namespace Host
 				sphere.isTrigger = true;
 				bonus.AddComponent<BonusTrigger>();
 			}
-			Transform fire = Make("FIRERAMP", root.transform).transform;
-			Transform ring = Make("Ring", Marker("FireRingStructure", fire, 0f, 300f).transform, new Vector3(0f, 4f, 300f)).transform;
-			Mesh(Make("RingGfx", ring, new Vector3(0f, 4f, 300f)), "fire_ring");
-			Trigger<FireRingTrigger>("FireRing", ring, 300f, new Vector3(6f, 6f, 1f)).transform.position = new Vector3(0f, 4f, 300f);
-			Trigger<RampTrigger>("Ramp", fire, 90f, new Vector3(6f, 2f, 8f));
+			Transform fire = Make("FIRERAMP", root.transform, new Vector3(0f, 0f, 1100f)).transform;
+			Transform ring = Make("Ring", Marker("FireRingStructure", fire, 0f, 1400f).transform, new Vector3(0f, 7f, 1400f)).transform;
+			Mesh(Make("RingGfx", ring, new Vector3(0f, 7f, 1400f)), "fire_ring");
+			Trigger<FireRingTrigger>("FireRing", ring, 1400f, new Vector3(6f, 6f, 1f)).transform.position = new Vector3(0f, 7f, 1400f);
+			Trigger<RampTrigger>("Ramp", fire, 1190f, new Vector3(6f, 6f, 8f)).AddComponent<RampSurface>().height = 1.5f;
 			Make("connectedRb", root.transform, new Vector3(0f, 0f, 150f));
 			Transform slides = Make("SlideShow", root.transform).transform;
 			for (int i = 0; i < 2; i++)

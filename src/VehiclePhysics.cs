@@ -10,7 +10,8 @@ using DALTETEC.Racing;
 /// that force by the tyres' longitudinal grip, adds brakes, handbrake, rolling resistance and air drag
 /// (scaled by WingDragCoeff), removes sideways slip up to the tyres' lateral grip, steers by a yaw rate
 /// from the steering angle, and writes the result into the car's Rigidbody velocity. The ground is the
-/// flat plane at groundHeight; the car's origin rides rideHeight above it.
+/// flat plane at groundHeight, raised by any RampSurface under the car; the car's origin rides rideHeight
+/// above it.
 /// </summary>
 public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 {
@@ -282,10 +283,11 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 		}
 		Engine.Throttle = throttle;
 
-		// Ground contact with the flat ground plane.
+		// Ground contact with the flat ground plane, or a ramp's top over it, which lifts a car running up it.
 		Vector3 v = rb.velocity;
 		Vector3 pos = rb.position;
-		float rest = groundHeight + rideHeight;
+		float ground = RampSurface.GroundAt(pos, groundHeight);
+		float rest = ground + rideHeight;
 		if (pos.y < rest && (rb.constraints & RigidbodyConstraints.FreezePositionY) == 0)
 		{
 			pos.y = rest;
@@ -294,6 +296,9 @@ public class VehiclePhysics : MonoBehaviour, IVehiclePhysics
 				v.y = 0.0f;
 		}
 		onGround = pos.y <= rest + 0.3f;
+		float climb = (RampSurface.GroundAt(pos + v * dt, groundHeight) - ground) / dt;
+		if (onGround && climb > v.y)
+			v.y = climb;
 
 		Vector3 fwd = transform.forward;
 		Vector3 right = transform.right;

@@ -107,6 +107,49 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ARampRunUpFastLeavesTheRampsTopInTheAirAndLandsPastTheTargetDistance()
+		{
+			StartEpisode1();
+			Accept(4);
+			Assert.Equal(Gameplay.GameplayType.RAMP, Gameplay.Instance.gameplayType);
+			GameRun.Do("hold mcGas 3.5", "wait 3.5", "tap mcShiftUp", "wait 1.7", "tap mcShiftUp", "wait 3.5");
+			Assert.True(Gameplay.Instance.playerRef.rigidbody.position.y > 3f);
+			GameRun.Do("wait 4");
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+			Assert.True(Gameplay.Instance.RampMeters >= 30);
+			GameRun.Do("wait 5");
+			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
+			Assert.True(GameCore.Instance.proposalManager.MissionDone("A1"));
+		}
+
+		[Fact]
+		public void TwoWheelsHeldByTiltingAgainstTheRollPassTheTargetDistanceAndWin()
+		{
+			StartEpisode1();
+			Accept(5);
+			Assert.Equal(Gameplay.GameplayType.TWOWHEELS, Gameplay.Instance.gameplayType);
+			GameRun.Do("tilt -0.35", "hold mcGas 3.5", "wait 3.5", "tap mcShiftUp", "wait 1.7", "tap mcShiftUp", "wait 9");
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+			Assert.True(Gameplay.Instance.TwoWheelsDist >= 100f);
+			GameRun.Do("wait 6");
+			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
+			Assert.True(GameCore.Instance.proposalManager.MissionDone("R1"));
+		}
+
+		[Fact]
+		public void AFireRampTakenAbove160KmhLaunchesTheCarThroughTheRing()
+		{
+			StartEpisode1();
+			Accept(8);
+			Assert.Equal(Gameplay.GameplayType.FIRERAMP, Gameplay.Instance.gameplayType);
+			GameRun.Do("hold mcGas 3.5", "wait 3.5", "tap mcShiftUp", "wait 1.7", "tap mcShiftUp", "wait 2.7", "tap mcShiftUp", "wait 4.3", "tap mcShiftUp", "wait 13");
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+			GameRun.Do("wait 6");
+			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
+			Assert.True(GameCore.Instance.proposalManager.MissionDone("I1"));
+		}
+
+		[Fact]
 		public void TheTutorialRaceAgainstTheAiIsLostByTheCheatKeyAndRestartsThenWonToTheReward()
 		{
 			GameRun.Start();
