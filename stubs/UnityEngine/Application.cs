@@ -7,7 +7,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, OSXWebPlayer, WindowsWebPlayer, WindowsEditor, IPhonePlayer, Android = 11 }
+	public enum RuntimePlatform { Android = 11 }
 
 	public static class Application
 	{
@@ -18,7 +18,6 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static int targetFrameRate { get; set; } = -1;
 		public static string dataPath { get { return AppContext.BaseDirectory; } }
-		public static string persistentDataPath { get { return AppContext.BaseDirectory; } }
 
 		/// <summary>Unloads the current scene (keeping DontDestroyOnLoad objects) and runs the registered builder.</summary>
 		public static void LoadLevel(string name) { EngineLoop.LoadScene(name); }
@@ -56,7 +55,6 @@ namespace UnityEngine
 		/// A registered prefab path gives an inactive prefab object (built once, kept); Instantiate of it runs the builder again.
 		/// Otherwise a TextAsset read from Resources/&lt;path&gt;.* under the program folder, or null.
 		/// </summary>
-		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static Object Load(string path, Type type)
 		{
 			if (EngineLoop.loaded.TryGetValue(path, out Object o) && o) return type.IsInstanceOfType(o) ? o : null;
@@ -109,7 +107,6 @@ namespace UnityEngine
 	{
 		public static bool isDebugBuild { get { return false; } }
 		public static void Log(object message) { PlayerLoop.Log.WriteLine(message); }
-		public static void LogWarning(object message) { PlayerLoop.Log.WriteLine("Warning: " + message); }
 		public static void LogError(object message) { PlayerLoop.ErrorCount++; PlayerLoop.Log.WriteLine("Error: " + message); }
 		public static void LogException(Exception e) { LogError(e); }
 	}
@@ -158,7 +155,6 @@ namespace UnityEngine
 		public static int GetInt(string key, int defaultValue = 0) { return Data.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
 		public static float GetFloat(string key, float defaultValue = 0f) { return Data.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
 		public static string GetString(string key, string defaultValue = "") { return Data.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-		public static bool HasKey(string key) { return Data.ContainsKey(key); }
 		public static void DeleteKey(string key) { Data.Remove(key); }
 		public static void DeleteAll() { Data.Clear(); }
 		public static void Save()

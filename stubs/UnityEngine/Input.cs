@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum KeyCode { None, Escape = 27, Space = 32, A = 97, D = 100, H = 104, J = 106, K = 107, S = 115, W = 119, X = 120, UpArrow = 273, DownArrow, RightArrow, LeftArrow, Mouse0 = 323 }
+	public enum KeyCode { Escape = 27, Space = 32, H = 104, K = 107, UpArrow = 273, DownArrow, RightArrow, LeftArrow, Mouse0 = 323 }
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
@@ -17,8 +17,7 @@ namespace UnityEngine
 	public static class Input
 	{
 		static readonly HashSet<string> held = new HashSet<string>(), down = new HashSet<string>();
-		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
-		static Touch[] touchList = new Touch[0];
+		static readonly Touch[] touchList = new Touch[0];
 
 		public static Vector3 acceleration { get; set; }
 		public static Vector3 mousePosition { get; set; }
@@ -41,12 +40,11 @@ namespace UnityEngine
 		}
 		public static bool GetKey(string name) { return held.Contains(name); }
 		public static bool GetKey(KeyCode key) { return held.Contains(Name(key)); }
-		public static bool GetKeyDown(string name) { return down.Contains(name); }
 		public static bool GetKeyDown(KeyCode key) { return down.Contains(Name(key)); }
 		public static bool GetButton(string name) { return held.Contains(name); }
 		public static bool GetMouseButton(int button) { return held.Contains("mouse " + button); }
 		public static bool GetMouseButtonDown(int button) { return down.Contains("mouse " + button); }
-		public static float GetAxis(string name) { return axes.TryGetValue(name, out float v) ? v : 0f; }
+		public static float GetAxis(string name) { return 0f; }
 
 		// ---- host side ----
 
@@ -58,16 +56,12 @@ namespace UnityEngine
 		}
 		public static void SetKey(KeyCode key, bool pressed) { SetKey(Name(key), pressed); }
 		public static void SetMouseButton(int button, bool pressed) { SetKey("mouse " + button, pressed); }
-		public static void SetAxis(string name, float value) { axes[name] = value; }
-		public static void SetTouches(params Touch[] list) { touchList = list ?? new Touch[0]; }
 
 		internal static void EndFrame() { down.Clear(); }
 		internal static void Clear()
 		{
 			EndFrame();
 			held.Clear();
-			axes.Clear();
-			touchList = new Touch[0];
 			acceleration = mousePosition = Vector3.zero;
 		}
 	}

@@ -4,10 +4,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
-	public enum AudioVelocityUpdateMode { Auto, Fixed, Dynamic }
+	public enum CameraClearFlags { Skybox = 1, Depth = 3, Nothing = 4 }
+	public enum FilterMode { Bilinear = 1, Trilinear }
+	public enum AudioRolloffMode { Linear = 1 }
+	public enum AudioVelocityUpdateMode { Fixed = 1 }
 
 	public class Texture : Object
 	{
@@ -47,7 +47,6 @@ namespace UnityEngine
 	{
 		public bool enabled = true;
 		public Material[] materials = { new Material() };
-		public Bounds bounds;
 		public Material material { get { return materials.Length > 0 ? materials[0] : null; } set { materials = new[] { value }; } }
 		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public Material[] sharedMaterials { get { return materials; } set { materials = value; } }

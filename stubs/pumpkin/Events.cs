@@ -26,11 +26,9 @@ namespace pumpkin.events
 		public MouseEvent(string type, bool bubbles = true, bool cancelable = false) : base(type, bubbles, cancelable) { }
 	}
 
-	public class LayoutGUIEvent : CEvent
+	public static class LayoutGUIEvent
 	{
 		public const string LAYOUT_GUI = "layoutGUI";
-
-		public LayoutGUIEvent(string type) : base(type) { }
 	}
 
 	/// <summary>Listeners per event type, called in the order they were added.</summary>

@@ -37,12 +37,6 @@ namespace pumpkin.display
 			return null;
 		}
 
-		/// <summary>MOUSE_DOWN, MOUSE_UP, then CLICK on the clip; false when none is visible.</summary>
-		public static bool Tap(string name)
-		{
-			return Press(name) && Release(name);
-		}
-
 		public static bool Press(string name)
 		{
 			pressed = FindVisible(name);

@@ -3,15 +3,9 @@ using System;
 namespace com.norronor
 {
 	/// <summary>
-	/// Carries the id of the update pool that an updateable asks to be moved to.
+	/// Carries an updateable's request to be moved to another update pool.
 	/// </summary>
 	public class UpdateEventArgs : EventArgs
 	{
-		public readonly int updatePool;
-
-		public UpdateEventArgs(int updatePool)
-		{
-			this.updatePool = updatePool;
-		}
 	}
 }
