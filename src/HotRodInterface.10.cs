@@ -189,6 +189,9 @@ public partial class HotRodInterface : UIController
             case "mcItemTyres":
                 return VehicleInfo.ConfsetType.TYRES;
 
+            case "mcItemFix":
+                return VehicleInfo.ConfsetType.FIX;
+
             case "mcItemDecals":
                 return VehicleInfo.ConfsetType.DECAL;
 

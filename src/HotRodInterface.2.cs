@@ -724,7 +724,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController {
 	protected string[] itemsNames = { "mcItemWheels", "mcItemScoops", "mcItemChassis", "mcItemExhaust", "mcItemEngine", "mcItemGearbox", "mcItemSuspensions", "mcItemBumpers", "mcItemDecals", "mcItemPlates", "mcItemDashboard", "mcItemLivery", "mcItemGasoline", "mcItemNitro", "mcItemTyres" };
 	protected string[] mechanicsItemsNames    = { "mcItemEngine", "mcItemGearbox", "mcItemSuspensions", "mcItemBumpers" };
 	protected string[] aerodynamicsItemsNames = { "mcItemWheels", "mcItemScoops", "mcItemChassis", "mcItemExhaust" };
-	protected string[] consumablesItemsNames  = { "mcItemGasoline", "mcItemNitro", "mcItemTyres" };
+	protected string[] consumablesItemsNames  = { "mcItemGasoline", "mcItemNitro", "mcItemTyres", "mcItemFix" };
 
 	protected ScrollingController[] scrollingCtrl = new ScrollingController[4];
 	protected List<GarageItem>[] garageItemsList = new List<GarageItem>[4];

@@ -330,7 +330,7 @@ public partial class HotRodInterface : UIController
 			}
 			else if (acceptResult == Classes.ProposalManager.AcceptProposalResult.GOTO_GARAGE && (currentProposal.type != ProposalType.BUY || noAddon))
 			{
-				if (currentProposal.type == ProposalType.LOOK_GARAGE || currentProposal.type == ProposalType.FIX)
+				if (currentProposal.type == ProposalType.LOOK_GARAGE)
 				{
 					proposalToLook = gameCore.proposalManager.GetProposalById(gameCore.proposalManager.GetProposalId());
 				}

@@ -102,13 +102,6 @@ namespace Game.Tests
 			Assert.True(Missions.MissionDone("F1"));
 			Assert.Equal("F2", Current);
 			Assert.Contains("tfValue3: 600", GameRun.Do("screen"));
-
-			Select("G2");
-			GameCore.Instance.showRoom.selectedVehicle._energy = 70;
-			GameRun.Do("tap btNext", "wait 5");
-			Assert.Equal(740, GameCore.Instance.Money);
-			Assert.True(Missions.MissionDone("G2"));
-			Assert.Equal(100, GameCore.Instance.showRoom.selectedVehicle._energy);
 		}
 
 		[Fact]

@@ -27,6 +27,13 @@ namespace Game.Tests
 			GameRun.Do("tap btGarage", "wait 1");
 		}
 
+		/// <summary>Bender at 30% energy, the FIX mission G2 accepted on the map, and the garage's repair item picked.</summary>
+		static void FixMission(string money)
+		{
+			GameRun.Start("currentEpisode", "EPISODE1", "proposals", "H2;G2", "proposalsCompleted", "M1;M2;M3;H1", "carId", "bender", "money", money, "14bender", "30", "tutorialGarage", "0");
+			GameRun.Do("tap btStartPagePlay", "wait 2", "tap mcPopupNegativePubPageOk", "tap btRight", "tap btNext", "wait 3", "tap btConsumable", "tap mcItemFix", "wait 1");
+		}
+
 		[Fact]
 		public void BuyingAnEngineUpgradeSpendsItsPriceSavesTheLevelAndLeavingSavesTheSelection()
 		{
@@ -65,6 +72,29 @@ namespace Game.Tests
 			Assert.Contains("Not enough coins for this part.", screen);
 			Assert.Equal(40, GameCore.Instance.Money);
 			Assert.Equal(0, Saved()._strengthConsumableRaces);
+		}
+
+		[Fact]
+		public void ARepairCostsTheMissingEnergySavesAHundredAndCompletesAFixMission()
+		{
+			FixMission("1000");
+			Assert.Equal(HotRodInterface.GaragePage, GameRun.Page);
+			Assert.False(GameCore.Instance.proposalManager.MissionDone("G2"));
+			Assert.Contains("tfBuyPrice: 70", GameRun.Do("screen"));
+			GameRun.Do("tap btBuyProposalGreen", "wait 3");
+			Assert.Equal(930, GameCore.Instance.Money);
+			Assert.Equal(100, Saved()._energy);
+			Assert.True(GameCore.Instance.proposalManager.MissionDone("G2"));
+		}
+
+		[Fact]
+		public void ARepairWithTooLittleMoneyOpensTheCoinShopAndLeavesCarAndMission()
+		{
+			FixMission("50");
+			Assert.Contains("Not enough coins for this part.", GameRun.Do("tap btBuyProposalGreen", "wait 1", "screen"));
+			Assert.Equal(50, GameCore.Instance.Money);
+			Assert.Equal(30, Saved()._energy);
+			Assert.False(GameCore.Instance.proposalManager.MissionDone("G2"));
 		}
 
 		[Fact]
