@@ -10,7 +10,7 @@ namespace Host
 {
 	/// <summary>
 	/// The player's hands: one command a line, run against the live game.
-	/// tap NAME, hold NAME SECONDS, key KEY, tilt X, wait SECONDS, screen, quit.
+	/// tap NAME, hold NAME SECONDS, key KEY, tilt X, wait SECONDS, pause SECONDS, answer BUTTON, screen, quit.
 	/// A touch holds the pointer down and enters the clip, presses it, releases it and, a frame later,
 	/// leaves it, as a finger does.
 	/// </summary>
@@ -80,6 +80,20 @@ namespace Host
 				case "wait/2":
 					PlayerLoop.Run(Number(p[1]), Frame);
 					break;
+				case "pause/2":
+					PlayerLoop.Pause(true);
+					DALTETEC.Core.iOSUtils.PassTime(Number(p[1]));
+					PlayerLoop.Pause(false);
+					PlayerLoop.Run(0.2f, Frame);
+					break;
+				case "answer/2":
+					if (!DALTETEC.Norronor.AlertViewBindings.Answer(p[1]))
+					{
+						output.WriteLine("no open alert with a button " + p[1]);
+						break;
+					}
+					PlayerLoop.Run(0.2f, Frame);
+					break;
 				case "screen/1":
 					Screen(output);
 					break;
@@ -103,7 +117,7 @@ namespace Host
 			return float.Parse(s, CultureInfo.InvariantCulture);
 		}
 
-		/// <summary>The current page, then the visible clips and texts in tree order.</summary>
+		/// <summary>The current page, the visible clips and texts in tree order, in a level the track ahead, then an open alert with its buttons.</summary>
 		static void Screen(TextWriter output)
 		{
 			HotRodInterface ui = HotRodInterface.Instance;
@@ -111,6 +125,15 @@ namespace Host
 			foreach (string l in StageDriver.Describe())
 			{
 				output.WriteLine(l);
+			}
+			Track.Describe(output);
+			if (DALTETEC.Norronor.AlertViewBindings.Open != null)
+			{
+				output.WriteLine("alert: " + DALTETEC.Norronor.AlertViewBindings.Open);
+				foreach (string button in DALTETEC.Norronor.AlertViewBindings.Buttons)
+				{
+					output.WriteLine("  button: " + button);
+				}
 			}
 		}
 

@@ -1,4 +1,5 @@
-// Stand-in for the Play game services plug-in and the native event dispatcher: never signed in, nothing raised.
+// Stand-in for the Play game services plug-in and the native event dispatcher: never signed in; native events are
+// raised only for the stand-ins that play the native side (an alert's answer).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -24,7 +25,7 @@ public static class GPGManager
 	public static event Action<string, bool> unlockAchievementSucceededEvent;
 }
 
-/// <summary>Keeps the handlers of native events by name; raises nothing by itself.</summary>
+/// <summary>Keeps the handlers of native events by name; raises an event only when the native side's stand-in answers.</summary>
 public class ObjCDispatcher
 {
 	public static readonly ObjCDispatcher Instance = new ObjCDispatcher();
@@ -34,4 +35,14 @@ public class ObjCDispatcher
 	public void RegisterEvent(string name, Action<string> handler) { handlers[name] = handler; }
 
 	public void RemoveEvent(string name) { handlers.Remove(name); }
+
+	/// <summary>Calls the handler of that event, if one is registered, with the native side's argument.</summary>
+	public void Raise(string name, string argument)
+	{
+		Action<string> handler;
+		if (handlers.TryGetValue(name, out handler))
+		{
+			handler(argument);
+		}
+	}
 }
