@@ -1029,7 +1029,7 @@ public class GameCore : MonoBehaviour
 			controlEvaluation = (playerRef.GetComponent<RampEvents>() as RampEvents).ControlEvaluation();
 		}
 		else if (gpType == Gameplay.GameplayType.FIRERAMP) {
-			controlEvaluation = Gameplay.Instance.RingControlEvaluation;
+			controlEvaluation = Gameplay.Instance.RingControlEvaluation / 5f;
 		}
 		else if (gpType == Gameplay.GameplayType.TWOWHEELS) {
 			controlEvaluation = (playerRef.GetComponent<TwoWheelsRampEvents>() as TwoWheelsRampEvents).ControlEvaluation();

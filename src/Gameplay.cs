@@ -2432,7 +2432,7 @@ public class Gameplay : FiniteStateMachine
 			}
 			else if(wallDist < 2f)
 			{
-				e = 0.8f + 0.1f * wallDist;
+				e = 0.8f + 0.1f * (1f - (wallDist - 1f));
 			}
 			else if(wallDist < 3f)
 			{

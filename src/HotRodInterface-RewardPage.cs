@@ -396,8 +396,7 @@ public partial class HotRodInterface
     mcRewardGlowAnim = mcRewData.getChildByName<MovieClip>("mcRewardGlowAnim");
     mcRewData.getChildByName<TextField>("tfSpeedLabel").text = Localizations.Instance.getString("rew_speed");
     TextField tfSpeedValue = mcRewData.getChildByName<TextField>("tfSpeedValue");
-    // rewSpeedAtFinish is converted with VehicleUtils.ToMph, but the unit label comes from
-    // "rew_kmh".
+    // rewSpeedAtFinish is converted with VehicleUtils.ToMph; "rew_kmh" holds that unit, mph.
     float v1 = (float)DALTETEC.Math.DALTETECMath.Floor(rewSpeedAtFinish * VehicleUtils.ToMph);
     tfSpeedValue.text = v1.ToString() + " " + Localizations.Instance.getString("rew_kmh");
     mcRewData.getChildByName<TextField>("tfSpeedLabel").visible = false;

@@ -179,6 +179,7 @@ public partial class HotRodInterface : UIController
 		// Order matters here. Panels must exist before they are filled, and before the scroller
 		// reads their width and adds them.
 		CreatePanels(3);
+		GameCore.Instance.userProfile.SaveGameTime();
 		FillPanels();
 		InitStatsScroller(3);
 		// The popup clip is built only once and reused. It is added to the stage hidden on every
@@ -201,7 +202,6 @@ public partial class HotRodInterface : UIController
 		InitializeFade();
 		// The page fades in. OnStatsPageExec advances the fade each frame.
 		StartFadeOutFadeIn(0.25f, 0.5f);
-		GameCore.Instance.userProfile.SaveGameTime();
 	}
 
 	private void OnStatsPageExec(UIController self, float time)

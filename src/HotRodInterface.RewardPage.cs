@@ -345,9 +345,9 @@ public partial class HotRodInterface {
             }
             else if(rewardRepairPopupShowed && !rewardRepairPopupCompleted) {
                 // Scaling deltaTime by 0.14 slows the energy descent. The target is the current
-                // vehicle energy as a fraction.
+                // vehicle energy as a fraction. A popup closed before the bar arrives ends it too.
                 rewardRepairPopupCompleted = UpdatePopupRepairDescentAnim(
-                    game_core.showRoom.selectedVehicle._energy * 0.01f, deltaTime * 0.14f);
+                    game_core.showRoom.selectedVehicle._energy * 0.01f, deltaTime * 0.14f) || !mcPopupRepair.visible;
             }
             else if(rewardRepairPopupShowed && rewardRepairPopupCompleted && firstTimeCarDestroyedCase && !firstTimeCarDestroyedShowed) {
                 ShowPopupNegativePubPage(

@@ -227,5 +227,28 @@ namespace Game.Tests
 			Assert.Equal(Gameplay.GameplayStatus.ENDBAD, Gameplay.Instance.status);
 			Assert.Equal(Gameplay.GameOverType.TIMESUP, Gameplay.Instance.gameOverType);
 		}
+
+		[Fact]
+		public void TheFireRingsControlGradeIsScaledToAFractionAndTheDriftScoreFallsBandByBand()
+		{
+			StartEpisode1();
+			Accept(8);
+			GameRun.Do("hold mcGas 3.5", "wait 3.5", "tap mcShiftUp", "wait 1.7", "tap mcShiftUp", "wait 2.7", "tap mcShiftUp", "wait 4.3", "tap mcShiftUp", "wait 13");
+			Gameplay g = Gameplay.Instance;
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, g.status);
+			GameRun.Do("wait 6");
+			// The ring's top grade, 5, is a full Control bar.
+			Assert.Equal(5, g.RingControlEvaluation);
+			Assert.Equal(1f, HotRodInterface.Instance.controlEvaluation);
+			// The drift score of a good stop, by distance to the wall: 1 under 1 m, then from 0.9
+			// down to 0.8 over 1-2 m, and so on down to 0 from 5 m.
+			float[] dist = { 0.5f, 1f, 1.5f, 1.94f, 2f, 2.5f, 4.5f, 5f };
+			float[] score = { 1f, 0.9f, 0.85f, 0.806f, 0.7f, 0.65f, 0.25f, 0f };
+			for (int i = 0; i < dist.Length; i++)
+			{
+				g.wallDist = dist[i];
+				Assert.Equal(score[i], g.DriftControlEvaluation(), 3);
+			}
+		}
 	}
 }

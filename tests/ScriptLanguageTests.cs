@@ -71,5 +71,13 @@ namespace Game.Tests
 			// Text that no rule reads is false.
 			Assert.False(Eval("%%"));
 		}
+
+		[Fact]
+		public void AnOrChainIsTrueWhenOnlyItsLastOperandIs()
+		{
+			Assert.True(Eval("false || false || true"));
+			Assert.True(Eval("false || false || false || true"));
+			Assert.True(Eval("IsNullOrEmpty(\"a\") || DoesContainWord(\"red car\", \"bike\") || IsNullOrEmpty(\"\")"));
+		}
 	}
 }

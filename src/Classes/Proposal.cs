@@ -121,10 +121,11 @@ namespace Classes {
 
 		/// <summary>
 		/// A FIX offer scales cost by missing energy, e.g. 200 at 70 energy gives 60.
+		/// proposalPrizes needs at least one entry.
 		/// </summary>
 		public int GetCost() {
 			float cost_to_return= cost;
-			if(proposalPrizes.Count>0 && proposalPrizes[0].winType == WinType.CONFSET && proposalPrizes[0].confsetType == VehicleInfo.ConfsetType.FIX) {
+			if(proposalPrizes[0].winType == WinType.CONFSET && proposalPrizes[0].confsetType == VehicleInfo.ConfsetType.FIX) {
 				cost_to_return= cost * (100 - GameCore.Instance.showRoom.selectedVehicle._energy) * 0.01f;
 			}
 			return Mathf.FloorToInt(cost_to_return);

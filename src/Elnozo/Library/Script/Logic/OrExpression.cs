@@ -101,11 +101,11 @@ namespace Elnozo.Library.Script.Logic
 		{
 			public const string REGEX2 = @"^([A-Za-z]+\(@[A-Za-z0-9_]+\))[ ]*(\|\|)[ ]*([A-Za-z]+\(@[A-Za-z0-9_]+\))$";
 			/// <summary>
-			/// The operand classes exclude '|' but the leading group is greedy, so with several
+			/// The operand classes include '|', and the leading group is greedy, so with several
 			/// "||" the split falls at the last one; '&amp;' is allowed so And fragments stay
 			/// inside operands.
 			/// </summary>
-			public const string REGEX = "([\\w=<>.!,\"@\\(\\)& ]+)[ ]*(\\|\\|)[ ]*([\\w=<>.!,\"@\\(\\)& ]+)";
+			public const string REGEX = "([\\w=<>.!,\"@\\(\\)&| ]+)[ ]*(\\|\\|)[ ]*([\\w=<>.!,\"@\\(\\)&| ]+)";
 
 			#region IExpressionParser Members
 			
