@@ -10,12 +10,18 @@ namespace DALTETEC.Norronor
 {
 	public static class FBBindings
 	{
-		public static void OpenDialog(string dialog, Dictionary<string, string> parameters) { Debug.Log("FB dialog: " + dialog); }
+		public static void OpenDialog(string dialog, Dictionary<string, string> parameters)
+		{
+			Debug.Log("FB dialog: " + dialog);
+		}
 	}
 
 	public static class TWBindings
 	{
-		public static void SendTweet(string text, string url) { Debug.Log("Tweet: " + text + " " + url); }
+		public static void SendTweet(string text, string url)
+		{
+			Debug.Log("Tweet: " + text + " " + url);
+		}
 	}
 
 	/// <summary>
@@ -65,13 +71,24 @@ namespace DALTETEC.Norronor
 
 	public static class LNBindings
 	{
-		public static void ScheduleLocalNotification(string text, string action, int seconds, string title) { Debug.Log("Notification in " + seconds + " s: " + text); }
-		public static void CancelAllLocalNotifications() { Debug.Log("Notifications cancelled"); }
+		public static void ScheduleLocalNotification(string text, string action, int seconds, string title)
+		{
+			Debug.Log("Notification in " + seconds + " s: " + text);
+		}
+
+		public static void CancelAllLocalNotifications()
+		{
+			Debug.Log("Notifications cancelled");
+		}
 	}
 
 	public static class MCUtilsBindings
 	{
-		public static void SetInGameFlag(bool inGame) { Debug.Log("In game: " + inGame); }
+		public static void SetInGameFlag(bool inGame)
+		{
+			Debug.Log("In game: " + inGame);
+		}
+
 		/// <summary>Shows the news feed's items, which marks them read.</summary>
 		public static void ShowBoard()
 		{
@@ -87,7 +104,11 @@ namespace DALTETEC.Norronor
 
 	public static class CoinsService
 	{
-		public static int GetFreeCoinsReward() { Debug.Log("Free coins: none"); return 0; }
+		public static int GetFreeCoinsReward()
+		{
+			Debug.Log("Free coins: none");
+			return 0;
+		}
 	}
 }
 
@@ -108,8 +129,22 @@ namespace DALTETEC.Core
 		{
 			secondsAway += seconds;
 		}
-		public static string GetAppVersion() { return System.Reflection.Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? "1.0"; }
-		public static string _YenHack(string price) { return price; }
+
+		public static string GetAppVersion()
+		{
+			System.Reflection.Assembly entry = System.Reflection.Assembly.GetEntryAssembly();
+			Version version = entry == null ? null : entry.GetName().Version;
+			if (version == null)
+			{
+				return "1.0";
+			}
+			return version.ToString();
+		}
+
+		public static string _YenHack(string price)
+		{
+			return price;
+		}
 	}
 
 	/// <summary>The news feed: one item a line of news.txt beside the program; those the board has shown are read.</summary>
@@ -153,5 +188,7 @@ namespace DALTETEC.Core
 		}
 	}
 
-	public class NorronorAPIManager { }
+	public class NorronorAPIManager
+	{
+	}
 }

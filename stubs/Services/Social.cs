@@ -6,13 +6,37 @@ using UnityEngine;
 
 public static class PlayGameServices
 {
-	public static void init(string clientId, bool a, bool b, bool c) { }
-	public static bool isSignedIn() { return false; }
-	public static void authenticate() { Debug.Log("PlayGameServices.authenticate: not signed in"); }
-	public static void submitScore(string id, long score) { }
-	public static void unlockAchievement(string id, bool showNotification) { }
-	public static void showAchievements() { Debug.Log("PlayGameServices.showAchievements"); }
-	public static void showLeaderboards() { Debug.Log("PlayGameServices.showLeaderboards"); }
+	public static void init(string clientId, bool a, bool b, bool c)
+	{
+	}
+
+	public static bool isSignedIn()
+	{
+		return false;
+	}
+
+	public static void authenticate()
+	{
+		Debug.Log("PlayGameServices.authenticate: not signed in");
+	}
+
+	public static void submitScore(string id, long score)
+	{
+	}
+
+	public static void unlockAchievement(string id, bool showNotification)
+	{
+	}
+
+	public static void showAchievements()
+	{
+		Debug.Log("PlayGameServices.showAchievements");
+	}
+
+	public static void showLeaderboards()
+	{
+		Debug.Log("PlayGameServices.showLeaderboards");
+	}
 }
 
 /// <summary>The Play game services events; nothing here raises them.</summary>
@@ -32,9 +56,15 @@ public class ObjCDispatcher
 
 	readonly Dictionary<string, Action<string>> handlers = new Dictionary<string, Action<string>>();
 
-	public void RegisterEvent(string name, Action<string> handler) { handlers[name] = handler; }
+	public void RegisterEvent(string name, Action<string> handler)
+	{
+		handlers[name] = handler;
+	}
 
-	public void RemoveEvent(string name) { handlers.Remove(name); }
+	public void RemoveEvent(string name)
+	{
+		handlers.Remove(name);
+	}
 
 	/// <summary>Calls the handler of that event, if one is registered, with the native side's argument.</summary>
 	public void Raise(string name, string argument)

@@ -18,7 +18,10 @@ namespace pumpkin.display
 			DisplayObject d = stage;
 			foreach (string part in name.Split('/'))
 			{
-				if (d == null) return null;
+				if (d == null)
+				{
+					return null;
+				}
 				d = Find(d, part);
 			}
 			return (MovieClip)d;
@@ -28,11 +31,20 @@ namespace pumpkin.display
 		{
 			for (int i = d.kids.Count - 1; i >= 0; i--)
 			{
-				var c = d.kids[i];
-				if (!c.visible || !c.onFrame) continue;
-				var r = Find(c, name);
-				if (r != null) return r;
-				if (c.name == name && c is MovieClip mc) return mc;
+				DisplayObject c = d.kids[i];
+				if (!c.visible || !c.onFrame)
+				{
+					continue;
+				}
+				MovieClip r = Find(c, name);
+				if (r != null)
+				{
+					return r;
+				}
+				if (c.name == name && c is MovieClip)
+				{
+					return (MovieClip)c;
+				}
 			}
 			return null;
 		}
@@ -40,7 +52,10 @@ namespace pumpkin.display
 		public static bool Press(string name)
 		{
 			pressed = FindVisible(name);
-			if (pressed == null) return false;
+			if (pressed == null)
+			{
+				return false;
+			}
 			pressed.fireEvent(new MouseEvent(MouseEvent.MOUSE_DOWN, true, false));
 			return true;
 		}
@@ -48,9 +63,12 @@ namespace pumpkin.display
 		/// <summary>MOUSE_UP then CLICK on the pressed clip of that name, else on the visible one.</summary>
 		public static bool Release(string name)
 		{
-			var mc = pressed != null && pressed.name == name ? pressed : FindVisible(name);
+			MovieClip mc = pressed != null && pressed.name == name ? pressed : FindVisible(name);
 			pressed = null;
-			if (mc == null) return false;
+			if (mc == null)
+			{
+				return false;
+			}
 			mc.fireEvent(new MouseEvent(MouseEvent.MOUSE_UP, true, false));
 			mc.fireEvent(new MouseEvent(MouseEvent.CLICK, true, false));
 			return true;
@@ -59,17 +77,20 @@ namespace pumpkin.display
 		/// <summary>The visible clips ("name") and text fields ("name: text") in tree order, two spaces a level.</summary>
 		public static List<string> Describe()
 		{
-			var lines = new List<string>();
+			List<string> lines = new List<string>();
 			List(stage, "", lines);
 			return lines;
 		}
 
 		static void List(DisplayObject d, string indent, List<string> lines)
 		{
-			foreach (var c in d.kids)
+			foreach (DisplayObject c in d.kids)
 			{
-				if (!c.visible || !c.onFrame) continue;
-				lines.Add(indent + (c is TextField tf ? c.name + ": " + tf.text : c.name));
+				if (!c.visible || !c.onFrame)
+				{
+					continue;
+				}
+				lines.Add(indent + (c is TextField ? c.name + ": " + ((TextField)c).text : c.name));
 				List(c, indent + "  ", lines);
 			}
 		}
