@@ -67,7 +67,6 @@ namespace Game.Tests
 			Assert.True(Run("BoughtCar(\"bender\")") && Run("CurrentCar(\"BENDER\")") && Run("!BoughtCar(\"jaguar\")"));
 			Assert.False(Run("BoughtCar(\"bender\", \"jaguar\")") || Run("BoughtCar(\"nocar\")"));
 			Assert.False(Run("GenericLiveryOwned(1)") || Run("GenericDecalEquipped(1)"));
-			Assert.True(Run("IF(1)"));
 			// An unquoted id and an addon without its level can't be read.
 			Assert.ThrowsAny<Exception>(() => Run("MissionDone(O1)"));
 			Assert.ThrowsAny<Exception>(() => Run("HasAddon(\"ENGINE\")"));

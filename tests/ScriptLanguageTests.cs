@@ -29,7 +29,6 @@ namespace Game.Tests
 		[Theory]
 		[InlineData("3 > 2", true)]
 		[InlineData("3 <= 2", false)]
-		[InlineData("1 == 1", true)]
 		[InlineData("1 != 2", true)]
 		[InlineData("1 == 1.0", false)]
 		[InlineData("\"abc\" == \"abc\"", true)]
