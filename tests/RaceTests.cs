@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using pumpkin.display;
 using UnityEngine;
 using Xunit;
 
@@ -38,6 +40,35 @@ namespace Game.Tests
 		static Classes.Proposal Current
 		{
 			get { return GameCore.Instance.proposalManager.GetProposalById(GameCore.Instance.proposalManager.GetProposalId()); }
+		}
+
+		/// <summary>
+		/// Plays the run to its end as the dashboard tells: each step taps a tutorial away, or (with shifts) shifts
+		/// up when the green light is near full or the red one shows, or else runs the command the caller picks.
+		/// </summary>
+		static void Drive(bool shifts, Func<string> otherwise)
+		{
+			for (int i = 0; i < 1000 && Gameplay.Instance.status == Gameplay.GameplayStatus.PLAY; i++)
+			{
+				MovieClip green = StageDriver.FindVisible("mcLedGreen");
+				if (TimeManager.Instance.MasterSource.IsPaused)
+				{
+					GameRun.Do("tap mcText");
+				}
+				else if (shifts && ((green != null && green.alpha > 0.75f) || StageDriver.FindVisible("mcLedRed") != null))
+				{
+					GameRun.Do("tap mcShiftUp");
+				}
+				else
+				{
+					GameRun.Do(otherwise());
+				}
+			}
+		}
+
+		static string Wait()
+		{
+			return "wait 0.05";
 		}
 
 		[Fact]
@@ -150,35 +181,94 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheTutorialRaceAgainstTheAiIsLostByTheCheatKeyAndRestartsThenWonToTheReward()
+		public void EveryBonusOnTheCentreLineIsCollectedAndCountedTowardTheTarget()
+		{
+			StartEpisode1();
+			Accept(7);
+			Assert.Equal(Gameplay.GameplayType.BONUS, Gameplay.Instance.gameplayType);
+			GameRun.Do("hold mcGas 3.5", "wait 3.5");
+			Drive(true, Wait);
+			Assert.Equal(5, Gameplay.Instance.BonusTaken);
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+		}
+
+		[Fact]
+		public void EachHayBaleTiltedIntoCountsTowardTheTargetAndAllFourWin()
+		{
+			StartEpisode1();
+			Accept(3);
+			Assert.Equal(Gameplay.GameplayType.HAYBALE, Gameplay.Instance.gameplayType);
+			Transform car = Gameplay.Instance.playerRef.transform;
+			Transform bales = LevelRoot.Instance.transform.FindChild("HAYBALES").GetChild(0);
+			List<Vector3> at = new List<Vector3>();
+			for (int i = 0; i < bales.childCount; i++)
+			{
+				at.Add(bales.GetChild(i).position);
+			}
+			string tilt = "tilt 0";
+			GameRun.Do("hold mcGas 3.5", "wait 3.5");
+			// The tilt follows the line through the bales, 15 m ahead of the car.
+			Drive(true, delegate
+			{
+				float z = car.position.z + 15f;
+				float x = at[0].x;
+				for (int i = 1; i < at.Count; i++)
+				{
+					if (z > at[i - 1].z)
+					{
+						x = at[i - 1].x + (at[i].x - at[i - 1].x) * Mathf.Clamp01((z - at[i - 1].z) / (at[i].z - at[i - 1].z));
+					}
+				}
+				string wanted = "tilt " + ((int)(Mathf.Clamp(x * 0.1f, -0.3f, 0.3f) * 20f) / 20f).ToString(System.Globalization.CultureInfo.InvariantCulture);
+				if (wanted == tilt)
+				{
+					return Wait();
+				}
+				tilt = wanted;
+				return tilt;
+			});
+			Assert.Equal(4, Gameplay.Instance.HayBalesTaken);
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+		}
+
+		[Fact]
+		public void TheCheatKeysEndTheTutorialRaceLostWithHAndWonWithK()
+		{
+			GameRun.Start();
+			GameRun.Do("tap btStartPagePlay", "wait 3", "tap mcPopupNegativePubPageOk", "tap btNext", "wait 1", "hold mcGas 0.5", "wait 1", "tap mcText", "key H");
+			Assert.Equal(Gameplay.GameOverType.RACELOST, Gameplay.Instance.gameOverType);
+			GameRun.Do("wait 5", "hold mcGas 0.5", "wait 1", "tap mcText", "key K");
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+		}
+
+		[Fact]
+		public void TheTutorialRaceIsLostToTheAiWithoutShiftsThenRestartsAndIsWonByShiftingOnTheLightsWithNitro()
 		{
 			GameRun.Start();
 			GameRun.Do("tap btStartPagePlay", "wait 3", "tap mcPopupNegativePubPageOk", "tap btNext", "wait 1");
 			Assert.Equal("B1", Current.id);
-			Assert.NotNull(Gameplay.Instance.aiRef);
-			GameRun.Do("hold mcGas 0.5", "wait 1", "tap mcText", "key H");
+			VehicleTrackData player = Gameplay.Instance.playerRef.GetComponent<VehicleTrackData>();
+			VehicleTrackData ai = Gameplay.Instance.aiRef.GetComponent<VehicleTrackData>();
+			GameRun.Do("hold mcGas 0.5", "wait 1", "tap mcText", "hold mcGas 3.4", "wait 0.6");
+			Drive(false, Wait);
 			Assert.Equal(Gameplay.GameOverType.RACELOST, Gameplay.Instance.gameOverType);
-			GameRun.Do("wait 2");
-			Assert.Equal((int)Gameplay.States.WAITFORSTART, Gameplay.Instance.State);
-			GameRun.Do("wait 3", "hold mcGas 0.5", "wait 1", "tap mcText", "key K");
+			Assert.True(ai.TrackPosition > Gameplay.Instance.FinishTrackPos && player.TrackPosition < Gameplay.Instance.FinishTrackPos);
+			Assert.Equal(1, Gameplay.Instance.playerRef.GetComponent<VehiclePhysics>().GearBox.CurrentGear);
+			for (int i = 0; i < 60 && Gameplay.Instance.State != (int)Gameplay.States.WAITFORSTART; i++)
+			{
+				GameRun.Do("wait 1");
+			}
+			// After its tutorial, nitro is held whenever no shift is due, until it runs out.
+			GameRun.Do("wait 3", "hold mcGas 0.5", "wait 1", "tap mcText", "hold mcGas 3.4", "wait 0.6");
+			Drive(true, delegate
+			{
+				return !GameCore.Instance._tutorialNitro && HotRodInterface.Instance.NitroValue > 0f ? "hold btNos 0.5" : Wait();
+			});
 			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+			Assert.True(ai.TrackPosition < Gameplay.Instance.FinishTrackPos);
+			Assert.Equal(0f, HotRodInterface.Instance.NitroValue);
 			GameRun.Do("wait 6");
 			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
-		}
-
-		[Fact]
-		public void TheAiCarCrossingTheFinishFirstLosesTheRaceForAPlayerWhoNeverShifts()
-		{
-			GameRun.Start();
-			GameRun.Do("tap btStartPagePlay", "wait 3", "tap mcPopupNegativePubPageOk", "tap btNext", "wait 1", "hold mcGas 0.5", "wait 1", "tap mcText", "hold mcGas 3.4", "wait 0.6");
-			for (int i = 0; i < 60 && Gameplay.Instance.status == Gameplay.GameplayStatus.PLAY; i++)
-			{
-				GameRun.Do(TimeManager.Instance.MasterSource.IsPaused ? "tap mcText" : "wait 1");
-			}
-			Assert.Equal(Gameplay.GameOverType.RACELOST, Gameplay.Instance.gameOverType);
-			Assert.True(Gameplay.Instance.aiRef.GetComponent<VehicleTrackData>().TrackPosition > Gameplay.Instance.FinishTrackPos);
-			Assert.True(Gameplay.Instance.playerRef.GetComponent<VehicleTrackData>().TrackPosition < Gameplay.Instance.FinishTrackPos);
-			Assert.Equal(1, Gameplay.Instance.playerRef.GetComponent<VehiclePhysics>().GearBox.CurrentGear);
 		}
 
 		[Fact]
