@@ -256,16 +256,16 @@ namespace Host
 		/// <summary>
 		/// A level: the race camera with its behaviours, and the level root holding the race logic with its
 		/// markers, the ground the loose props rest on (just below the cars, which ride on the vehicle model's
-	/// own ground plane) and the props of every special mode, which the gameplay thins out for the event
-	/// played.
+		/// own ground plane) and the props of every special mode, which the gameplay thins out for the event
+		/// played.
 		/// The track runs from the origin along +Z; the start is at 50 m. The drift run starts 375 m further
-	/// on, so its wall stands past the half-mile finish, which a car too slow to brake crosses first. The
-	/// wall's origin, from which the drift code times the braking (40 m before it) and the handbrake turn
-	/// (30 to 10 m before), stands 20 m short of its face, the room the drift takes to shed the speed; the
-	/// wall closes the lot from side to side. The jump ramps carry a solid top the cars run up and leave
-	/// in the air. Nothing clears the fire ramp for the other modes, so it stands out of their way past
-	/// the half-mile finish, after the run-up to the 160 km/h its code wants; its ring slides to 118 m
-	/// from its root (28 m past the ramp) when the run starts.
+		/// on, so its wall stands past the half-mile finish, which a car too slow to brake crosses first. The
+		/// wall's origin, from which the drift code times the braking (40 m before it) and the handbrake turn
+		/// (30 to 10 m before), stands 20 m short of its face, the room the drift takes to shed the speed; the
+		/// wall closes the lot from side to side. The jump ramps carry a solid top the cars run up and leave
+		/// in the air. Nothing clears the fire ramp for the other modes, so it stands out of their way past
+		/// the half-mile finish, after the run-up to the 160 km/h its code wants; its ring slides to 118 m
+		/// from its root (28 m past the ramp) when the run starts.
 		/// </summary>
 		static void BuildLevel()
 		{

@@ -16,10 +16,25 @@ public class GoogleSkuInfo
 /// <summary>Billing calls are logged and answered by nothing.</summary>
 public static class GoogleIAB
 {
-	public static void init(string publicKey) { Debug.Log("GoogleIAB.init: billing not supported"); }
-	public static void queryInventory(string[] skus) { Debug.Log("GoogleIAB.queryInventory: no products"); }
-	public static void purchaseProduct(string sku) { Debug.Log("GoogleIAB.purchaseProduct " + sku + ": not paid"); }
-	public static void consumeProduct(string sku) { Debug.Log("GoogleIAB.consumeProduct " + sku); }
+	public static void init(string publicKey)
+	{
+		Debug.Log("GoogleIAB.init: billing not supported");
+	}
+
+	public static void queryInventory(string[] skus)
+	{
+		Debug.Log("GoogleIAB.queryInventory: no products");
+	}
+
+	public static void purchaseProduct(string sku)
+	{
+		Debug.Log("GoogleIAB.purchaseProduct " + sku + ": not paid");
+	}
+
+	public static void consumeProduct(string sku)
+	{
+		Debug.Log("GoogleIAB.consumeProduct " + sku);
+	}
 }
 
 /// <summary>The billing events; nothing here raises them.</summary>
@@ -30,7 +45,9 @@ public static class GoogleIABManager
 	public static event Action<string> queryInventoryFailedEvent, purchaseFailedEvent, consumePurchaseFailedEvent;
 	public static event Action<GooglePurchase> purchaseSucceededEvent, consumePurchaseSucceededEvent;
 
-	public static void Init() { }
+	public static void Init()
+	{
+	}
 }
 
 namespace GetJar.Android.SDK.Unity
@@ -39,7 +56,10 @@ namespace GetJar.Android.SDK.Unity
 	{
 		public int price;
 
-		public Pricing(int price) { this.price = price; }
+		public Pricing(int price)
+		{
+			this.price = price;
+		}
 	}
 }
 
@@ -51,11 +71,23 @@ public class GetJarAndroidManager
 	public event Action<string> purchaseSucceededEvent, purchaseFailedEvent;
 	public event Action purchaseCancelledEvent;
 
-	public bool IsLogged { get { return false; } }
+	public bool IsLogged
+	{
+		get { return false; }
+	}
 
-	public void StartUserAuth(Dictionary<string, GetJar.Android.SDK.Unity.Pricing> prices) { Debug.Log("GetJar.StartUserAuth: not logged in"); }
+	public void StartUserAuth(Dictionary<string, GetJar.Android.SDK.Unity.Pricing> prices)
+	{
+		Debug.Log("GetJar.StartUserAuth: not logged in");
+	}
 
-	public int? GetProductPrice(string product) { return null; }
+	public int? GetProductPrice(string product)
+	{
+		return null;
+	}
 
-	public void BuyProduct(string id, string title, string description) { Debug.Log("GetJar.BuyProduct " + id + ": not paid"); }
+	public void BuyProduct(string id, string title, string description)
+	{
+		Debug.Log("GetJar.BuyProduct " + id + ": not paid");
+	}
 }

@@ -7,10 +7,18 @@ namespace CodeTitans.JSon
 	{
 		string json = "";
 
-		public void Write(object value) { json += System.Text.Json.JsonSerializer.Serialize(value); }
+		public void Write(object value)
+		{
+			json += System.Text.Json.JsonSerializer.Serialize(value);
+		}
 
-		public override string ToString() { return json; }
+		public override string ToString()
+		{
+			return json;
+		}
 
-		public void Dispose() { }
+		public void Dispose()
+		{
+		}
 	}
 }

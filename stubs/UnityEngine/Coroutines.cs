@@ -5,7 +5,9 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public class YieldInstruction { }
+	public class YieldInstruction
+	{
+	}
 
 	public sealed class Coroutine : YieldInstruction
 	{
@@ -20,10 +22,16 @@ namespace UnityEngine
 	public sealed class WaitForSeconds : YieldInstruction
 	{
 		internal readonly float seconds;
-		public WaitForSeconds(float seconds) { this.seconds = seconds; }
+
+		public WaitForSeconds(float seconds)
+		{
+			this.seconds = seconds;
+		}
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
+	public sealed class WaitForEndOfFrame : YieldInstruction
+	{
+	}
 
 	public class AsyncOperation : YieldInstruction
 	{

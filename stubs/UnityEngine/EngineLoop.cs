@@ -27,14 +27,19 @@ namespace UnityEngine
 		/// <summary>Finds an instance method of any access with at most one parameter, preferring the given count.</summary>
 		internal static MethodInfo FindMethod(Type type, string name, int args)
 		{
-			if (methods.TryGetValue((type, name, args), out MethodInfo found)) return found;
+			MethodInfo found;
+			if (methods.TryGetValue((type, name, args), out found)) return found;
 			MethodInfo other = null;
 			for (Type t = type; t != null && found == null; t = t.BaseType)
 				foreach (MethodInfo m in t.GetMethods(All))
 				{
 					if (m.Name != name || m.IsGenericMethodDefinition) continue;
 					int n = m.GetParameters().Length;
-					if (n == args) { found = m; break; }
+					if (n == args)
+					{
+						found = m;
+						break;
+					}
 					if (n <= 1 && other == null) other = m;
 				}
 			return methods[(type, name, args)] = found ?? other;
@@ -58,10 +63,17 @@ namespace UnityEngine
 					else if (!pt.IsInstanceOfType(v)) v = pt.IsEnum ? Enum.ToObject(pt, v) : Convert.ChangeType(v, pt);
 					args = new[] { v };
 				}
-				if (m.Invoke(c, args) is IEnumerator e) StartCoroutine((MonoBehaviour)c, e);
+				IEnumerator e = m.Invoke(c, args) as IEnumerator;
+				if (e != null) StartCoroutine((MonoBehaviour)c, e);
 			}
-			catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException); }
-			catch (Exception ex) { Debug.LogException(ex); }
+			catch (TargetInvocationException ex)
+			{
+				Debug.LogException(ex.InnerException);
+			}
+			catch (Exception ex)
+			{
+				Debug.LogException(ex);
+			}
 			return true;
 		}
 
@@ -79,13 +91,16 @@ namespace UnityEngine
 				if (t.go.activeInHierarchy) foreach (Component c in t.go.comps.ToArray()) Awake(c);
 		}
 
-		static bool Live(MonoBehaviour b) { return !b.destroyed && b.enabled && b.go.activeInHierarchy; }
+		static bool Live(MonoBehaviour b)
+		{
+			return !b.destroyed && b.enabled && b.go.activeInHierarchy;
+		}
 
 		static List<MonoBehaviour> Scripts()
 		{
 			List<MonoBehaviour> r = new List<MonoBehaviour>();
 			foreach (GameObject g in GameObject.all.ToArray())
-				if (g.activeInHierarchy) foreach (Component c in g.comps) if (c is MonoBehaviour b) r.Add(b);
+				if (g.activeInHierarchy) foreach (Component c in g.comps) if (c is MonoBehaviour) r.Add((MonoBehaviour)c);
 			return r;
 		}
 
@@ -100,7 +115,11 @@ namespace UnityEngine
 			foreach (MonoBehaviour b in Scripts())
 			{
 				Awake(b);
-				if (!b.started && Live(b)) { b.started = true; Send(b, "Start", null); }
+				if (!b.started && Live(b))
+				{
+					b.started = true;
+					Send(b, "Start", null);
+				}
 			}
 		}
 
@@ -113,7 +132,12 @@ namespace UnityEngine
 			{
 				KeyValuePair<string, AsyncOperation>[] loads = pendingLoads.ToArray();
 				pendingLoads.Clear();
-				foreach (KeyValuePair<string, AsyncOperation> l in loads) { LoadScene(l.Key); l.Value.progress = 1f; l.Value.isDone = true; }
+				foreach (KeyValuePair<string, AsyncOperation> l in loads)
+				{
+					LoadScene(l.Key);
+					l.Value.progress = 1f;
+					l.Value.isDone = true;
+				}
 			}
 			StartPass();
 			fixedAcc += dt * Time.timeScale;
@@ -131,7 +155,11 @@ namespace UnityEngine
 			RunCoroutines(false);
 			Phase("LateUpdate");
 			foreach (KeyValuePair<Object, float> d in pendingDestroy.ToArray())
-				if (d.Value <= Time.time + 1e-6f) { pendingDestroy.Remove(d); DestroyNow(d.Key); }
+				if (d.Value <= Time.time + 1e-6f)
+				{
+					pendingDestroy.Remove(d);
+					DestroyNow(d.Key);
+				}
 			RunCoroutines(true);
 			Input.EndFrame();
 		}
@@ -153,14 +181,31 @@ namespace UnityEngine
 			{
 				IEnumerator e = co.stack.Peek();
 				bool more;
-				try { more = e.MoveNext(); }
-				catch (Exception ex) { Debug.LogException(ex); co.stack.Clear(); break; }
-				if (!more) { co.stack.Pop(); continue; }
+				try
+				{
+					more = e.MoveNext();
+				}
+				catch (Exception ex)
+				{
+					Debug.LogException(ex);
+					co.stack.Clear();
+					break;
+				}
+				if (!more)
+				{
+					co.stack.Pop();
+					continue;
+				}
 				object y = e.Current;
-				if (y is IEnumerator sub) { co.stack.Push(sub); continue; }
+				IEnumerator sub = y as IEnumerator;
+				if (sub != null)
+				{
+					co.stack.Push(sub);
+					continue;
+				}
 				co.wait = y;
 				co.frame = Time.frameCount;
-				if (y is WaitForSeconds w) co.until = Time.time + w.seconds;
+				if (y is WaitForSeconds) co.until = Time.time + ((WaitForSeconds)y).seconds;
 				return;
 			}
 			co.done = true;
@@ -172,8 +217,8 @@ namespace UnityEngine
 			if (y is WaitForEndOfFrame) return endOfFrame;
 			if (endOfFrame) return false;
 			if (y is WaitForSeconds) return Time.time >= co.until - 1e-6f;
-			if (y is AsyncOperation a) return a.isDone;
-			if (y is Coroutine c) return c.done;
+			if (y is AsyncOperation) return ((AsyncOperation)y).isDone;
+			if (y is Coroutine) return ((Coroutine)y).done;
 			return Time.frameCount > co.frame;
 		}
 
@@ -199,15 +244,19 @@ namespace UnityEngine
 			deferAwake++;
 			try
 			{
-				if (prefabOf.TryGetValue(src, out Func<GameObject> build)) copy = build();
+				Func<GameObject> build;
+				if (prefabOf.TryGetValue(src, out build)) copy = build();
 				else
 				{
 					Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 					copy = Clone(src, null, map);
-					foreach (Object n in map.Values) if (n is Component c && !(c is Transform)) Remap(c, map);
+					foreach (Object n in map.Values) if (n is Component && !(n is Transform)) Remap((Component)n, map);
 				}
 			}
-			finally { deferAwake--; }
+			finally
+			{
+				deferAwake--;
+			}
 			copy.name = src.name + "(Clone)";
 			if (pos.HasValue) copy.transform.position = pos.Value;
 			if (rot.HasValue) copy.transform.rotation = rot.Value;
@@ -242,14 +291,16 @@ namespace UnityEngine
 		{
 			for (Type t = c.GetType(); t != typeof(Component); t = t.BaseType)
 			{
-				if (!fields.TryGetValue(t, out FieldInfo[] fs)) fields[t] = fs = t.GetFields(All);
+				FieldInfo[] fs;
+				if (!fields.TryGetValue(t, out fs)) fields[t] = fs = t.GetFields(All);
 				foreach (FieldInfo f in fs)
 				{
 					object v = f.GetValue(c);
-					if (v is Object o && map.TryGetValue(o, out Object m)) f.SetValue(c, m);
-					else if (v is Object[] arr)
+					Object m;
+					if (v is Object && map.TryGetValue((Object)v, out m)) f.SetValue(c, m);
+					else if (v is Object[])
 					{
-						Object[] a = (Object[])arr.Clone();
+						Object[] a = (Object[])((Object[])v).Clone();
 						for (int i = 0; i < a.Length; i++) if (!ReferenceEquals(a[i], null) && map.TryGetValue(a[i], out m)) a[i] = m;
 						f.SetValue(c, a);
 					}
@@ -260,8 +311,9 @@ namespace UnityEngine
 		internal static void DestroyNow(Object o)
 		{
 			if (!o) return;
-			if (o is GameObject g)
+			if (o is GameObject)
 			{
+				GameObject g = (GameObject)o;
 				List<Transform> tree = g.GetTree();
 				foreach (Transform t in tree) foreach (Component c in t.go.comps.ToArray()) if (c.awoken) Send(c, "OnDestroy", null);
 				foreach (Transform t in tree)
@@ -272,8 +324,9 @@ namespace UnityEngine
 				g.transform.SetParentRaw(null);
 				GameObject.all.RemoveAll(x => x.destroyed);
 			}
-			else if (o is Component c)
+			else if (o is Component)
 			{
+				Component c = (Component)o;
 				if (c is Transform) return;
 				if (c.awoken) Send(c, "OnDestroy", null);
 				c.destroyed = true;
@@ -286,14 +339,25 @@ namespace UnityEngine
 
 		internal static void LoadScene(string name)
 		{
-			if (!scenes.TryGetValue(name, out Action build)) { Debug.LogError("Level '" + name + "' couldn't be loaded"); return; }
+			Action build;
+			if (!scenes.TryGetValue(name, out build))
+			{
+				Debug.LogError("Level '" + name + "' couldn't be loaded");
+				return;
+			}
 			foreach (GameObject g in GameObject.all.ToArray())
 				if (!g.destroyed && g.transform.parent == null && !g.keep) DestroyNow(g);
 			Application.loadedLevelName = name;
 			Application.loadedLevel = sceneNames.IndexOf(name);
 			deferAwake++;
-			try { build(); }
-			finally { deferAwake--; }
+			try
+			{
+				build();
+			}
+			finally
+			{
+				deferAwake--;
+			}
 			foreach (GameObject g in GameObject.all.ToArray()) if (g.transform.parent == null) AwakeTree(g);
 		}
 	}

@@ -21,10 +21,26 @@ namespace UnityEngine
 
 		public static Vector3 acceleration { get; set; }
 		public static Vector3 mousePosition { get; set; }
-		public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
-		public static int touchCount { get { return touchList.Length; } }
-		public static Touch GetTouch(int index) { return touchList[index]; }
-		public static bool anyKey { get { return held.Count > 0; } }
+
+		public static Touch[] touches
+		{
+			get { return (Touch[])touchList.Clone(); }
+		}
+
+		public static int touchCount
+		{
+			get { return touchList.Length; }
+		}
+
+		public static Touch GetTouch(int index)
+		{
+			return touchList[index];
+		}
+
+		public static bool anyKey
+		{
+			get { return held.Count > 0; }
+		}
 
 		static string Name(KeyCode k)
 		{
@@ -38,13 +54,41 @@ namespace UnityEngine
 				default: return k.ToString().ToLowerInvariant();
 			}
 		}
-		public static bool GetKey(string name) { return held.Contains(name); }
-		public static bool GetKey(KeyCode key) { return held.Contains(Name(key)); }
-		public static bool GetKeyDown(KeyCode key) { return down.Contains(Name(key)); }
-		public static bool GetButton(string name) { return held.Contains(name); }
-		public static bool GetMouseButton(int button) { return held.Contains("mouse " + button); }
-		public static bool GetMouseButtonDown(int button) { return down.Contains("mouse " + button); }
-		public static float GetAxis(string name) { return 0f; }
+
+		public static bool GetKey(string name)
+		{
+			return held.Contains(name);
+		}
+
+		public static bool GetKey(KeyCode key)
+		{
+			return held.Contains(Name(key));
+		}
+
+		public static bool GetKeyDown(KeyCode key)
+		{
+			return down.Contains(Name(key));
+		}
+
+		public static bool GetButton(string name)
+		{
+			return held.Contains(name);
+		}
+
+		public static bool GetMouseButton(int button)
+		{
+			return held.Contains("mouse " + button);
+		}
+
+		public static bool GetMouseButtonDown(int button)
+		{
+			return down.Contains("mouse " + button);
+		}
+
+		public static float GetAxis(string name)
+		{
+			return 0f;
+		}
 
 		// ---- host side ----
 
@@ -54,10 +98,22 @@ namespace UnityEngine
 			if (!pressed) held.Remove(name);
 			else if (held.Add(name)) down.Add(name);
 		}
-		public static void SetKey(KeyCode key, bool pressed) { SetKey(Name(key), pressed); }
-		public static void SetMouseButton(int button, bool pressed) { SetKey("mouse " + button, pressed); }
 
-		internal static void EndFrame() { down.Clear(); }
+		public static void SetKey(KeyCode key, bool pressed)
+		{
+			SetKey(Name(key), pressed);
+		}
+
+		public static void SetMouseButton(int button, bool pressed)
+		{
+			SetKey("mouse " + button, pressed);
+		}
+
+		internal static void EndFrame()
+		{
+			down.Clear();
+		}
+
 		internal static void Clear()
 		{
 			EndFrame();

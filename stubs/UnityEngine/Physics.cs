@@ -22,48 +22,122 @@ namespace UnityEngine
 		internal Vector3 v, w, acc, dv, angAcc, dw;
 		float sleepTime;
 
-		public Vector3 velocity { get { return v; } set { v = value; WakeUp(); } }
-		public Vector3 angularVelocity { get { return w; } set { w = value; WakeUp(); } }
-		public Vector3 position { get { return transform.position; } set { transform.position = value; } }
-		public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-		public Vector3 worldCenterOfMass { get { return transform.TransformPoint(centerOfMass); } }
-		public void MoveRotation(Quaternion q) { rotation = q; WakeUp(); }
-		/// Asleep once it has been nearly still for 0.4 s; any push wakes it.
-		public bool IsSleeping() { return sleepTime >= 0.4f; }
-		public void WakeUp() { sleepTime = 0f; }
+		public Vector3 velocity
+		{
+			get { return v; }
+			set
+			{
+				v = value;
+				WakeUp();
+			}
+		}
 
-		public void AddForce(Vector3 f) { AddForce(f, ForceMode.Force); }
+		public Vector3 angularVelocity
+		{
+			get { return w; }
+			set
+			{
+				w = value;
+				WakeUp();
+			}
+		}
+
+		public Vector3 position
+		{
+			get { return transform.position; }
+			set { transform.position = value; }
+		}
+
+		public Quaternion rotation
+		{
+			get { return transform.rotation; }
+			set { transform.rotation = value; }
+		}
+
+		public Vector3 worldCenterOfMass
+		{
+			get { return transform.TransformPoint(centerOfMass); }
+		}
+
+		public void MoveRotation(Quaternion q)
+		{
+			rotation = q;
+			WakeUp();
+		}
+
+		/// <summary>Asleep once it has been nearly still for 0.4 s; any push wakes it.</summary>
+		public bool IsSleeping()
+		{
+			return sleepTime >= 0.4f;
+		}
+
+		public void WakeUp()
+		{
+			sleepTime = 0f;
+		}
+
+		public void AddForce(Vector3 f)
+		{
+			AddForce(f, ForceMode.Force);
+		}
+
 		public void AddForce(Vector3 f, ForceMode mode)
 		{
 			switch (mode)
 			{
-				case ForceMode.Force: acc += f / mass; break;
-				case ForceMode.Acceleration: acc += f; break;
-				case ForceMode.Impulse: dv += f / mass; break;
-				default: dv += f; break;
+				case ForceMode.Force:
+					acc += f / mass;
+					break;
+				case ForceMode.Acceleration:
+					acc += f;
+					break;
+				case ForceMode.Impulse:
+					dv += f / mass;
+					break;
+				default:
+					dv += f;
+					break;
 			}
 			WakeUp();
 		}
-		public void AddTorque(Vector3 t) { AddTorque(t, ForceMode.Force); }
+
+		public void AddTorque(Vector3 t)
+		{
+			AddTorque(t, ForceMode.Force);
+		}
+
 		public void AddTorque(Vector3 t, ForceMode mode)
 		{
 			switch (mode)
 			{
-				case ForceMode.Force: angAcc += ByInertia(t); break;
-				case ForceMode.Acceleration: angAcc += t; break;
-				case ForceMode.Impulse: dw += ByInertia(t); break;
-				default: dw += t; break;
+				case ForceMode.Force:
+					angAcc += ByInertia(t);
+					break;
+				case ForceMode.Acceleration:
+					angAcc += t;
+					break;
+				case ForceMode.Impulse:
+					dw += ByInertia(t);
+					break;
+				default:
+					dw += t;
+					break;
 			}
 			WakeUp();
 		}
-		public void AddForceAtPosition(Vector3 f, Vector3 p) { AddForceAtPosition(f, p, ForceMode.Force); }
+
+		public void AddForceAtPosition(Vector3 f, Vector3 p)
+		{
+			AddForceAtPosition(f, p, ForceMode.Force);
+		}
+
 		public void AddForceAtPosition(Vector3 f, Vector3 p, ForceMode mode)
 		{
 			AddForce(f, mode);
 			AddTorque(Vector3.Cross(p - worldCenterOfMass, f), mode);
 		}
 
-		/// Divides a world torque by a diagonal inertia taken from the box or sphere collider (a unit cube without one).
+		/// <summary>Divides a world torque by a diagonal inertia taken from the box or sphere collider (a unit cube without one).</summary>
 		Vector3 ByInertia(Vector3 t)
 		{
 			Vector3 i = Vector3.one * (mass / 6f);
@@ -108,23 +182,34 @@ namespace UnityEngine
 
 		internal void UpdateSleep(float dt)
 		{
-			if (0.5f * (v.sqrMagnitude + w.sqrMagnitude) < 0.005f) sleepTime += dt; else sleepTime = 0f;
+			if (0.5f * (v.sqrMagnitude + w.sqrMagnitude) < 0.005f) sleepTime += dt;
+			else sleepTime = 0f;
 		}
 	}
 
 	public class Collider : Component
 	{
 		public bool isTrigger, enabled = true;
+
 		public Rigidbody attachedRigidbody
 		{
 			get
 			{
-				for (Transform t = transform; t != null; t = t.parent) { Rigidbody r = t.GetComponent<Rigidbody>(); if (r != null) return r; }
+				for (Transform t = transform; t != null; t = t.parent)
+				{
+					Rigidbody r = t.GetComponent<Rigidbody>();
+					if (r != null) return r;
+				}
 				return null;
 			}
 		}
-		/// World-space box around the collider.
-		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+
+		/// <summary>World-space box around the collider.</summary>
+		public virtual Bounds bounds
+		{
+			get { return new Bounds(transform.position, Vector3.zero); }
+		}
+
 		protected Bounds Box(Vector3 center, Vector3 size)
 		{
 			Vector3 e = Vector3.Scale(size * 0.5f, transform.lossyScale);
@@ -138,13 +223,18 @@ namespace UnityEngine
 	public class BoxCollider : Collider
 	{
 		public Vector3 center, size = Vector3.one;
-		public override Bounds bounds { get { return Box(center, size); } }
+
+		public override Bounds bounds
+		{
+			get { return Box(center, size); }
+		}
 	}
 
 	public class SphereCollider : Collider
 	{
 		public Vector3 center;
 		public float radius = 0.5f;
+
 		public override Bounds bounds
 		{
 			get
@@ -159,18 +249,41 @@ namespace UnityEngine
 	public struct ContactPoint
 	{
 		public Vector3 point, normal;
-		public ContactPoint(Vector3 point, Vector3 normal) { this.point = point; this.normal = normal; }
+
+		public ContactPoint(Vector3 point, Vector3 normal)
+		{
+			this.point = point;
+			this.normal = normal;
+		}
 	}
 
-	/// What the receiver of OnCollisionEnter learns about the other side.
+	/// <summary>What the receiver of OnCollisionEnter learns about the other side.</summary>
 	public class Collision
 	{
 		public Collider collider { get; set; }
 		public Rigidbody rigidbody { get; set; }
 		public Vector3 relativeVelocity { get; set; }
-		public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
-		public GameObject gameObject { get { return rigidbody != null ? rigidbody.gameObject : collider != null ? collider.gameObject : null; } }
-		public Transform transform { get { GameObject g = gameObject; return g != null ? g.transform : null; } }
+		ContactPoint[] contactPoints = new ContactPoint[0];
+
+		public ContactPoint[] contacts
+		{
+			get { return contactPoints; }
+			set { contactPoints = value; }
+		}
+
+		public GameObject gameObject
+		{
+			get { return rigidbody != null ? rigidbody.gameObject : collider != null ? collider.gameObject : null; }
+		}
+
+		public Transform transform
+		{
+			get
+			{
+				GameObject g = gameObject;
+				return g != null ? g.transform : null;
+			}
+		}
 	}
 
 	public static class Physics
@@ -178,16 +291,36 @@ namespace UnityEngine
 		public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
 		static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>(), touching = new HashSet<(Collider, Collider)>();
 
-		static (Collider, Collider) Key(Collider a, Collider b) { return a.GetHashCode() <= b.GetHashCode() ? (a, b) : (b, a); }
+		static (Collider, Collider) Key(Collider a, Collider b)
+		{
+			return a.GetHashCode() <= b.GetHashCode() ? (a, b) : (b, a);
+		}
+
 		public static void IgnoreCollision(Collider a, Collider b, bool ignore)
 		{
 			if (a == null || b == null) return;
-			if (ignore) { ignored.Add(Key(a, b)); touching.Remove(Key(a, b)); } else ignored.Remove(Key(a, b));
+			if (ignore)
+			{
+				ignored.Add(Key(a, b));
+				touching.Remove(Key(a, b));
+			}
+			else ignored.Remove(Key(a, b));
 		}
 
-		static bool Moves(Rigidbody r) { return r != null && !r.isKinematic; }
-		static float InvMass(Rigidbody r) { return Moves(r) ? 1f / Mathf.Max(r.mass, 1e-4f) : 0f; }
-		static Vector3 Vel(Rigidbody r) { return r != null ? r.v : Vector3.zero; }
+		static bool Moves(Rigidbody r)
+		{
+			return r != null && !r.isKinematic;
+		}
+
+		static float InvMass(Rigidbody r)
+		{
+			return Moves(r) ? 1f / Mathf.Max(r.mass, 1e-4f) : 0f;
+		}
+
+		static Vector3 Vel(Rigidbody r)
+		{
+			return r != null ? r.v : Vector3.zero;
+		}
 
 		static void Send(Collider c, string msg, object arg)
 		{
@@ -196,7 +329,7 @@ namespace UnityEngine
 			if (r != null && r.gameObject != c.gameObject) r.gameObject.SendMessage(msg, arg, SendMessageOptions.DontRequireReceiver);
 		}
 
-		/// One fixed step: moves the bodies, then finds touching colliders, parts solid ones and sends the messages of new and ended contacts.
+		/// <summary>One fixed step: moves the bodies, then finds touching colliders, parts solid ones and sends the messages of new and ended contacts.</summary>
 		internal static void Step(float dt)
 		{
 			Object[] bodies = Object.FindObjectsOfType(typeof(Rigidbody));
@@ -221,7 +354,14 @@ namespace UnityEngine
 					now.Add(key);
 					if (trig)
 					{
-						if (!had) events.Add(() => { Send(a, "OnTriggerEnter", b); Send(b, "OnTriggerEnter", a); });
+						if (!had)
+						{
+							events.Add(() =>
+							{
+								Send(a, "OnTriggerEnter", b);
+								Send(b, "OnTriggerEnter", a);
+							});
+						}
 						continue;
 					}
 					Vector3 lo = Vector3.Max(A.min, B.min), hi = Vector3.Min(A.max, B.max), o = hi - lo, n = Vector3.zero;
@@ -233,7 +373,11 @@ namespace UnityEngine
 						ContactPoint[] cp = { new ContactPoint((lo + hi) * 0.5f, n) };
 						Collision ca = new Collision { collider = b, rigidbody = rb, relativeVelocity = vb - va, contacts = cp };
 						Collision cb = new Collision { collider = a, rigidbody = ra, relativeVelocity = va - vb, contacts = new[] { new ContactPoint(cp[0].point, -n) } };
-						events.Add(() => { Send(a, "OnCollisionEnter", ca); Send(b, "OnCollisionEnter", cb); });
+						events.Add(() =>
+						{
+							Send(a, "OnCollisionEnter", ca);
+							Send(b, "OnCollisionEnter", cb);
+						});
 					}
 					float ia = InvMass(ra), ib = InvMass(rb), sum = ia + ib, vn = Vector3.Dot(va - vb, n);
 					if (o[k] > 0f)
@@ -252,7 +396,11 @@ namespace UnityEngine
 				if (!now.Contains(p) && (p.Item1.isTrigger || p.Item2.isTrigger) && live.Contains(p.Item1) && live.Contains(p.Item2))
 				{
 					Collider a = p.Item1, b = p.Item2;
-					events.Add(() => { Send(a, "OnTriggerExit", b); Send(b, "OnTriggerExit", a); });
+					events.Add(() =>
+					{
+						Send(a, "OnTriggerExit", b);
+						Send(b, "OnTriggerExit", a);
+					});
 				}
 			touching.Clear();
 			touching.UnionWith(now);

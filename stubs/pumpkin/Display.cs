@@ -31,8 +31,12 @@ namespace pumpkin.display
 				n.name = name;
 				Add(n, kids.Count);
 			}
-			if (this is MovieClipPlayer p && p.numbered && !(n.frames ??= new List<int>()).Contains(p.currentFrame))
-				n.frames.Add(p.currentFrame);
+			MovieClipPlayer p = this as MovieClipPlayer;
+			if (p != null && p.numbered)
+			{
+				if (n.frames == null) n.frames = new List<int>();
+				if (!n.frames.Contains(p.currentFrame)) n.frames.Add(p.currentFrame);
+			}
 			return n;
 		}
 
@@ -44,7 +48,8 @@ namespace pumpkin.display
 		{
 			get
 			{
-				if (frames == null || !(parent is MovieClipPlayer p) || frames.Contains(p.currentFrame)) return true;
+				MovieClipPlayer p = parent as MovieClipPlayer;
+				if (frames == null || p == null || frames.Contains(p.currentFrame)) return true;
 				return !p.kids.Exists(k => k.frames != null && k.frames.Contains(p.currentFrame));
 			}
 		}
@@ -63,13 +68,21 @@ namespace pumpkin.display
 
 		public Vector2 localToGlobal(Vector2 p)
 		{
-			for (var d = this; d != null; d = d.parent) { p.x += d.x; p.y += d.y; }
+			for (var d = this; d != null; d = d.parent)
+			{
+				p.x += d.x;
+				p.y += d.y;
+			}
 			return p;
 		}
 
 		public Vector2 globalToLocal(Vector2 p)
 		{
-			for (var d = this; d != null; d = d.parent) { p.x -= d.x; p.y -= d.y; }
+			for (var d = this; d != null; d = d.parent)
+			{
+				p.x -= d.x;
+				p.y -= d.y;
+			}
 			return p;
 		}
 
@@ -89,7 +102,10 @@ namespace pumpkin.display
 	{
 		public bool mouseChildrenEnabled = true;
 
-		public int numChildren { get { return kids.Count; } }
+		public int numChildren
+		{
+			get { return kids.Count; }
+		}
 
 		public DisplayObject addChild(DisplayObject c)
 		{
@@ -138,7 +154,9 @@ namespace pumpkin.display
 		}
 	}
 
-	public class Sprite : DisplayObjectContainer { }
+	public class Sprite : DisplayObjectContainer
+	{
+	}
 
 	public class Stage : DisplayObjectContainer
 	{
@@ -169,7 +187,8 @@ namespace pumpkin.display
 		{
 			foreach (var c in d.kids)
 			{
-				if (c is MovieClipPlayer p && p.playing) all.Add(p);
+				MovieClipPlayer p = c as MovieClipPlayer;
+				if (p != null && p.playing) all.Add(p);
 				Collect(c, all);
 			}
 		}

@@ -23,7 +23,9 @@ namespace pumpkin.events
 			MOUSE_ENTER = "mouseEnter", MOUSE_LEAVE = "mouseLeave", MOUSE_MOVE = "mouseMove";
 		public float stageX, stageY;
 
-		public MouseEvent(string type, bool bubbles = true, bool cancelable = false) : base(type, bubbles, cancelable) { }
+		public MouseEvent(string type, bool bubbles = true, bool cancelable = false) : base(type, bubbles, cancelable)
+		{
+		}
 	}
 
 	public static class LayoutGUIEvent
@@ -41,18 +43,21 @@ namespace pumpkin.events
 		public void addEventListener(string type, EventCallback cb)
 		{
 			if (cb == null) return;
-			if (!listeners.TryGetValue(type, out var l)) listeners[type] = l = new List<EventCallback>();
+			List<EventCallback> l;
+			if (!listeners.TryGetValue(type, out l)) listeners[type] = l = new List<EventCallback>();
 			if (!l.Contains(cb)) l.Add(cb);
 		}
 
 		public void removeEventListener(string type, EventCallback cb)
 		{
-			if (listeners.TryGetValue(type, out var l)) l.Remove(cb);
+			List<EventCallback> l;
+			if (listeners.TryGetValue(type, out l)) l.Remove(cb);
 		}
 
 		public bool hasEventListener(string type)
 		{
-			return listeners.TryGetValue(type, out var l) && l.Count > 0;
+			List<EventCallback> l;
+			return listeners.TryGetValue(type, out l) && l.Count > 0;
 		}
 
 		public void removeAllEventListeners(string type)
@@ -70,7 +75,8 @@ namespace pumpkin.events
 		/// <summary>Calls a copy of the list, so listeners may add or remove listeners.</summary>
 		internal void Call(CEvent e)
 		{
-			if (listeners.TryGetValue(e.type, out var l))
+			List<EventCallback> l;
+			if (listeners.TryGetValue(e.type, out l))
 				foreach (var cb in l.ToArray()) cb(e);
 		}
 	}

@@ -23,10 +23,17 @@ namespace pumpkin.display
 		public int currentFrame
 		{
 			get { return frame; }
-			set { frame = value; Known(value); }
+			set
+			{
+				frame = value;
+				Known(value);
+			}
 		}
 
-		public int totalFrames { get { return last; } }
+		public int totalFrames
+		{
+			get { return last; }
+		}
 
 		/// <summary>The label at or before the current frame; "" if none.</summary>
 		public string currentLabel
@@ -36,7 +43,11 @@ namespace pumpkin.display
 				string s = "";
 				int best = int.MinValue;
 				foreach (var kv in labels)
-					if (kv.Value <= frame && kv.Value > best) { best = kv.Value; s = kv.Key; }
+					if (kv.Value <= frame && kv.Value > best)
+					{
+						best = kv.Value;
+						s = kv.Key;
+					}
 				return s;
 			}
 		}
@@ -49,25 +60,69 @@ namespace pumpkin.display
 
 		int Frame(string label)
 		{
-			if (!labels.TryGetValue(label, out int f)) labels[label] = f = ++last;
+			int f;
+			if (!labels.TryGetValue(label, out f)) labels[label] = f = ++last;
 			return f;
 		}
 
 		public int getFrameLabel(string label)
 		{
-			return labels.TryGetValue(label, out int f) ? f : 0;
+			int f;
+			return labels.TryGetValue(label, out f) ? f : 0;
 		}
 
-		public void gotoAndStop(int f) { frame = Known(f); playing = false; numbered = true; }
-		public void gotoAndStop(string label) { frame = Frame(label); playing = numbered = false; }
-		public void gotoAndPlay(int f) { frame = Known(f); play(); }
-		public void gotoAndPlay(string label) { frame = Frame(label); play(); }
-		public void play() { playing = true; numbered = false; dir = 1; }
-		public void playBackwards() { playing = true; dir = -1; }
-		public void stop() { playing = false; }
+		public void gotoAndStop(int f)
+		{
+			frame = Known(f);
+			playing = false;
+			numbered = true;
+		}
 
-		public void addFrameScript(int f, EventDispatcher.EventCallback cb) { Script(Known(f), cb); }
-		public void addFrameScript(string label, EventDispatcher.EventCallback cb) { Script(Frame(label), cb); }
+		public void gotoAndStop(string label)
+		{
+			frame = Frame(label);
+			playing = numbered = false;
+		}
+
+		public void gotoAndPlay(int f)
+		{
+			frame = Known(f);
+			play();
+		}
+
+		public void gotoAndPlay(string label)
+		{
+			frame = Frame(label);
+			play();
+		}
+
+		public void play()
+		{
+			playing = true;
+			numbered = false;
+			dir = 1;
+		}
+
+		public void playBackwards()
+		{
+			playing = true;
+			dir = -1;
+		}
+
+		public void stop()
+		{
+			playing = false;
+		}
+
+		public void addFrameScript(int f, EventDispatcher.EventCallback cb)
+		{
+			Script(Known(f), cb);
+		}
+
+		public void addFrameScript(string label, EventDispatcher.EventCallback cb)
+		{
+			Script(Frame(label), cb);
+		}
 
 		void Script(int f, EventDispatcher.EventCallback cb)
 		{
@@ -75,7 +130,9 @@ namespace pumpkin.display
 			else scripts[f] = cb;
 		}
 
-		public void setColorTransformChildren(Color c) { }
+		public void setColorTransformChildren(Color c)
+		{
+		}
 
 		/// <summary>
 		/// One tick of a playing clip: it moves to the next scripted frame in its direction (wrapping
@@ -87,10 +144,20 @@ namespace pumpkin.display
 			int next = 0;
 			bool found = false;
 			foreach (int f in dir > 0 ? scripts.Keys : Reverse())
-				if (dir > 0 ? f > frame : f < frame) { next = f; found = true; break; }
+				if (dir > 0 ? f > frame : f < frame)
+				{
+					next = f;
+					found = true;
+					break;
+				}
 			if (!found)
 				foreach (int f in dir > 0 ? scripts.Keys : Reverse())
-					if (f != frame) { next = f; found = true; break; }
+					if (f != frame)
+					{
+						next = f;
+						found = true;
+						break;
+					}
 			if (found)
 			{
 				frame = next;
@@ -100,7 +167,11 @@ namespace pumpkin.display
 			}
 			frame += dir;
 			int end = dir > 0 ? System.Math.Max(last, Length) : 1;
-			if (dir > 0 ? frame >= end : frame <= end) { frame = end; playing = false; }
+			if (dir > 0 ? frame >= end : frame <= end)
+			{
+				frame = end;
+				playing = false;
+			}
 		}
 
 		IEnumerable<int> Reverse()
@@ -128,7 +199,8 @@ namespace pumpkin.display
 
 		public MovieClipLayout getMovieClipLayout()
 		{
-			return layout ??= new MovieClipLayout();
+			if (layout == null) layout = new MovieClipLayout();
+			return layout;
 		}
 	}
 }
