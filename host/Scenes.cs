@@ -207,11 +207,12 @@ namespace Host
 			cam.AddComponent<GarageCam>();
 		}
 
+		/// <summary>The garage: the camera stands under the level root, which the item pages send CameraDef through.</summary>
 		static void BuildGarage()
 		{
-			OrbitCamera();
 			GameObject root = Make("LevelRoot");
 			root.AddComponent<LevelRoot>();
+			OrbitCamera().transform.parent = root.transform;
 			Make("Garage", root.transform).AddComponent<GarageController>().garageEnv = new Cubemap();
 			Fx(root.transform);
 		}
