@@ -227,5 +227,32 @@ namespace Game.Tests
 			Assert.Equal(Gameplay.GameplayStatus.ENDBAD, Gameplay.Instance.status);
 			Assert.Equal(Gameplay.GameOverType.TIMESUP, Gameplay.Instance.gameOverType);
 		}
+
+		/// <summary>O1's half mile on bender with these upgrades, shifting up whenever the engine reaches the redline (the green light).</summary>
+		static float HalfMile(int engine, int gearbox)
+		{
+			StartEpisode1();
+			GameCore.Instance.showRoom.selectedVehicle._engineLevel = engine;
+			GameCore.Instance.showRoom.selectedVehicle._gearboxLevel = gearbox;
+			Accept(1);
+			GameRun.Do("hold mcGas 3.5", "wait 3.5");
+			DALTETEC.Racing.Engine motor = Gameplay.Instance.playerRef.GetComponent<VehiclePhysics>().Engine;
+			for (int i = 0; i < 900 && Gameplay.Instance.State != (int)Gameplay.States.ENDRACE; i++)
+			{
+				GameRun.Do(motor.RPM >= motor.RPMRedline ? "tap mcShiftUp" : "wait 0.03");
+			}
+			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
+			return Gameplay.Instance.RewTimeAtFinish;
+		}
+
+		[Fact]
+		public void EachEngineAndGearboxLevelRunsTheHalfMileAtLeastAsFastAsTheLevelBelow()
+		{
+			for (int level = 1; level <= 3; level++)
+			{
+				Assert.True(HalfMile(level, 0) <= HalfMile(level - 1, 0), "engine " + level);
+				Assert.True(HalfMile(0, level) <= HalfMile(0, level - 1), "gearbox " + level);
+			}
+		}
 	}
 }
