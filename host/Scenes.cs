@@ -314,7 +314,7 @@ namespace Host
 				Transform layout = Make("Crash" + n, bales).transform;
 				for (int i = 0; i < n; i++)
 				{
-					GameObject bale = Obstacle("obstacle_hay_bale" + i, layout, 0f, 150f + 30f * i, 50f);
+					GameObject bale = Obstacle("obstacle_hay_bale" + i, layout, 0f, 175f + 100f * i, 50f);
 					bale.AddComponent<ExplosiveObject>();
 					Sounds<HayBaleSound>(bale);
 					Mesh(Make("gfx", bale.transform), "hay_bale");
