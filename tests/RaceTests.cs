@@ -168,19 +168,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AFireRampTakenAbove160KmhLaunchesTheCarThroughTheRing()
-		{
-			StartEpisode1();
-			Accept(8);
-			Assert.Equal(Gameplay.GameplayType.FIRERAMP, Gameplay.Instance.gameplayType);
-			GameRun.Do("hold mcGas 3.5", "wait 3.5", "tap mcShiftUp", "wait 1.7", "tap mcShiftUp", "wait 2.7", "tap mcShiftUp", "wait 4.3", "tap mcShiftUp", "wait 13");
-			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
-			GameRun.Do("wait 6");
-			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
-			Assert.True(GameCore.Instance.proposalManager.MissionDone("I1"));
-		}
-
-		[Fact]
 		public void EveryBonusOnTheCentreLineIsCollectedAndCountedTowardTheTarget()
 		{
 			StartEpisode1();
@@ -319,14 +306,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheFireRingsControlGradeIsScaledToAFractionAndTheDriftScoreFallsBandByBand()
+		public void AFireRampTakenAbove160KmhClearsTheRingForAFullControlBarAndTheDriftScoreFallsBandByBand()
 		{
 			StartEpisode1();
 			Accept(8);
+			Assert.Equal(Gameplay.GameplayType.FIRERAMP, Gameplay.Instance.gameplayType);
 			GameRun.Do("hold mcGas 3.5", "wait 3.5", "tap mcShiftUp", "wait 1.7", "tap mcShiftUp", "wait 2.7", "tap mcShiftUp", "wait 4.3", "tap mcShiftUp", "wait 13");
 			Gameplay g = Gameplay.Instance;
 			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, g.status);
 			GameRun.Do("wait 6");
+			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
+			Assert.True(GameCore.Instance.proposalManager.MissionDone("I1"));
 			// The ring's top grade, 5, is a full Control bar.
 			Assert.Equal(5, g.RingControlEvaluation);
 			Assert.Equal(1f, HotRodInterface.Instance.controlEvaluation);
