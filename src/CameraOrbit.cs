@@ -161,8 +161,8 @@ public class CameraOrbit : MonoBehaviour
 
         this.r = Quaternion.Euler(this.alpha, this.beta, 0.0f);
 
-        // The offset keeps its unclamped direction, so the clamped alpha and beta only reach the
-        // camera through r.
+        // The offset takes the clamped direction from r, so the angle limits reach the camera.
+        this.offset = this.r * Vector3.forward;
         this.sourceOffset = this.offset * this.distance;
     }
 
