@@ -106,7 +106,7 @@ namespace Elnozo.Library.Script
                         return new string(queue.ToArray());
 
                     case 10:
-                        if (queue.Count == 0)
+                        if ((queue.Count == 0) || (c != '"'))
                         {
                             queue.Enqueue(c);
                         }
@@ -120,9 +120,9 @@ namespace Elnozo.Library.Script
                         break;
                 }
             }
-            // Text left over when the buffer runs out without a separator is discarded and null is
-            // returned.
-            return null;
+            // Text left over when the buffer runs out without a separator is returned as the last
+            // word; null is returned when nothing is left.
+            return (queue.Count > 0) ? new string(queue.ToArray()) : null;
         }
 
         public void Start(string line)
