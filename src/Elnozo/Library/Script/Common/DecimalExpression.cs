@@ -74,9 +74,9 @@ namespace Elnozo.Library.Script.Common
                     Match match = Regex.Match(code, REGEX);
                     try
                     {
-                        // double.Parse uses the current culture, so a comma-decimal culture can
-                        // reject 1.5.
-                        return new DecimalExpression(double.Parse(match.Value));
+                        // Parsed with the invariant culture and no group separators, so the dot
+                        // is always the decimal separator.
+                        return new DecimalExpression(double.Parse(match.Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture));
                     }
                     catch (Exception exception)
                     {
