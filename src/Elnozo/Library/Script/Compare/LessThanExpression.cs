@@ -61,10 +61,10 @@ namespace Elnozo.Library.Script.Compare
                 object lo = ((ObjectExpression)leftOperand).DirectValueObject;
                 object ro = ((ObjectExpression)rightOperand).DirectValueObject;
 
-                // Null sorts lowest: null < anything, including null < null, is true here.
+                // Null sorts lowest: null < any non-null value is true; null < null is false.
                 if (lo == null)
                 {
-                    return BooleanExpression.True;
+                    return ro == null ? BooleanExpression.False : BooleanExpression.True;
                 }
 
                 // Nothing non-null is less than null.
