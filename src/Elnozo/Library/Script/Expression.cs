@@ -98,7 +98,7 @@ namespace Elnozo.Library.Script
                     Expression o = exp.Evaluate(context);
                     // HasDirectValueObject is checked first because the base DirectValueObject
                     // getter throws.
-                    objects.Add(o.HasDirectValueObject ? o.DirectValueObject : null);
+                    objects.Add(o != null && o.HasDirectValueObject ? o.DirectValueObject : null);
                 }
             }
             catch (Exception e)
