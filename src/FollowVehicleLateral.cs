@@ -80,7 +80,7 @@ public class FollowVehicleLateral : MonoBehaviour
 		DALTETECVector3 pivot = (DALTETECVector3)pivotOffset;
 
 		DALTETECVector3 rallentyPivot = new DALTETECVector3(0f,0f,0f); 
-		if(Gameplay.Instance.RallentyOn)
+		if(Gameplay.Instance.RallentyOn && ai != null)
 		{
 			// During slow motion the pivot shifts forward by the rival's lead on the track,
 			// clamped to 0..6; a rival behind gives 0.
