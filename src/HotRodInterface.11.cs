@@ -194,7 +194,7 @@ public partial class HotRodInterface : UIController
             }
 
             // The buy button hides only for the three counted consumables. For other types,
-            // maxedOut stays false, so the info field is hidden.
+            // maxedOut stays false, so the info field shows only a lock reason.
             bool maxedOut = false;
             if (gi.itemConfsetType == Classes.VehicleInfo.ConfsetType.TYRES)
             {
@@ -211,11 +211,18 @@ public partial class HotRodInterface : UIController
                 btDashboardBuy.visible = vehicleSetupController.vehicleInfo._strengthConsumableRaces < maxValue;
                 maxedOut = vehicleSetupController.vehicleInfo._strengthConsumableRaces >= maxValue;
             }
-            // The info field is shown only when maxed, and its text and colour are set to the
-            // maximum message.
-            tfItemLocked.visible = maxedOut;
-            tfItemLocked.textFormat.color = new Color(0f, 0.66274f, 0.8784f);
-            tfItemLocked.text = Localizations.Instance.getString("max_quantity_reached");
+            // When maxed, the info field shows the maximum message with its text and colour.
+            // Otherwise it shows the lock reason, if any.
+            if (maxedOut)
+            {
+                tfItemLocked.visible = true;
+                tfItemLocked.textFormat.color = new Color(0f, 0.66274f, 0.8784f);
+                tfItemLocked.text = Localizations.Instance.getString("max_quantity_reached");
+            }
+            else
+            {
+                tfItemLocked.visible = needsRespect || needsMatItem;
+            }
 
             // When an active proposal's first prize matches this type and has a positive cost, its
             // cost replaces the regular price on the button.
