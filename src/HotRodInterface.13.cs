@@ -218,7 +218,6 @@ public partial class HotRodInterface : UIController {
 		if(GameCore.Instance.Money >= price)
 		{
 			int maxValue = vehicleSetupController.vehicleInfo.GetConfsetMaxValue(item.itemConfsetType);
-			price = vehicleSetupController.vehicleInfo.GetAddonCost(item.itemConfsetType, item.vanityLevel);
 			GameCore.AddonMsg msg = new GameCore.AddonMsg(item.itemConfsetType, Mathf.Clamp(item.vanityLevel,0,maxValue));	
 			
 			LevelRoot.Instance.BroadcastMessage("BuyAddon", msg);
