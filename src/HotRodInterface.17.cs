@@ -29,9 +29,9 @@ public partial class HotRodInterface : UIController {
 	}
 	
 	private void OnLoadingPageExec(UIController self, float time) {
-		// This loop blocks the frame until the scene named by GameCore can be loaded.
-		while (!Application.CanStreamedLevelBeLoaded(GameCore.Instance.SceneName))
-			;
+		// Each frame returns early until the scene named by GameCore can be loaded.
+		if (!Application.CanStreamedLevelBeLoaded(GameCore.Instance.SceneName))
+			return;
 	}
 	
 	private void OnLoadingPageExit(UIController self, float time) {
@@ -326,8 +326,8 @@ public partial class HotRodInterface : UIController {
 	
 	private void UpdateFadeOutFadeIn(float time) {
 		// The fade-in begins only once the fade-out has finished, which is when UpdateFade has set
-		// _fadeEndTime back to -1.
-		if (fadeOutT > 0 && _fadeEndTime < 0)
+		// _fadeEndTime back to -1, and the game clock has reached fadeOutT.
+		if (fadeOutT > 0 && _fadeEndTime < 0 && TimeManager.Instance.MasterSource.TotalTime >= fadeOutT)
 		{
 			fadeOutT = -1.0f;
 			StartFadeIn(fadeInT);
