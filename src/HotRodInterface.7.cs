@@ -375,15 +375,15 @@ public partial class HotRodInterface
                                 unlockAnimTime = time;
 
                                 #region Init padlock opening anim
-                                // Clips are pooled by the index of the unlocked proposal and
+                                // Clips are pooled by the index of the padlock being shown and
                                 // reused across unlocks; a new one is created only when the pool
-                                // is shorter than i + 1.
-                                if (unlockMcList.Count < (i + 1))
+                                // is shorter than that index + 1.
+                                if (unlockMcList.Count < (unlockMcStartPos.Count + 1))
                                 {
                                     MovieClip mcUnlock = new MovieClip(hotRodSwfPath + "mcAnimMapUnlockClass");
                                     unlockMcList.Add(mcUnlock);
                                 }
-                                stage.addChild(unlockMcList[i]);
+                                stage.addChild(unlockMcList[unlockMcStartPos.Count]);
                                 Vector2 toScreenStar = mcLockCurrent.localToGlobal(new Vector2(0, 0)); ;
                                 toScreenStar.x = toScreenStar.x / stage.scaleX;
                                 toScreenStar.y = toScreenStar.y / stage.scaleY;
