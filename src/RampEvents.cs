@@ -167,7 +167,7 @@ public class RampEvents : MonoBehaviour
 				
 				float landTheta = Vector3.Angle(rgtOnLand, transform.right);
 				
-				float damage = 10.0f * Mathf.Clamp01(landTheta - 10.0f)/(correctionTheta - 10.0f);
+				float damage = 10.0f * Mathf.Clamp01((landTheta - 10.0f)/(correctionTheta - 10.0f));
 
 				GameCore.DamageMsg damageMsg = new GameCore.DamageMsg(damage);
 				gameObject.transform.parent.BroadcastMessage ("ApplyDamage", damageMsg);			
