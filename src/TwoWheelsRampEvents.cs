@@ -345,7 +345,7 @@ public class TwoWheelsRampEvents : MonoBehaviour
 		}
 		else
 		{
-			twoWheelsGood = true;
+			twoWheelsGood = false;
 
             rb.AddTorque(20000 * rightDir);
 			GameCamera.Instance.StartShake(new GameCamera.ShakeData(

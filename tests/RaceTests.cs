@@ -165,6 +165,13 @@ namespace Game.Tests
 			GameRun.Do("wait 6");
 			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
 			Assert.True(GameCore.Instance.proposalManager.MissionDone("R1"));
+
+			// Tilted on past the roll the car can hold, after the same 100 m, the car tips over and the run is lost.
+			StartEpisode1();
+			Accept(5);
+			GameRun.Do("tilt -0.35", "hold mcGas 3.5", "wait 3.5", "tap mcShiftUp", "wait 1.7", "tap mcShiftUp", "wait 6.4", "tilt -1", "wait 1");
+			Assert.True(Gameplay.Instance.TwoWheelsDist >= 100f);
+			Assert.Equal(Gameplay.GameplayStatus.ENDBAD, Gameplay.Instance.status);
 		}
 
 		[Fact]
