@@ -196,7 +196,7 @@ public class VehicleCollisionHandler : MonoBehaviour
             // Send some strong impulse to the center of mass, but does not rotate object too much.
             Vector3 contactPoint = collision.contacts[0].point;
             // Force is applied at center-of-mass height to limit roll.
-            contactPoint.y = rigidbody.centerOfMass.y;
+            contactPoint.y = rigidbody.worldCenterOfMass.y;
             
             // Get direction of impact
             Vector3 strongForce = -relPos.normalized * damage * 5.5f;            
