@@ -1347,8 +1347,8 @@ public class VehicleController : MonoBehaviour
 		
 		inputInclination = inputTilt;
 		// prevInputInclination starts at −100 as a "no sample yet" marker, so the first frame
-		// reports zero speed. A genuine negative tilt also takes this branch.
-		if (prevInputInclination < 0)
+		// reports zero speed.
+		if (prevInputInclination <= -100)
 		{
 			inputInclinationVel = 0;
 			
