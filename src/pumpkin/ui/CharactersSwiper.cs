@@ -140,9 +140,8 @@ namespace pumpkin.ui
 				snapSpace = (screenSpace - focusPosition.x) * 1.15f / (float)(i);
 				charCopy.visible = true;
 				// charCopy is an extra clip appended after the real ones so a character can show
-				// on both sides while wrapping; this indexing needs at least three entries in the
-				// list.
-				charCopy.gotoAndStop((list[list.Count - 3] as MovieClip).currentFrame);
+				// on both sides while wrapping; the index wraps so that short lists stay in range.
+				charCopy.gotoAndStop((list[(list.Count * 2 - 3) % list.Count] as MovieClip).currentFrame);
 
 				charCopy.setColorTransformChildren(Color.black);
 
@@ -325,7 +324,7 @@ namespace pumpkin.ui
 			{
 				// The copy mirrors the character three slots behind the current one, wrapping to
 				// the end of the list below slot 3.
-				charCopy.gotoAndStop((list[(actualIndex > 2) ? (actualIndex - 3) : (list.Count - (4 - actualIndex))] as MovieClip).currentFrame);
+				charCopy.gotoAndStop((list[(actualIndex + (list.Count - 1) * 2 - 3) % (list.Count - 1)] as MovieClip).currentFrame);
 				prevIndex = actualIndex;
 			}
 
