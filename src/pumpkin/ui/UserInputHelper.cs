@@ -51,6 +51,7 @@ namespace pumpkin.ui
 			
 			if (enableMouse && Input.touchCount == 0)
 			{
+				if(!m_InputState.ContainsKey(0)) m_InputState[0] = new UserInputState();
 				handleMouseInputState(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y), Input.GetButton("Fire1"), 0);
 			}
 			
@@ -66,15 +67,19 @@ namespace pumpkin.ui
 						Vector2 pos = touch.position;
 						pos.y = Screen.height - pos.y;
 
-						if(!m_InputState.ContainsKey(i)) m_InputState[i] = new UserInputState();
+						int fid = touch.fingerId;
+
+						if(!m_InputState.ContainsKey(fid)) m_InputState[fid] = new UserInputState();
 					
 						if (touch.phase == TouchPhase.Began)
 						{
-							handleMouseInputState(pos, true, i);
+							handleMouseInputState(pos, true, fid);
 										
 						}else if(touch.phase == TouchPhase.Ended){
-							handleMouseInputState(pos, false, i);
-							m_InputState.Remove(i);
+							handleMouseInputState(pos, false, fid);
+							m_InputState.Remove(fid);
+						}else if(touch.phase == TouchPhase.Canceled){
+							m_InputState.Remove(fid);
 						}
 	
 					}
