@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Elnozo.Library.Script;
 using Xunit;
 
@@ -77,6 +78,24 @@ namespace Game.Tests
 			Assert.True(Eval("false || false || true"));
 			Assert.True(Eval("false || false || false || true"));
 			Assert.True(Eval("IsNullOrEmpty(\"a\") || DoesContainWord(\"red car\", \"bike\") || IsNullOrEmpty(\"\")"));
+		}
+
+		[Fact]
+		public void ADottedDecimalKeepsItsValueWhereTheDotGroupsThousands()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.True(Eval("1.5 > 1.25"));
+				// The game's data files write their decimals the same way.
+				GameRun.Start();
+				Assert.Equal(0.1f, GameCore.Instance.showRoom.GetVehicleInfo("bender").vehicleConfigurator.GetAddonDescription(Classes.VehicleInfo.ConfsetType.ENGINE, 1).power);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 	}
 }

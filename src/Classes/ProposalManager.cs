@@ -134,7 +134,7 @@ public class ProposalManager
 		{
 			if(i<timeLimitsS.Length)
 			{
-				timeLimits[i] = float.Parse(timeLimitsS[i].Trim());
+				timeLimits[i] = float.Parse(timeLimitsS[i].Trim(), System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else
 			{
@@ -157,7 +157,7 @@ public class ProposalManager
 		{
 			if(i<minObjectiveS.Length)
 			{
-				minObjective[i] = float.Parse(minObjectiveS[i].Trim());
+				minObjective[i] = float.Parse(minObjectiveS[i].Trim(), System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else
 			{
@@ -583,13 +583,13 @@ public class ProposalManager
 			startskill="1";
 		
 		string _veicleid = vehicleid.Trim();
-		float _aggressivity = float.Parse(aggressivity);
-		float _avoid_attack = float.Parse(avoid_attack);
-		float _strength = float.Parse(strength);
-		float _skill = float.Parse(skill);
+		float _aggressivity = float.Parse(aggressivity, System.Globalization.CultureInfo.InvariantCulture);
+		float _avoid_attack = float.Parse(avoid_attack, System.Globalization.CultureInfo.InvariantCulture);
+		float _strength = float.Parse(strength, System.Globalization.CultureInfo.InvariantCulture);
+		float _skill = float.Parse(skill, System.Globalization.CultureInfo.InvariantCulture);
 		bool _antisurpass = bool.Parse(antisurpass);
 		bool _boostforreach = bool.Parse(boostforreach);
-		float _startskill = float.Parse(startskill);
+		float _startskill = float.Parse(startskill, System.Globalization.CultureInfo.InvariantCulture);
 		
 		// A character's id is the first letter of its name, and the dictionary is keyed by the
 		// full name.

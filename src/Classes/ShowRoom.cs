@@ -121,45 +121,43 @@ namespace Classes
 						// Stats:
 	
 						case "power_base":
-							// float.Parse uses the current culture, so decimal separators in the
-							// XML must match it.
-							powerBase = float.Parse(value);
+							powerBase = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 	
 						case "strength_base":
-							strengthBase = float.Parse(value);
+							strengthBase = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 					
 						case "grip_base":
-							gripBase = float.Parse(value);
+							gripBase = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 					
 						case "handling_base":
-							handlingBase = float.Parse(value);
+							handlingBase = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 					
 						case "gear_base":
-							gearBase = float.Parse(value);
+							gearBase = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 											
 						case "fakepower_base":
-							fakePowerBase = float.Parse(value);
+							fakePowerBase = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 	
 						case "fakestrength_base":
-							fakeStrengthBase = float.Parse(value);
+							fakeStrengthBase = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 					
 						case "fakegrip_base":
-							fakeGripBase = float.Parse(value);
+							fakeGripBase = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 					
 						case "fakehandling_base":
-							fakeHandlingBase = float.Parse(value);
+							fakeHandlingBase = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 					
 						case "fakegear_base":
-							fakeGearBase = float.Parse(value);
+							fakeGearBase = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 							break;
 					
 						// Car Features
@@ -916,9 +914,9 @@ namespace Classes
 				Asserts.Assert( false );
 			}
 		
-	        float rx = float.Parse( result[0] );
-	        float ry = float.Parse( result[1] );
-	        float rz = float.Parse( result[2] );
+	        float rx = float.Parse( result[0], System.Globalization.CultureInfo.InvariantCulture );
+	        float ry = float.Parse( result[1], System.Globalization.CultureInfo.InvariantCulture );
+	        float rz = float.Parse( result[2], System.Globalization.CultureInfo.InvariantCulture );
 	        Quaternion quat = Quaternion.Euler( rx, ry, rz );
 	       
 		    return quat;
@@ -1002,7 +1000,7 @@ namespace Classes
 				string powerValue = node.GetAttributeAsString("power").Trim();
 				if (powerValue != string.Empty)			
 				{
-					addonDescription.power = float.Parse(powerValue);
+					addonDescription.power = float.Parse(powerValue, System.Globalization.CultureInfo.InvariantCulture);
 				}
 			}
 
@@ -1011,7 +1009,7 @@ namespace Classes
 				string strengthValue = node.GetAttributeAsString("strength").Trim();
 				if (strengthValue != string.Empty)	
 				{
-					addonDescription.strength = float.Parse(strengthValue);
+					addonDescription.strength = float.Parse(strengthValue, System.Globalization.CultureInfo.InvariantCulture);
 				}
 			}
 
@@ -1020,7 +1018,7 @@ namespace Classes
 				string gripValue = node.GetAttributeAsString("grip").Trim();
 				if (gripValue != string.Empty)	
 				{
-					addonDescription.grip = float.Parse(gripValue);
+					addonDescription.grip = float.Parse(gripValue, System.Globalization.CultureInfo.InvariantCulture);
 				}
 			}
 
@@ -1029,7 +1027,7 @@ namespace Classes
 				string handlingValue = node.GetAttributeAsString("handling").Trim();
 				if (handlingValue != string.Empty)	
 				{
-					addonDescription.handling = float.Parse(handlingValue);
+					addonDescription.handling = float.Parse(handlingValue, System.Globalization.CultureInfo.InvariantCulture);
 				}
 			}
 
@@ -1038,7 +1036,7 @@ namespace Classes
 				string gearValue = node.GetAttributeAsString("gear").Trim();
 				if (gearValue != string.Empty)	
 				{
-					addonDescription.gear = float.Parse(gearValue);
+					addonDescription.gear = float.Parse(gearValue, System.Globalization.CultureInfo.InvariantCulture);
 				}
 			}
 		}
@@ -1076,13 +1074,13 @@ namespace Classes
 					case "camerafov":
 						if (value.Length > 0)
 		                {
-							camera_fov = float.Parse(value);
+							camera_fov = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 						}
 						break;
 					case "cameradistance":
 						if (value.Length > 0)
 		                {
-							camera_dist = float.Parse(value);
+							camera_dist = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
 						}
 						break;
 				}
