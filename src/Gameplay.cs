@@ -812,7 +812,7 @@ public class Gameplay : FiniteStateMachine
 				HotRodInterface.Instance.SetTrackInfo(startTrackPos, finishTrackPos);
 				HotRodInterface.Instance.SetupNitro(true, vehicleSetupController.NitroConsumeCoeff);
 				HotRodInterface.Instance.StartFadeOut(0f);				
-				HotRodInterface.Instance.State = 2;
+				HotRodInterface.Instance.State = HotRodInterface.IngamePage;
 				
 				vehiclePhysics.AutoShiftEnabled = false;
 				vehiclePhysics.rigidbody.constraints = UnityEngine.RigidbodyConstraints.FreezePositionX | UnityEngine.RigidbodyConstraints.FreezePositionZ | UnityEngine.RigidbodyConstraints.FreezeRotationY;
@@ -3597,7 +3597,7 @@ public class Gameplay : FiniteStateMachine
 	{
 		if(Application.loadedLevelName != "hot_rod" && !Application.isLoadingLevel)
 		{
-			HotRodInterface.Instance.State = 2;
+			HotRodInterface.Instance.State = HotRodInterface.IngamePage;
 			State = (int)States.INIT;
 		}
 	}

@@ -463,8 +463,8 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 
     public void ShowContinueButtons()
     {
-        // State 0 has no continue animation, so this only re-enables input.
-        if (this.State == 0)
+        // The start page has no continue animation, so this only re-enables input.
+        if (this.State == StartPage)
         {
             inputEnabled = true;
             return;
@@ -486,7 +486,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
             this.mcFinalRewButtonsAnimWeb.visible = true;
         }
 
-        else if (this.State == 4)
+        else if (this.State == RewardPage)
         {
             inputEnabled = true;
 

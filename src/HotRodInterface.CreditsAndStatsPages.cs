@@ -404,7 +404,7 @@ public partial class HotRodInterface : UIController
 		}
 		GameSounds.Instance.PlayClickSound();
 		ReleaseCommonControls(evt.currentTarget as MovieClip);
-		base.State = 8;
+		base.State = OptionsPage;
 	}
 
 	private void OnEmptyPageEnter(UIController self, float time)

@@ -648,9 +648,9 @@ public partial class HotRodInterface : UIController
     void OnNorronorLogoRelease(CEvent evt)
     {
         if (!inputEnabled) return;
-        // Opens the page only when the state is not 2. ExternalEval runs JavaScript in the hosting
+        // Opens the page only outside a race. ExternalEval runs JavaScript in the hosting
         // web page.
-        if (this.State != 2)
+        if (this.State != IngamePage)
         {
             Application.ExternalEval("window.open('http://www.games-portal.example','_blank')");
         }

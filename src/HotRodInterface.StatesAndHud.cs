@@ -49,9 +49,9 @@ public partial class HotRodInterface : DALTETEC.UI.UIController {
         AddState(StatsPage, OnStatsPageEnter, OnStatsPageExec, OnStatsPageExit);
         AddState(CreditsPage, OnCreditsPageEnter, OnCreditsPageExec, OnCreditsPageExit);
         AddState(FinalRewardPage, OnFinalRewardPageEnter, OnFinalRewardPageExec, OnFinalRewardPageExit);
-        // Starts on the empty page (state 9), so no real page's enter handler runs during
+        // Starts on the empty page, so no real page's enter handler runs during
         // construction.
-        State = 9;
+        State = EmptyPage;
 
         HotRodInAppManager.Instance.AndroidInitializeInapps();
 

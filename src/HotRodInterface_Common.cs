@@ -77,7 +77,7 @@ public partial class HotRodInterface : DALTETEC.UI.UIController
 	
 	private void onPauseRelease()
 	{
-		base.State = 3;
+		base.State = PausePage;
 	}
 	
 	public void OnPause()

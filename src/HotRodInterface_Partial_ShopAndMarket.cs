@@ -106,9 +106,9 @@ public partial class HotRodInterface
 		
 		mcShopPopup.visible = true;		
 
-		// In state 0 the garage camera orbit is turned off so touches on the shop do not also
+		// On the start page the garage camera orbit is turned off so touches on the shop do not also
 		// rotate the camera; HideShopPopup turns it back on.
-		if( State == 0 )
+		if( State == StartPage )
 			GameObject.FindGameObjectWithTag("MainCamera").GetComponent<GarageCam>().camOrbit.enabled = false;		
 	}
 	
@@ -131,7 +131,7 @@ public partial class HotRodInterface
 		
 		stage.removeChild( mcShopPopup );
 				
-		if( State == 0 )
+		if( State == StartPage )
 			GameObject.FindGameObjectWithTag("MainCamera").GetComponent<GarageCam>().camOrbit.enabled = true;		
 	}
 	

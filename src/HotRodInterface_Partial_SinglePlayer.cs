@@ -150,10 +150,10 @@ public partial class HotRodInterface
 	private void HideHelpPopup()
 	{
 		// Closing help goes back to where it came from: during a race the popup layer is removed,
-		// and in state 8 the options panel is shown again.
+		// and on the options page the options panel is shown again.
 		if( State == IngamePage )
 			RemovePopup();
-		else if( State == 8 )
+		else if( State == OptionsPage )
 			mcOptionsPage.getChildByName<MovieClip>( "mcPanelOptions" ).visible = true;
 		
 		stage.removeChild( mcPopupHelp );
