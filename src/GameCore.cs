@@ -687,12 +687,12 @@ public class GameCore : MonoBehaviour
 			
 			// Before quitting, a pending reward or cash-in is settled so that its results are
 			// saved by SavePlayerPrefs below.
-			if (hri.State==(int)HotRodInterface.RewardPage)
+			if (hri.State==HotRodInterface.RewardPage)
 			{
 				hri.UnlockInput();
 				hri.SkipRewardAnimation(HotRodInterface.SkipRewardAnimSituation.leave);
 				hri.LoadNextProposals();
-			}else if (hri.State==(int)HotRodInterface.PubPage)
+			}else if (hri.State==HotRodInterface.PubPage)
 			{
 				hri.SkipCashIn();
 			}
@@ -1144,8 +1144,8 @@ public class GameCore : MonoBehaviour
 		}
 	
 		// Setup Interface to be shown
-		int offgameState = (int)HotRodInterface.RewardPage;
-		HotRodInterface.Instance.State = (int)HotRodInterface.LoadingPage;
+		int offgameState = HotRodInterface.RewardPage;
+		HotRodInterface.Instance.State = HotRodInterface.LoadingPage;
 		
 		// Every Gameplay and player value is read into locals before this load. The level scene,
 		// and whatever it holds, may be gone once the load finishes.
@@ -1287,16 +1287,16 @@ public class GameCore : MonoBehaviour
 	private IEnumerator ReturningToStartPage()
 	{
 		energyManager.ActivateEnergyManager();
-		int offgameState=(int)HotRodInterface.StartPage;
+		int offgameState=HotRodInterface.StartPage;
 		if (returnToStartPageFrom3D)
 		{
 			if (Gameplay.Instance.status==Gameplay.GameplayStatus.ENDGOOD || Gameplay.Instance.status==Gameplay.GameplayStatus.ENDBAD)
 			{
-				offgameState = (int)HotRodInterface.PubPage;
+				offgameState = HotRodInterface.PubPage;
 			}
 		}
 		
-		HotRodInterface.Instance.State = (int)HotRodInterface.LoadingPage;
+		HotRodInterface.Instance.State = HotRodInterface.LoadingPage;
 		
 		// If the start page is already loaded, only the interface state is reset, and nothing is
 		// reloaded.
@@ -1315,7 +1315,7 @@ public class GameCore : MonoBehaviour
 		{
 			yield return new WaitForEndOfFrame();
 			
-			HotRodInterface.Instance.State = (int)HotRodInterface.StartPage; 
+			HotRodInterface.Instance.State = HotRodInterface.StartPage; 
 		}		
 	}
 	
@@ -1358,7 +1358,7 @@ public class GameCore : MonoBehaviour
 		energyManager.DeactivateEnergyManager();
 		
 		GameSounds.Instance.StopMusicSource();
-		HotRodInterface.Instance.State = (int)HotRodInterface.LoadingPage;
+		HotRodInterface.Instance.State = HotRodInterface.LoadingPage;
 		sceneName= GetScene(Instance.GameplayType);
 		
 		StartCoroutine(LoadingLevel());
@@ -1393,12 +1393,12 @@ public class GameCore : MonoBehaviour
 		if (Application.loadedLevelName.Equals("empty_scene"))
 		{
 			if (HotRodInterface.Instance != null) {
-				HotRodInterface.Instance.State = (int)HotRodInterface.StatsPage;				
+				HotRodInterface.Instance.State = HotRodInterface.StatsPage;				
 			}
 		}
 		else
 		{
-			HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
+			HotRodInterface.Instance.State = HotRodInterface.EmptyPage;
 			SceneName = "empty_scene";
 			StartCoroutine(LoadingStatsScene());	
 		}
@@ -1409,7 +1409,7 @@ public class GameCore : MonoBehaviour
 		AsyncOperation loading= Application.LoadLevelAsync(sceneName);		
 		yield return loading;
 		yield return new WaitForEndOfFrame();		
-		HotRodInterface.Instance.State = (int)HotRodInterface.StatsPage;		
+		HotRodInterface.Instance.State = HotRodInterface.StatsPage;		
 	}
 	
 	public void LoadCreditsScene()
@@ -1417,12 +1417,12 @@ public class GameCore : MonoBehaviour
 		if (Application.loadedLevelName.Equals("empty_scene"))
 		{
 			if (HotRodInterface.Instance != null) {
-				HotRodInterface.Instance.State = (int)HotRodInterface.CreditsPage;				
+				HotRodInterface.Instance.State = HotRodInterface.CreditsPage;				
 			}
 		}
 		else
 		{
-			HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
+			HotRodInterface.Instance.State = HotRodInterface.EmptyPage;
 			SceneName = "empty_scene";
 			StartCoroutine(LoadingCreditsScene());	
 		}
@@ -1433,7 +1433,7 @@ public class GameCore : MonoBehaviour
 		AsyncOperation loading= Application.LoadLevelAsync(sceneName);
 		yield return loading;
 		yield return new WaitForEndOfFrame();
-		HotRodInterface.Instance.State = (int)HotRodInterface.CreditsPage;
+		HotRodInterface.Instance.State = HotRodInterface.CreditsPage;
 	}
 	
 	public void LoadMapScene()
@@ -1442,14 +1442,14 @@ public class GameCore : MonoBehaviour
 		// interface state changes.
 		if (Application.loadedLevelName.Contains("level"))
 		{
-			HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
+			HotRodInterface.Instance.State = HotRodInterface.EmptyPage;
 			SceneName = "empty_scene";
 			StartCoroutine(LoadingMapScene());						
 		}
 		else
 		{
 			if (HotRodInterface.Instance != null) {
-				HotRodInterface.Instance.State = (int)HotRodInterface.PubPage;			
+				HotRodInterface.Instance.State = HotRodInterface.PubPage;			
 			}
 		}
 	}
@@ -1459,14 +1459,14 @@ public class GameCore : MonoBehaviour
 		AsyncOperation loading= Application.LoadLevelAsync(sceneName);		
 		yield return loading;
 		yield return new WaitForEndOfFrame();		
-		HotRodInterface.Instance.State = (int)HotRodInterface.PubPage;		
+		HotRodInterface.Instance.State = HotRodInterface.PubPage;		
 	}	
 	
 	public void LoadFinalReward()
 	{
 		SceneName = "garage";
 		
-		HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
+		HotRodInterface.Instance.State = HotRodInterface.EmptyPage;
 		
 		StartCoroutine(LoadingGarageForFinalReward());
 	}
@@ -1483,7 +1483,7 @@ public class GameCore : MonoBehaviour
 		// The garage scene is the backdrop; once its page is up the final reward page replaces it.
 		while(HotRodInterface.Instance.State != HotRodInterface.GaragePage)
 			yield return null;
-		HotRodInterface.Instance.State = (int)HotRodInterface.FinalRewardPage;
+		HotRodInterface.Instance.State = HotRodInterface.FinalRewardPage;
 	}
 	
 	public void LoadGarageFromLevel()
@@ -1497,7 +1497,7 @@ public class GameCore : MonoBehaviour
 		
 		SceneName = "garage";
 		
-		HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
+		HotRodInterface.Instance.State = HotRodInterface.EmptyPage;
 		
 		StartCoroutine(LoadingGarage());
 	}
@@ -1506,7 +1506,7 @@ public class GameCore : MonoBehaviour
 	{
 		SceneName = "garage";
 		
-		HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
+		HotRodInterface.Instance.State = HotRodInterface.EmptyPage;
 		
 		StartCoroutine(LoadingGarage());
 	}
@@ -1524,7 +1524,7 @@ public class GameCore : MonoBehaviour
 	{
 		SceneName = "showroom";
 		
-		HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
+		HotRodInterface.Instance.State = HotRodInterface.EmptyPage;
 		
 		StartCoroutine(LoadingShowRoom());
 	}
@@ -1656,6 +1656,6 @@ public class GameCore : MonoBehaviour
 		GameCore.Instance.Enemy = pilotCharacter;
 		
 		Gameplay.Instance.OnStart();					
-		HotRodInterface.Instance.State = (int)HotRodInterface.IngamePage; 		
+		HotRodInterface.Instance.State = HotRodInterface.IngamePage; 		
 	}
 }

@@ -99,12 +99,12 @@ public class GarageController : FiniteStateMachine
 	
 		if(mustStartPGOSequence)
 		{
-			HotRodInterface.Instance.State = (int)HotRodInterface.GaragePage;
+			HotRodInterface.Instance.State = HotRodInterface.GaragePage;
        		HotRodInterface.Instance.FillGarageData();
 		}
 		else
 		{
-			HotRodInterface.Instance.State = (int)HotRodInterface.EmptyPage;
+			HotRodInterface.Instance.State = HotRodInterface.EmptyPage;
 		}
 	}
 	

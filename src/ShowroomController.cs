@@ -246,7 +246,7 @@ public class ShowroomController : FiniteStateMachine
 	void OnInitExec( FSMObject self, float time )
 	{
 		initializated = true;
-		HotRodInterface.Instance.State = (int)HotRodInterface.ShowroomPage;
+		HotRodInterface.Instance.State = HotRodInterface.ShowroomPage;
 		playerRef.GetComponent<VehiclePhysics>().AutoShiftEnabled = false;
 		State = (int)States.SHOWROOM;
 	}

@@ -53,7 +53,7 @@ public class StartPageController : MonoBehaviour
 
         GameCore.Instance.InitializePlayerVehicleSetupController(playerRef);
 
-        HotRodInterface.Instance.State = (int)HotRodInterface.StartPage;
+        HotRodInterface.Instance.State = HotRodInterface.StartPage;
 
         float wheelY = 0;
         float chassisY = 0;

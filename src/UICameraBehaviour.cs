@@ -24,7 +24,7 @@ public class UICameraBehaviour : MonoBehaviour
 		if (HotRodInterface.Instance != null)
 		{
 			ready = true;
-			HotRodInterface.Instance.State = (int)HotRodInterface.LoadingPage;
+			HotRodInterface.Instance.State = HotRodInterface.LoadingPage;
 		}
 	}
 	
