@@ -19,7 +19,7 @@ public partial class HotRodInterface : UIController
 		// control.
 		ReleaseCommonControls(evt.currentTarget as DisplayObject);
 		GameSounds.Instance.PlayClickSound();
-		((DisplayObject)mcOptionsPage.getChildByName<MovieClip>("mcPanelOptions")).visible = false;
+		mcOptionsPage.getChildByName<MovieClip>("mcPanelOptions").visible = false;
 		ShowHelpPopup();
 	}
 
@@ -81,47 +81,47 @@ public partial class HotRodInterface : UIController
 		{
 			mcCreditsPanel = new MovieClip(hotRodSwfPath + "mcPanelCreditsClass");
 		}
-		((DisplayObject)mcCreditsPanel).x = ScreenWidth * 0.5f;
-		((DisplayObject)mcCreditsPanel).y = ScreenHeight * 0.5f;
+		mcCreditsPanel.x = ScreenWidth * 0.5f;
+		mcCreditsPanel.y = ScreenHeight * 0.5f;
 		stage.addChild(mcCreditsPanel);
-		((DisplayObject)((DisplayObject)mcCreditsPanel.getChildByName<MovieClip>("mcPopupBigSprite")).getChildByName<MovieClip>("mcDoubleBg")).visible = false;
-		InitStatusBar(((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("mcTopStatusBar"));
+		mcCreditsPanel.getChildByName<MovieClip>("mcPopupBigSprite").getChildByName<MovieClip>("mcDoubleBg").visible = false;
+		InitStatusBar(mcCreditsPage.getChildByName<MovieClip>("mcTopStatusBar"));
 		FillStatusBar();
 		// The back button is disabled before SetupButton attaches the handler for this page.
 		DisableButton(btBack);
 		SetupButton(btBack, OnBtBackToOptionPage);
-		((DisplayObject)mcCreditsPanel).getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("credits_text_1");
-		((DisplayObject)mcCreditsPanel).getChildByName<TextField>("tfCredits1").text = Localizations.Instance.getString("credits_text_2");
-		((DisplayObject)mcCreditsPanel).getChildByName<TextField>("tfCredits2").text = Localizations.Instance.getString("credits_text_3");
-		((DisplayObject)mcCreditsPanel).getChildByName<TextField>("tfCreditsVersion").text = "VER 1.0.3";
-		((DisplayObject)((DisplayObject)mcCreditsPanel).getChildByName<TextField>("tfCreditsVersion")).visible = false;
-		((DisplayObject)((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("mcMap")).visible = false;
-		((DisplayObject)((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("btLeft")).visible = false;
-		((DisplayObject)((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("btRight")).visible = false;
-		((DisplayObject)((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("mcHint")).getChildByName<TextField>("tfHint").text = Localizations.Instance.getString("credits_text_4");
-		((DisplayObject)((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("mcHint")).x = ScreenWidth * 0.5f;
-		((DisplayObject)((DisplayObject)mcCreditsPage).getChildByName<MovieClip>("mcHint")).y = ScreenHeight * 0.85f;
+		mcCreditsPanel.getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("credits_text_1");
+		mcCreditsPanel.getChildByName<TextField>("tfCredits1").text = Localizations.Instance.getString("credits_text_2");
+		mcCreditsPanel.getChildByName<TextField>("tfCredits2").text = Localizations.Instance.getString("credits_text_3");
+		mcCreditsPanel.getChildByName<TextField>("tfCreditsVersion").text = "VER 1.0.3";
+		mcCreditsPanel.getChildByName<TextField>("tfCreditsVersion").visible = false;
+		mcCreditsPage.getChildByName<MovieClip>("mcMap").visible = false;
+		mcCreditsPage.getChildByName<MovieClip>("btLeft").visible = false;
+		mcCreditsPage.getChildByName<MovieClip>("btRight").visible = false;
+		mcCreditsPage.getChildByName<MovieClip>("mcHint").getChildByName<TextField>("tfHint").text = Localizations.Instance.getString("credits_text_4");
+		mcCreditsPage.getChildByName<MovieClip>("mcHint").x = ScreenWidth * 0.5f;
+		mcCreditsPage.getChildByName<MovieClip>("mcHint").y = ScreenHeight * 0.85f;
 		// The popup clip is built only once and reused. It is added to the stage hidden on every
 		// enter and removed on exit.
 		if (mcPopupNegativePubPage == null)
 		{
 			mcPopupNegativePubPage = new MovieClip(hotRodSwfPath + "mcPopupCenterClass");
 		}
-		((DisplayObject)mcPopupNegativePubPage).x = ScreenWidth * 0.5f;
-		((DisplayObject)mcPopupNegativePubPage).y = ScreenHeight * 0.5f;
+		mcPopupNegativePubPage.x = ScreenWidth * 0.5f;
+		mcPopupNegativePubPage.y = ScreenHeight * 0.5f;
 		stage.addChild(mcPopupNegativePubPage);
-		((DisplayObject)mcPopupNegativePubPage).visible = false;
-		MovieClip movieClip = ((DisplayObject)mcPopupNegativePubPage).getChildByName<MovieClip>("mcPopupNegativePubPageOk");
-		MovieClip movieClip2 = ((DisplayObject)mcPopupNegativePubPage).getChildByName<MovieClip>("mcPopupNegativePubPageOkWeb");
-		((DisplayObject)movieClip).visible = flag;
-		((DisplayObject)movieClip2).visible = !flag;
+		mcPopupNegativePubPage.visible = false;
+		MovieClip movieClip = mcPopupNegativePubPage.getChildByName<MovieClip>("mcPopupNegativePubPageOk");
+		MovieClip movieClip2 = mcPopupNegativePubPage.getChildByName<MovieClip>("mcPopupNegativePubPageOkWeb");
+		movieClip.visible = flag;
+		movieClip2.visible = !flag;
 		// flag is always true here, so the plain OK button is the one shown and kept as
 		// mcPopupNegativePubPageOk, and the web variant stays hidden.
 		mcPopupNegativePubPageOk = ((!flag) ? movieClip2 : movieClip);
 		InitializeFade();
 		// The page fades in. OnCreditsPageExec advances the fade each frame.
 		StartFadeOutFadeIn(0.25f, 0.5f);
-		mcDaltetecLogo = ((DisplayObject)mcCreditsPanel).getChildByName<MovieClip>("mcDaltetecLogo");
+		mcDaltetecLogo = mcCreditsPanel.getChildByName<MovieClip>("mcDaltetecLogo");
 	}
 
 	private void OnCreditsPageExec(UIController self, float time)
@@ -163,18 +163,18 @@ public partial class HotRodInterface : UIController
 		{
 			DisableCamera();
 		}
-		InitStatusBar(((DisplayObject)mcStatsPage).getChildByName<MovieClip>("mcTopStatusBar"));
+		InitStatusBar(mcStatsPage.getChildByName<MovieClip>("mcTopStatusBar"));
 		FillStatusBar();
 		// The back button is disabled before SetupButton attaches the handler for this page.
 		DisableButton(btBack);
 		SetupButton(btBack, OnBtBackToOptionPage);
-		btStatsRight = ((DisplayObject)mcStatsPage).getChildByName<MovieClip>("btRight");
-		btStatsLeft = ((DisplayObject)mcStatsPage).getChildByName<MovieClip>("btLeft");
+		btStatsRight = mcStatsPage.getChildByName<MovieClip>("btRight");
+		btStatsLeft = mcStatsPage.getChildByName<MovieClip>("btLeft");
 		SetupButton(btStatsLeft, OnStatsBtLeftRightRelease);
 		SetupButton(btStatsRight, OnStatsBtLeftRightRelease);
-		((DisplayObject)((DisplayObject)mcStatsPage).getChildByName<MovieClip>("mcMap")).visible = false;
-		((DisplayObject)((DisplayObject)mcStatsPage).getChildByName<MovieClip>("mcHint")).x = ScreenWidth * 0.5f;
-		tfStatsHint = ((DisplayObject)((DisplayObject)mcStatsPage).getChildByName<MovieClip>("mcHint")).getChildByName<TextField>("tfHint");
+		mcStatsPage.getChildByName<MovieClip>("mcMap").visible = false;
+		mcStatsPage.getChildByName<MovieClip>("mcHint").x = ScreenWidth * 0.5f;
+		tfStatsHint = mcStatsPage.getChildByName<MovieClip>("mcHint").getChildByName<TextField>("tfHint");
 		tfStatsHint.text = Localizations.Instance.getString("stats_hint");
 		// Order matters here. Panels must exist before they are filled, and before the scroller
 		// reads their width and adds them.
@@ -188,14 +188,14 @@ public partial class HotRodInterface : UIController
 		{
 			mcPopupNegativePubPage = new MovieClip(hotRodSwfPath + "mcPopupCenterClass");
 		}
-		((DisplayObject)mcPopupNegativePubPage).x = ScreenWidth * 0.5f;
-		((DisplayObject)mcPopupNegativePubPage).y = ScreenHeight * 0.5f;
+		mcPopupNegativePubPage.x = ScreenWidth * 0.5f;
+		mcPopupNegativePubPage.y = ScreenHeight * 0.5f;
 		stage.addChild(mcPopupNegativePubPage);
-		((DisplayObject)mcPopupNegativePubPage).visible = false;
-		MovieClip movieClip = ((DisplayObject)mcPopupNegativePubPage).getChildByName<MovieClip>("mcPopupNegativePubPageOk");
-		MovieClip movieClip2 = ((DisplayObject)mcPopupNegativePubPage).getChildByName<MovieClip>("mcPopupNegativePubPageOkWeb");
-		((DisplayObject)movieClip).visible = flag;
-		((DisplayObject)movieClip2).visible = !flag;
+		mcPopupNegativePubPage.visible = false;
+		MovieClip movieClip = mcPopupNegativePubPage.getChildByName<MovieClip>("mcPopupNegativePubPageOk");
+		MovieClip movieClip2 = mcPopupNegativePubPage.getChildByName<MovieClip>("mcPopupNegativePubPageOkWeb");
+		movieClip.visible = flag;
+		movieClip2.visible = !flag;
 		// flag is always true here, so the plain OK button is the one shown and kept as
 		// mcPopupNegativePubPageOk, and the web variant stays hidden.
 		mcPopupNegativePubPageOk = ((!flag) ? movieClip2 : movieClip);
@@ -245,16 +245,16 @@ public partial class HotRodInterface : UIController
 
 	private void InitStatsScroller(int numPanel)
 	{
-		mcStatsPlaceholder = ((DisplayObject)mcStatsPage).getChildByName<MovieClip>("mcStatsPlaceholder");
-		statsPanelY = ((DisplayObject)mcStatsPlaceholder).y;
+		mcStatsPlaceholder = mcStatsPage.getChildByName<MovieClip>("mcStatsPlaceholder");
+		statsPanelY = mcStatsPlaceholder.y;
 		statsScrollerBehaviour = MovieClipOverlayCameraBehaviour.instance.gameObject.GetComponent<ScrollersBehaviour>();
 		// Reads statsPanels[0], so CreatePanels must already have filled the list before this
 		// runs.
-		statsScrollingController = statsScrollerBehaviour.CreateController(new Rect(((DisplayObject)mcStatsPlaceholder).x - ScreenWidth * 0.5f, ((DisplayObject)mcStatsPlaceholder).y - ScreenHeight * 0.5f, ScreenWidth, ScreenHeight), (ScrollingController.Settings)CreditsPage);
+		statsScrollingController = statsScrollerBehaviour.CreateController(new Rect(mcStatsPlaceholder.x - ScreenWidth * 0.5f, mcStatsPlaceholder.y - ScreenHeight * 0.5f, ScreenWidth, ScreenHeight), (ScrollingController.Settings)CreditsPage);
 		statsScrollingController.setSpringParameters(0.5f, 100f, 0f, 25f);
 		// Panels sit 90% of a panel width apart (see CreatePanels), so one snap step moves exactly
 		// one panel. For a 400-wide panel a step is 360.
-		statsScrollingController.snapSpace = new Vector2(((DisplayObject)statsPanels[0]).width * 0.9f, 0f);
+		statsScrollingController.snapSpace = new Vector2(statsPanels[0].width * 0.9f, 0f);
 		statsScrollingController.circularOnX = false;
 		mcStatsPlaceholder.addChild(statsScrollingController);
 		for (int i = 0; i < numPanel; i++)
@@ -273,7 +273,7 @@ public partial class HotRodInterface : UIController
 
 	private void AddPanelToScroll(MovieClip mcPanel)
 	{
-		((DisplayObject)mcPanel).y = 30f;
+		mcPanel.y = 30f;
 		statsScrollingController.addChild(mcPanel);
 	}
 
@@ -282,9 +282,9 @@ public partial class HotRodInterface : UIController
 		for (int i = 0; i < num; i++)
 		{
 			MovieClip movieClip = new MovieClip(hotRodSwfPath + "mcPanelStatsClass");
-			((DisplayObject)((DisplayObject)movieClip.getChildByName<MovieClip>("mcPopupBigSprite")).getChildByName<MovieClip>("mcDoubleBg")).visible = false;
-			((DisplayObject)movieClip).name = "StatsPanel" + (i + 1);
-			((DisplayObject)movieClip).x = (float)i * ((DisplayObject)movieClip).width * 0.9f;
+			movieClip.getChildByName<MovieClip>("mcPopupBigSprite").getChildByName<MovieClip>("mcDoubleBg").visible = false;
+			movieClip.name = "StatsPanel" + (i + 1);
+			movieClip.x = (float)i * movieClip.width * 0.9f;
 			statsPanels.Add(movieClip);
 		}
 	}
@@ -292,36 +292,36 @@ public partial class HotRodInterface : UIController
 	private void FillPanels()
 	{
 		UserProfile userProfile = GameCore.Instance.userProfile;
-		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("stats_panel_title");
-		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow1Label").text = Localizations.Instance.getString("stats_panel_text_1");
-		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow1Value").text = StringUtils.MillisecondsToTime(userProfile.totalGameTime, false);
-		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow2Label").text = Localizations.Instance.getString("stats_panel_text_2");
-		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow2Value").text = userProfile.moneyTot.ToString();
-		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow3Label").text = Localizations.Instance.getString("stats_panel_text_3");
-		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow3Value").text = userProfile.moneySpent.ToString();
-		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow4Label").text = Localizations.Instance.getString("stats_panel_text_4");
-		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow4Value").text = userProfile.crownsTot.ToString();
-		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow5Label").text = Localizations.Instance.getString("stats_panel_text_5");
-		((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow5Value").text = userProfile.crownsSpent.ToString();
-		((DisplayObject)((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow6Label")).visible = false;
-		((DisplayObject)((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow6Value")).visible = false;
-		((DisplayObject)((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow7Label")).visible = false;
-		((DisplayObject)((DisplayObject)statsPanels[0]).getChildByName<TextField>("tfRow7Value")).visible = false;
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("stats_panel_title");
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow1Label").text = Localizations.Instance.getString("stats_panel_text_6");
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow1Value").text = userProfile.challengeDone.ToString();
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow2Label").text = Localizations.Instance.getString("stats_panel_text_7");
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow2Value").text = userProfile.timeAttackDone.ToString();
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow3Label").text = Localizations.Instance.getString("stats_panel_text_8");
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow3Value").text = userProfile.driftDone.ToString();
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow4Label").text = Localizations.Instance.getString("stats_panel_text_9");
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow4Value").text = userProfile.slalomDone.ToString();
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow5Label").text = Localizations.Instance.getString("stats_panel_text_10");
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow5Value").text = userProfile.crashDone.ToString();
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow6Label").text = Localizations.Instance.getString("stats_panel_text_11");
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow6Value").text = userProfile.twoWheelsDone.ToString();
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow7Label").text = Localizations.Instance.getString("stats_panel_text_12");
-		((DisplayObject)statsPanels[1]).getChildByName<TextField>("tfRow7Value").text = userProfile.rampDone.ToString();
+		statsPanels[0].getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("stats_panel_title");
+		statsPanels[0].getChildByName<TextField>("tfRow1Label").text = Localizations.Instance.getString("stats_panel_text_1");
+		statsPanels[0].getChildByName<TextField>("tfRow1Value").text = StringUtils.MillisecondsToTime(userProfile.totalGameTime, false);
+		statsPanels[0].getChildByName<TextField>("tfRow2Label").text = Localizations.Instance.getString("stats_panel_text_2");
+		statsPanels[0].getChildByName<TextField>("tfRow2Value").text = userProfile.moneyTot.ToString();
+		statsPanels[0].getChildByName<TextField>("tfRow3Label").text = Localizations.Instance.getString("stats_panel_text_3");
+		statsPanels[0].getChildByName<TextField>("tfRow3Value").text = userProfile.moneySpent.ToString();
+		statsPanels[0].getChildByName<TextField>("tfRow4Label").text = Localizations.Instance.getString("stats_panel_text_4");
+		statsPanels[0].getChildByName<TextField>("tfRow4Value").text = userProfile.crownsTot.ToString();
+		statsPanels[0].getChildByName<TextField>("tfRow5Label").text = Localizations.Instance.getString("stats_panel_text_5");
+		statsPanels[0].getChildByName<TextField>("tfRow5Value").text = userProfile.crownsSpent.ToString();
+		statsPanels[0].getChildByName<TextField>("tfRow6Label").visible = false;
+		statsPanels[0].getChildByName<TextField>("tfRow6Value").visible = false;
+		statsPanels[0].getChildByName<TextField>("tfRow7Label").visible = false;
+		statsPanels[0].getChildByName<TextField>("tfRow7Value").visible = false;
+		statsPanels[1].getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("stats_panel_title");
+		statsPanels[1].getChildByName<TextField>("tfRow1Label").text = Localizations.Instance.getString("stats_panel_text_6");
+		statsPanels[1].getChildByName<TextField>("tfRow1Value").text = userProfile.challengeDone.ToString();
+		statsPanels[1].getChildByName<TextField>("tfRow2Label").text = Localizations.Instance.getString("stats_panel_text_7");
+		statsPanels[1].getChildByName<TextField>("tfRow2Value").text = userProfile.timeAttackDone.ToString();
+		statsPanels[1].getChildByName<TextField>("tfRow3Label").text = Localizations.Instance.getString("stats_panel_text_8");
+		statsPanels[1].getChildByName<TextField>("tfRow3Value").text = userProfile.driftDone.ToString();
+		statsPanels[1].getChildByName<TextField>("tfRow4Label").text = Localizations.Instance.getString("stats_panel_text_9");
+		statsPanels[1].getChildByName<TextField>("tfRow4Value").text = userProfile.slalomDone.ToString();
+		statsPanels[1].getChildByName<TextField>("tfRow5Label").text = Localizations.Instance.getString("stats_panel_text_10");
+		statsPanels[1].getChildByName<TextField>("tfRow5Value").text = userProfile.crashDone.ToString();
+		statsPanels[1].getChildByName<TextField>("tfRow6Label").text = Localizations.Instance.getString("stats_panel_text_11");
+		statsPanels[1].getChildByName<TextField>("tfRow6Value").text = userProfile.twoWheelsDone.ToString();
+		statsPanels[1].getChildByName<TextField>("tfRow7Label").text = Localizations.Instance.getString("stats_panel_text_12");
+		statsPanels[1].getChildByName<TextField>("tfRow7Value").text = userProfile.rampDone.ToString();
 		// Both percentages stay 0 when there are no attempts, which avoids dividing by zero. For
 		// example, 3 perfect starts out of 4 show as "75%" after rounding.
 		float num = 0f;
@@ -334,28 +334,28 @@ public partial class HotRodInterface : UIController
 		{
 			num2 = 100f * userProfile.totalPerfectChangeGear / userProfile.totalChangeGear;
 		}
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("stats_panel_title");
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow1Label").text = Localizations.Instance.getString("stats_panel_text_13");
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow1Value").text = userProfile.totalWon.ToString();
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow2Label").text = Localizations.Instance.getString("stats_panel_text_14");
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow2Value").text = userProfile.totalLost.ToString();
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow3Label").text = Localizations.Instance.getString("stats_panel_text_15");
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow3Value").text = Mathf.RoundToInt(num) + "%";
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow4Label").text = Localizations.Instance.getString("stats_panel_text_16");
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow4Value").text = Mathf.RoundToInt(num2) + "%";
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow5Label").text = Localizations.Instance.getString("stats_panel_text_17");
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow5Value").text = StringUtils.MillisecondsToTime(userProfile.bestHalfTime, true);
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow6Label").text = Localizations.Instance.getString("stats_panel_text_18");
-		((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow6Value").text = (userProfile.speedMax * 0.621371f).ToString();
-		((DisplayObject)((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow7Label")).visible = false;
-		((DisplayObject)((DisplayObject)statsPanels[2]).getChildByName<TextField>("tfRow7Value")).visible = false;
+		statsPanels[2].getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("stats_panel_title");
+		statsPanels[2].getChildByName<TextField>("tfRow1Label").text = Localizations.Instance.getString("stats_panel_text_13");
+		statsPanels[2].getChildByName<TextField>("tfRow1Value").text = userProfile.totalWon.ToString();
+		statsPanels[2].getChildByName<TextField>("tfRow2Label").text = Localizations.Instance.getString("stats_panel_text_14");
+		statsPanels[2].getChildByName<TextField>("tfRow2Value").text = userProfile.totalLost.ToString();
+		statsPanels[2].getChildByName<TextField>("tfRow3Label").text = Localizations.Instance.getString("stats_panel_text_15");
+		statsPanels[2].getChildByName<TextField>("tfRow3Value").text = Mathf.RoundToInt(num) + "%";
+		statsPanels[2].getChildByName<TextField>("tfRow4Label").text = Localizations.Instance.getString("stats_panel_text_16");
+		statsPanels[2].getChildByName<TextField>("tfRow4Value").text = Mathf.RoundToInt(num2) + "%";
+		statsPanels[2].getChildByName<TextField>("tfRow5Label").text = Localizations.Instance.getString("stats_panel_text_17");
+		statsPanels[2].getChildByName<TextField>("tfRow5Value").text = StringUtils.MillisecondsToTime(userProfile.bestHalfTime, true);
+		statsPanels[2].getChildByName<TextField>("tfRow6Label").text = Localizations.Instance.getString("stats_panel_text_18");
+		statsPanels[2].getChildByName<TextField>("tfRow6Value").text = (userProfile.speedMax * 0.621371f).ToString();
+		statsPanels[2].getChildByName<TextField>("tfRow7Label").visible = false;
+		statsPanels[2].getChildByName<TextField>("tfRow7Value").visible = false;
 	}
 
 	private void UpdateStatsPage()
 	{
 		previousStatsSnapX = statsScrollingController.snapX;
-		((DisplayObject)btStatsLeft).visible = statsScrollingController.snapX < 2;
-		((DisplayObject)btStatsRight).visible = statsScrollingController.snapX > 0;
+		btStatsLeft.visible = statsScrollingController.snapX < 2;
+		btStatsRight.visible = statsScrollingController.snapX > 0;
 	}
 
 	private void OnStatsBtLeftRightRelease(CEvent evt)
@@ -374,7 +374,7 @@ public partial class HotRodInterface : UIController
 			return;
 		}
 		ReleaseCommonControls(movieClip);
-		switch (((DisplayObject)movieClip).name)
+		switch (movieClip.name)
 		{
 		case "btLeft":
 			// The bounds check stops easing past the last panel. Left moves snapX up and right
@@ -416,11 +416,11 @@ public partial class HotRodInterface : UIController
 		{
 			mcFade = new MovieClip(hotRodSwfPath + "mcFadeClass");
 		}
-		((DisplayObject)mcFade).scaleX = ScreenWidth / 0.5f;
-		((DisplayObject)mcFade).scaleY = ScreenHeight / 0.5f;
-		((DisplayObject)mcFade).x = (0f - ScreenWidth) / 0.5f;
-		((DisplayObject)mcFade).y = (0f - ScreenHeight) / 0.5f;
-		((DisplayObject)mcFade).alpha = 100f;
+		mcFade.scaleX = ScreenWidth / 0.5f;
+		mcFade.scaleY = ScreenHeight / 0.5f;
+		mcFade.x = (0f - ScreenWidth) / 0.5f;
+		mcFade.y = (0f - ScreenHeight) / 0.5f;
+		mcFade.alpha = 100f;
 		stage.addChild(mcFade);
 	}
 
