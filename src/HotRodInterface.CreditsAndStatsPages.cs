@@ -57,7 +57,7 @@ public partial class HotRodInterface : UIController
 
 	private void OnCreditsPageEnter(UIController self, float time)
 	{
-		bool flag = true;
+		bool isXtremeGame = true;
 		// Garage camera orbiting is switched off while credits are shown and switched back on in
 		// OnCreditsPageExit.
 		GameObject.FindGameObjectWithTag("MainCamera").GetComponent<GarageCam>().camOrbit.enabled = false;
@@ -73,7 +73,7 @@ public partial class HotRodInterface : UIController
 		// keeps the page filling the screen at any stage scale.
 		mcCreditsPage.getMovieClipLayout().localScreenSize = new Vector2((float)androidScreenWidth / stage.scaleX, (float)androidScreenHeight / stage.scaleY);
 		stage.addChild(mcCreditsPage);
-		if (flag)
+		if (isXtremeGame)
 		{
 			DisableCamera();
 		}
@@ -111,13 +111,13 @@ public partial class HotRodInterface : UIController
 		mcPopupNegativePubPage.y = ScreenHeight * 0.5f;
 		stage.addChild(mcPopupNegativePubPage);
 		mcPopupNegativePubPage.visible = false;
-		MovieClip movieClip = mcPopupNegativePubPage.getChildByName<MovieClip>("mcPopupNegativePubPageOk");
-		MovieClip movieClip2 = mcPopupNegativePubPage.getChildByName<MovieClip>("mcPopupNegativePubPageOkWeb");
-		movieClip.visible = flag;
-		movieClip2.visible = !flag;
-		// flag is always true here, so the plain OK button is the one shown and kept as
+		MovieClip okButton = mcPopupNegativePubPage.getChildByName<MovieClip>("mcPopupNegativePubPageOk");
+		MovieClip webOkButton = mcPopupNegativePubPage.getChildByName<MovieClip>("mcPopupNegativePubPageOkWeb");
+		okButton.visible = isXtremeGame;
+		webOkButton.visible = !isXtremeGame;
+		// isXtremeGame is always true here, so the plain OK button is the one shown and kept as
 		// mcPopupNegativePubPageOk, and the web variant stays hidden.
-		mcPopupNegativePubPageOk = ((!flag) ? movieClip2 : movieClip);
+		mcPopupNegativePubPageOk = ((!isXtremeGame) ? webOkButton : okButton);
 		InitializeFade();
 		// The page fades in. OnCreditsPageExec advances the fade each frame.
 		StartFadeOutFadeIn(0.25f, 0.5f);
@@ -141,8 +141,8 @@ public partial class HotRodInterface : UIController
 		stage.removeChild(mcPopupRepair);
 		stage.removeChild(mcPopupNegativePubPage);
 		ResetFade();
-		bool flag = true;
-		if (flag)
+		bool isXtremeGame = true;
+		if (isXtremeGame)
 		{
 			EnableCamera();
 		}
@@ -151,7 +151,7 @@ public partial class HotRodInterface : UIController
 
 	private void OnStatsPageEnter(UIController self, float time)
 	{
-		bool flag = true;
+		bool isXtremeGame = true;
 		GameObject.FindGameObjectWithTag("MainCamera").GetComponent<GarageCam>().camOrbit.enabled = true;
 		if (mcStatsPage == null)
 		{
@@ -159,7 +159,7 @@ public partial class HotRodInterface : UIController
 		}
 		mcStatsPage.getMovieClipLayout().localScreenSize = new Vector2((float)androidScreenWidth / stage.scaleX, (float)androidScreenHeight / stage.scaleY);
 		stage.addChild(mcStatsPage);
-		if (flag)
+		if (isXtremeGame)
 		{
 			DisableCamera();
 		}
@@ -192,13 +192,13 @@ public partial class HotRodInterface : UIController
 		mcPopupNegativePubPage.y = ScreenHeight * 0.5f;
 		stage.addChild(mcPopupNegativePubPage);
 		mcPopupNegativePubPage.visible = false;
-		MovieClip movieClip = mcPopupNegativePubPage.getChildByName<MovieClip>("mcPopupNegativePubPageOk");
-		MovieClip movieClip2 = mcPopupNegativePubPage.getChildByName<MovieClip>("mcPopupNegativePubPageOkWeb");
-		movieClip.visible = flag;
-		movieClip2.visible = !flag;
-		// flag is always true here, so the plain OK button is the one shown and kept as
+		MovieClip okButton = mcPopupNegativePubPage.getChildByName<MovieClip>("mcPopupNegativePubPageOk");
+		MovieClip webOkButton = mcPopupNegativePubPage.getChildByName<MovieClip>("mcPopupNegativePubPageOkWeb");
+		okButton.visible = isXtremeGame;
+		webOkButton.visible = !isXtremeGame;
+		// isXtremeGame is always true here, so the plain OK button is the one shown and kept as
 		// mcPopupNegativePubPageOk, and the web variant stays hidden.
-		mcPopupNegativePubPageOk = ((!flag) ? movieClip2 : movieClip);
+		mcPopupNegativePubPageOk = ((!isXtremeGame) ? webOkButton : okButton);
 		InitializeFade();
 		// The page fades in. OnStatsPageExec advances the fade each frame.
 		StartFadeOutFadeIn(0.25f, 0.5f);
@@ -235,8 +235,8 @@ public partial class HotRodInterface : UIController
 		statsScrollerBehaviour.DestroyController(statsScrollingController);
 		statsScrollingController = null;
 		ResetFade();
-		bool flag = true;
-		if (flag)
+		bool isXtremeGame = true;
+		if (isXtremeGame)
 		{
 			EnableCamera();
 		}
@@ -277,15 +277,15 @@ public partial class HotRodInterface : UIController
 		statsScrollingController.addChild(mcPanel);
 	}
 
-	private void CreatePanels(int num)
+	private void CreatePanels(int count)
 	{
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
 		{
-			MovieClip movieClip = new MovieClip(hotRodSwfPath + "mcPanelStatsClass");
-			movieClip.getChildByName<MovieClip>("mcPopupBigSprite").getChildByName<MovieClip>("mcDoubleBg").visible = false;
-			movieClip.name = "StatsPanel" + (i + 1);
-			movieClip.x = (float)i * movieClip.width * 0.9f;
-			statsPanels.Add(movieClip);
+			MovieClip panel = new MovieClip(hotRodSwfPath + "mcPanelStatsClass");
+			panel.getChildByName<MovieClip>("mcPopupBigSprite").getChildByName<MovieClip>("mcDoubleBg").visible = false;
+			panel.name = "StatsPanel" + (i + 1);
+			panel.x = (float)i * panel.width * 0.9f;
+			statsPanels.Add(panel);
 		}
 	}
 
@@ -324,15 +324,15 @@ public partial class HotRodInterface : UIController
 		statsPanels[1].getChildByName<TextField>("tfRow7Value").text = userProfile.rampDone.ToString();
 		// Both percentages stay 0 when there are no attempts, which avoids dividing by zero. For
 		// example, 3 perfect starts out of 4 show as "75%" after rounding.
-		float num = 0f;
+		float perfectStartPercent = 0f;
 		if (userProfile.totalStart > 0f)
 		{
-			num = 100f * userProfile.totalPerfectStart / userProfile.totalStart;
+			perfectStartPercent = 100f * userProfile.totalPerfectStart / userProfile.totalStart;
 		}
-		float num2 = 0f;
+		float perfectShiftPercent = 0f;
 		if (userProfile.totalChangeGear > 0f)
 		{
-			num2 = 100f * userProfile.totalPerfectChangeGear / userProfile.totalChangeGear;
+			perfectShiftPercent = 100f * userProfile.totalPerfectChangeGear / userProfile.totalChangeGear;
 		}
 		statsPanels[2].getChildByName<TextField>("tfTitle").text = Localizations.Instance.getString("stats_panel_title");
 		statsPanels[2].getChildByName<TextField>("tfRow1Label").text = Localizations.Instance.getString("stats_panel_text_13");
@@ -340,9 +340,9 @@ public partial class HotRodInterface : UIController
 		statsPanels[2].getChildByName<TextField>("tfRow2Label").text = Localizations.Instance.getString("stats_panel_text_14");
 		statsPanels[2].getChildByName<TextField>("tfRow2Value").text = userProfile.totalLost.ToString();
 		statsPanels[2].getChildByName<TextField>("tfRow3Label").text = Localizations.Instance.getString("stats_panel_text_15");
-		statsPanels[2].getChildByName<TextField>("tfRow3Value").text = Mathf.RoundToInt(num) + "%";
+		statsPanels[2].getChildByName<TextField>("tfRow3Value").text = Mathf.RoundToInt(perfectStartPercent) + "%";
 		statsPanels[2].getChildByName<TextField>("tfRow4Label").text = Localizations.Instance.getString("stats_panel_text_16");
-		statsPanels[2].getChildByName<TextField>("tfRow4Value").text = Mathf.RoundToInt(num2) + "%";
+		statsPanels[2].getChildByName<TextField>("tfRow4Value").text = Mathf.RoundToInt(perfectShiftPercent) + "%";
 		statsPanels[2].getChildByName<TextField>("tfRow5Label").text = Localizations.Instance.getString("stats_panel_text_17");
 		statsPanels[2].getChildByName<TextField>("tfRow5Value").text = StringUtils.MillisecondsToTime(userProfile.bestHalfTime, true);
 		statsPanels[2].getChildByName<TextField>("tfRow6Label").text = Localizations.Instance.getString("stats_panel_text_18");
