@@ -107,9 +107,9 @@ namespace Elnozo.Library.Script
             /// </summary>
             public bool DoesAnyWordMatch(string str)
             {
-                foreach (string str2 in this._regexs)
+                foreach (string regex in this._regexs)
                 {
-                    if (Regex.IsMatch(str, str2))
+                    if (Regex.IsMatch(str, regex))
                     {
                         return true;
                     }

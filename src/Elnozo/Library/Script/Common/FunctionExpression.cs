@@ -56,11 +56,11 @@ namespace Elnozo.Library.Script.Common
                 throw new ExpressionException(this, "no external function executor found in context");
             }
             IFunctionExecutor executor = null;
-            foreach (IFunctionExecutor executor2 in portals)
+            foreach (IFunctionExecutor candidate in portals)
             {
-                if (executor2.Contains(this._fnName))
+                if (candidate.Contains(this._fnName))
                 {
-                    executor = executor2;
+                    executor = candidate;
                     break;
                 }
             }
@@ -72,9 +72,9 @@ namespace Elnozo.Library.Script.Common
             {
                 return new ObjectExpression(executor.Execute(this._fnName, EvaluateSubExpressionsAsObjects(context)));
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                throw new ExpressionException(this, "executor failed to execute the function " + this._fnName, exception2);
+                throw new ExpressionException(this, "executor failed to execute the function " + this._fnName, exception);
             }
         }
 
@@ -135,14 +135,14 @@ namespace Elnozo.Library.Script.Common
                             char[] separator = new char[]{','};
                             // Splits on every comma, so a quoted string argument containing a
                             // comma is split in two.
-                            string[] strArray = match.Groups[2].Value.Split(separator, StringSplitOptions.RemoveEmptyEntries);
-                            foreach (string str in strArray)
+                            string[] arguments = match.Groups[2].Value.Split(separator, StringSplitOptions.RemoveEmptyEntries);
+                            foreach (string argument in arguments)
                             {
-                                if (str.Trim() != string.Empty)
+                                if (argument.Trim() != string.Empty)
                                 {
                                     // Each argument is parsed by the general parser and kept in
                                     // order as a sub-expression.
-                                    expression._subExpressions.Add(Expression.Parser.Parse(str.Trim()));
+                                    expression._subExpressions.Add(Expression.Parser.Parse(argument.Trim()));
                                 }
                             }
                         }

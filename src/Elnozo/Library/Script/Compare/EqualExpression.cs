@@ -17,36 +17,36 @@ namespace Elnozo.Library.Script.Compare
             {
                 throw new ExpressionException(this, "lack of operand");
             }
-            Expression expression = null;
-            Expression expression2 = null;
+            Expression leftOperand = null;
+            Expression rightOperand = null;
             try
             {
-                expression = base._subExpressions[0].Evaluate(context);
+                leftOperand = base._subExpressions[0].Evaluate(context);
             }
-            catch (Exception exception)
+            catch (Exception e)
             {
-                throw new ExpressionException(this, "left operand evaluate failed", exception);
+                throw new ExpressionException(this, "left operand evaluate failed", e);
             }
             try
             {
-                expression2 = base._subExpressions[1].Evaluate(context);
+                rightOperand = base._subExpressions[1].Evaluate(context);
             }
-            catch (Exception exception2)
+            catch (Exception e)
             {
-                throw new ExpressionException(this, "right operand evaluate failed", exception2);
+                throw new ExpressionException(this, "right operand evaluate failed", e);
             }
             // Only value-carrying results can be compared; any other expression type is rejected.
-            if ((expression is ObjectExpression) && (expression2 is ObjectExpression))
+            if ((leftOperand is ObjectExpression) && (rightOperand is ObjectExpression))
             {
-                object directValueObject = ((ObjectExpression)expression).DirectValueObject;
-                object obj3 = ((ObjectExpression)expression2).DirectValueObject;
+                object lo = ((ObjectExpression)leftOperand).DirectValueObject;
+                object ro = ((ObjectExpression)rightOperand).DirectValueObject;
                 // Two nulls are equal and a single null is unequal, before Equals is called on a
                 // non-null value.
-                if ((directValueObject == null) && (obj3 == null))
+                if ((lo == null) && (ro == null))
                 {
                     return BooleanExpression.True;
                 }
-                if ((directValueObject == null) || (obj3 == null))
+                if ((lo == null) || (ro == null))
                 {
                     return BooleanExpression.False;
                 }
@@ -54,11 +54,11 @@ namespace Elnozo.Library.Script.Compare
                 {
                     // Uses the left value's Equals, so a boxed int 1 and a double 1.0 compare
                     // unequal.
-                    return new BooleanExpression(directValueObject.Equals(obj3));
+                    return new BooleanExpression(lo.Equals(ro));
                 }
-                catch (Exception exception3)
+                catch (Exception e)
                 {
-                    throw new ExpressionException(this, "two operands cannot be compared", exception3);
+                    throw new ExpressionException(this, "two operands cannot be compared", e);
                 }
             }
             throw new ExpressionException(this, "any operand has invalid value");
