@@ -30,21 +30,21 @@ namespace Elnozo.Library.Script
         /// </summary>
         public string NextNonblankWord()
         {
-            string str = null;
+            string word = null;
             do
             {
-                str = this.NextWord();
-                if (str == null)
+                word = this.NextWord();
+                if (word == null)
                 {
                     return null;
                 }
             }
-            while (str.Trim() == string.Empty);
-            return str;
+            while (word.Trim() == string.Empty);
+            return word;
         }
 
         /// <summary>
-        /// Reads from the current pointer; the state num is reset per call and decides whether to
+        /// Reads from the current pointer; the state is reset per call and decides whether to
         /// emit, skip or collect each char.
         /// </summary>
         public string NextWord()
@@ -54,7 +54,7 @@ namespace Elnozo.Library.Script
                 return null;
             }
             Queue<char> queue = new Queue<char>();
-            int num = 0;
+            int state = 0;
             while (this._curPointer < this._buffer.Length)
             {
                 char c = this._buffer[this._curPointer++];
@@ -62,45 +62,45 @@ namespace Elnozo.Library.Script
                 // words.
                 if (((c == ' ') || (c == '\n')) || ((c == '\t') || (c == '\r')) || (c == ';'))
                 {
-                    num = 1;
+                    state = 1;
                 }
                 else if (c == '"')
                 {
                     // The first quote is kept only if nothing has been collected; a later quote
                     // ends the word without adding it.
-                    num = (num == 0) ? 10 : 11;
+                    state = (state == 0) ? 10 : 11;
                 }
                 else if (char.IsLetter(c))
                 {
-                    if (num == 0)
+                    if (state == 0)
                     {
-                        num = 3;
+                        state = 3;
                     }
                 }
                 else if (char.IsDigit(c))
                 {
-                    if (num == 0)
+                    if (state == 0)
                     {
-                        num = 5;
+                        state = 5;
                     }
                 }
                 else if (!char.IsLetterOrDigit(c))
                 {
-                    num = 7;
+                    state = 7;
                 }
                 else if (c == '(')
                 {
-                    num = 20;
+                    state = 20;
                 }
                 else if (c == ')')
                 {
-                    num = 21;
+                    state = 21;
                 }
                 else
                 {
-                    num = 0;
+                    state = 0;
                 }
-                switch (num)
+                switch (state)
                 {
                     case 1:
                         return new string(queue.ToArray());
