@@ -217,20 +217,19 @@ public partial class HotRodInterface : UIController
 	/// </summary>
 	private void RemoveAllPopupsExceptTutorial()
 	{
-		string text = null;
-		string text2 = null;
-		text2 = RemovePopup();
-		while (text2 != null)
+		string tutorialPopup = null;
+		string popup = RemovePopup();
+		while (popup != null)
 		{
-			if (IsAPopupTutorial(text2))
+			if (IsAPopupTutorial(popup))
 			{
-				text = text2;
+				tutorialPopup = popup;
 			}
-			text2 = RemovePopup();
+			popup = RemovePopup();
 		}
-		if (text != null)
+		if (tutorialPopup != null)
 		{
-			ShowPopup(text);
+			ShowPopup(tutorialPopup);
 		}
 	}
 
