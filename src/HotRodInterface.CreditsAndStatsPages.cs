@@ -360,7 +360,7 @@ public partial class HotRodInterface : UIController
 
 	private void OnStatsBtLeftRightRelease(CEvent evt)
 	{
-		MovieClip movieClip = evt.currentTarget as MovieClip;
+		MovieClip button = evt.currentTarget as MovieClip;
 		// Taps are ignored while the user is dragging or the list still moves faster than about
 		// 56.6 units (3200 squared). This keeps a flick from also counting as an arrow press.
 		if (statsScrollerBehaviour.IsDragging || statsScrollingController.offsetVelocity.sqrMagnitude > 3200f)
@@ -373,8 +373,8 @@ public partial class HotRodInterface : UIController
 		{
 			return;
 		}
-		ReleaseCommonControls(movieClip);
-		switch (movieClip.name)
+		ReleaseCommonControls(button);
+		switch (button.name)
 		{
 		case "btLeft":
 			// The bounds check stops easing past the last panel. Left moves snapX up and right

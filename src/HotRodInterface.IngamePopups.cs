@@ -174,8 +174,8 @@ public partial class HotRodInterface : UIController
 
 	private void OnBtHelpWebIngameRelease(CEvent evt)
 	{
-		MovieClip movieClip = evt.currentTarget as MovieClip;
-		movieClip.gotoAndStop("up");
+		MovieClip button = evt.currentTarget as MovieClip;
+		button.gotoAndStop("up");
 		ShowPopup("help");
 	}
 
