@@ -89,8 +89,8 @@ public partial class HotRodInterface : UIController
     {
         List<GarageItem> itemsList = garageItemsList[(int)selectedCategory];
         // The list is stored in reverse scroll order, so index is Count-1 minus snapX;
-        // snapXInterval runs from -numItems to 0, so snapX is expected non-positive here. Example:
-        // with 5 items and snapX 0, the last list element (index 4) is returned.
+        // snapXInterval runs from -numItems to 0 and snapX counts its stops from 0, as each item's
+        // scrollIndex does. Example: with 5 items and snapX 0, the last list element (index 4) is returned.
         GarageItem gi = itemsList[(itemsList.Count - 1) - scrollingCtrl[(int)selectedCategory].snapX];
         return gi;
     }
