@@ -1321,10 +1321,9 @@ public class GameCore : MonoBehaviour
 	
 	public void OnStartPagerEntered()
 	{
-		// LevelRoot.Instance is used here before its null check below.
-		LevelRoot.Instance.BroadcastMessage("OnStartPageEnter");
 		if (LevelRoot.Instance!=null)
 		{
+			LevelRoot.Instance.BroadcastMessage("OnStartPageEnter");
 			GameObject managersGo = GameObject.FindGameObjectWithTag("Managers");
 			managersGo.transform.parent = LevelRoot.Instance.transform;
 		}

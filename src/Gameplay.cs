@@ -284,7 +284,7 @@ public class Gameplay : FiniteStateMachine
 		{
 			energyEvaluation = 0.8f + 0.1f * (difference/5.0f);
 		}
-		else if (difference > -1.0f && difference < 1.0f)
+		else if (difference > -1.0f)
 		{
 			energyEvaluation = 0.6f + 0.1f * ((difference + 1.0f)/2.0f);
 		}
@@ -2076,9 +2076,10 @@ public class Gameplay : FiniteStateMachine
 		{
 			if(!rampEvents.Landed)
 			{
-				if(time - rampEvents.RampDoneTime > 1.0f)
+				if(time - rampEvents.RampDoneTime > 1.0f && startRallentyTimer < 0.0f)
 				{
-					// Slow-motion in the air starts 1 s after take-off and depends on height.
+					// Slow-motion in the air starts 1 s after take-off and depends on height; a blend
+					// that is running is left to end before the next one is aimed at the new height.
 					// Height multiplied by 0.025 is clamped to 0..1, so at a height of 20 the
 					// target is 0.25 + 0.75 × 0.5 = 0.625.
 					float rallentyIntY = Mathf.Clamp(playerRef.rigidbody.position.y * 0.025f, 0.0f, 1.0f);
@@ -3108,7 +3109,7 @@ public class Gameplay : FiniteStateMachine
 				diffV.y = 0f;
 				diffV.Normalize();
 				
-				float dt = TimeManager.Instance.MasterSource.TotalTime;
+				float dt = TimeManager.Instance.MasterSource.DeltaTime;
 				Vector3 forceU = diffV;
 				Vector3 forceA = coeff * 200f * dt * diffV;
 				playerRef.rigidbody.AddForce(forceA, ForceMode.Force);

@@ -44,7 +44,7 @@ public class Obstacle : MonoBehaviour {
 			return;
 		}
 		
-		vehicleFitted.AddObstacle(this.gameObject);
+		vehicleFitted.RemoveObstacle(this.gameObject);
 	}
 	
 	/// <summary>

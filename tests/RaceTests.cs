@@ -145,6 +145,9 @@ namespace Game.Tests
 			Assert.Equal(Gameplay.GameplayType.RAMP, Gameplay.Instance.gameplayType);
 			GameRun.Do("hold mcGas 3.5", "wait 3.5", "tap mcShiftUp", "wait 1.7", "tap mcShiftUp", "wait 3.5");
 			Assert.True(Gameplay.Instance.playerRef.rigidbody.position.y > 3f);
+			// A second after take-off the flight turns to slow motion, the slower the nearer the ground.
+			GameRun.Do("wait 2");
+			Assert.InRange(TimeManager.Instance.MasterSource.TimeMultiplier, 0.25f, 0.9f);
 			GameRun.Do("wait 4");
 			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
 			Assert.True(Gameplay.Instance.RampMeters >= 30);
@@ -261,6 +264,10 @@ namespace Game.Tests
 			Assert.Equal(Gameplay.GameplayStatus.ENDGOOD, Gameplay.Instance.status);
 			Assert.True(ai.TrackPosition < Gameplay.Instance.FinishTrackPos);
 			Assert.Equal(0f, HotRodInterface.Instance.NitroValue);
+			// Control: 3 points more damage dealt to the AI than taken score above the 0.65 of an even race.
+			Gameplay.Instance.playerRef.GetComponent<VehicleController>().energy = Gameplay.Instance.EnergyOnStart;
+			Gameplay.Instance.aiRef.GetComponent<VehicleController>().energy = 97f;
+			Assert.Equal(0.8f, Gameplay.Instance.ChallengeControlEvaluation(), 3);
 			GameRun.Do("wait 6");
 			Assert.Equal(HotRodInterface.RewardPage, GameRun.Page);
 		}

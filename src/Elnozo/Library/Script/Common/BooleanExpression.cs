@@ -20,8 +20,7 @@ namespace Elnozo.Library.Script.Common
 
         public static BooleanExpression ConvertFrom(ObjectExpression objExpr)
         {
-            // Any non-null value converts to true, including a boxed false.
-            return new BooleanExpression(objExpr != null && objExpr.DirectValueObject != null);
+            return new BooleanExpression(GetBoolValue(objExpr));
         }
 
         public static BooleanExpression ConvertFrom(IntegerExpression objExpr)
